@@ -121,22 +121,22 @@ namespace Comparison
         return n;
       // Order of keys: the two times first, then the two values, so animations with earlier timing
       // sort first whatever their values.
-      int num1 = @this.hi.CompareTo((object) obj.hi, LanguagePrimitives.GenericComparer);
+      int num1 = @this.startTimeField.CompareTo((object) obj.startTimeField, LanguagePrimitives.GenericComparer);
       if (num1 < 0)
         return num1;
       if (num1 > 0)
         return num1;
-      int num2 = @this.hj.CompareTo((object) obj.hj, LanguagePrimitives.GenericComparer);
+      int num2 = @this.stopTimeField.CompareTo((object) obj.stopTimeField, LanguagePrimitives.GenericComparer);
       if (num2 < 0)
         return num2;
       if (num2 > 0)
         return num2;
-      int num3 = HashCompare.GenericComparisonWithComparerIntrinsic<a>(LanguagePrimitives.GenericComparer, @this.hk, obj.hk);
+      int num3 = HashCompare.GenericComparisonWithComparerIntrinsic<a>(LanguagePrimitives.GenericComparer, @this.startValueField, obj.startValueField);
       if (num3 < 0)
         return num3;
       if (num3 > 0)
         return num3;
-      return HashCompare.GenericComparisonWithComparerIntrinsic<a>(LanguagePrimitives.GenericComparer, @this.hl, obj.hl);
+      return HashCompare.GenericComparisonWithComparerIntrinsic<a>(LanguagePrimitives.GenericComparer, @this.stopValueField, obj.stopValueField);
     }
 
     /// <summary>
@@ -147,28 +147,28 @@ namespace Comparison
     internal static int HashOrbitState(IEqualityComparer comp, OrbitState @this, Unit unitVar)
     {
       int num1 = 0;
-      int num2 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.ii) + ((num1 << 6) + (num1 >> 2)));
-      int num3 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.ih) + ((num2 << 6) + (num2 >> 2)));
-      int num4 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.ig) + ((num3 << 6) + (num3 >> 2)));
-      int num5 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V2d>(comp, @this.ie) + ((num4 << 6) + (num4 >> 2)));
-      int num6 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V2d>(comp, @this.ic) + ((num5 << 6) + (num5 >> 2)));
-      int num7 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<CameraView>(comp, @this.ib) + ((num6 << 6) + (num6 >> 2)));
-      int num8 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<MicroTime>>(comp, @this.ia) + ((num7 << 6) + (num7 >> 2)));
-      int num9 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<MapExt<int, Tuple<V2i, MouseButtons>>>(comp, @this.hz) + ((num8 << 6) + (num8 >> 2)));
+      int num2 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.speedField) + ((num1 << 6) + (num1 >> 2)));
+      int num3 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.zoomSensitivityField) + ((num2 << 6) + (num2 >> 2)));
+      int num4 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.moveSensitivityField) + ((num3 << 6) + (num3 >> 2)));
+      int num5 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V2d>(comp, @this.thetaRangeField) + ((num4 << 6) + (num4 >> 2)));
+      int num6 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V2d>(comp, @this.radiusRangeField) + ((num5 << 6) + (num5 >> 2)));
+      int num7 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<CameraView>(comp, @this.viewField) + ((num6 << 6) + (num6 >> 2)));
+      int num8 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<MicroTime>>(comp, @this.lastRenderField) + ((num7 << 6) + (num7 >> 2)));
+      int num9 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<MapExt<int, Tuple<V2i, MouseButtons>>>(comp, @this.dragStartsField) + ((num8 << 6) + (num8 >> 2)));
       // Booleans contribute 0 or 1 directly instead of going through the comparer.
-      int num10 = -1640531527 + ((@this.hy ? 1 : 0) + ((num9 << 6) + (num9 >> 2)));
-      int num11 = -1640531527 + ((@this.hx ? 1 : 0) + ((num10 << 6) + (num10 >> 2)));
-      int num12 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.hw) + ((num11 << 6) + (num11 >> 2)));
-      int num13 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.hv) + ((num12 << 6) + (num12 >> 2)));
-      int num14 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.hu) + ((num13 << 6) + (num13 >> 2)));
-      int num15 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<Animation<V2d>>>(comp, @this.ht) + ((num14 << 6) + (num14 >> 2)));
-      int num16 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<Animation<V3d>>>(comp, @this.hs) + ((num15 << 6) + (num15 >> 2)));
-      int num17 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V2d>(comp, @this.hr) + ((num16 << 6) + (num16 >> 2)));
-      int num18 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.hq) + ((num17 << 6) + (num17 >> 2)));
-      int num19 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.hp) + ((num18 << 6) + (num18 >> 2)));
-      int num20 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.ho) + ((num19 << 6) + (num19 >> 2)));
-      int num21 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V3d>(comp, @this.hn) + ((num20 << 6) + (num20 >> 2)));
-      return -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V3d>(comp, @this.hm) + ((num21 << 6) + (num21 >> 2)));
+      int num10 = -1640531527 + ((@this.lockedToSceneField ? 1 : 0) + ((num9 << 6) + (num9 >> 2)));
+      int num11 = -1640531527 + ((@this.draggingField ? 1 : 0) + ((num10 << 6) + (num10 >> 2)));
+      int num12 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.targetRadiusField) + ((num11 << 6) + (num11 >> 2)));
+      int num13 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.targetThetaField) + ((num12 << 6) + (num12 >> 2)));
+      int num14 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.targetPhiField) + ((num13 << 6) + (num13 >> 2)));
+      int num15 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<Animation<V2d>>>(comp, @this.panAnimationField) + ((num14 << 6) + (num14 >> 2)));
+      int num16 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<Animation<V3d>>>(comp, @this.centerAnimationField) + ((num15 << 6) + (num15 >> 2)));
+      int num17 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V2d>(comp, @this.shiftField) + ((num16 << 6) + (num16 >> 2)));
+      int num18 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.radiusField) + ((num17 << 6) + (num17 >> 2)));
+      int num19 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.thetaField) + ((num18 << 6) + (num18 >> 2)));
+      int num20 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.phiField) + ((num19 << 6) + (num19 >> 2)));
+      int num21 = -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V3d>(comp, @this.centerField) + ((num20 << 6) + (num20 >> 2)));
+      return -1640531527 + (HashCompare.GenericHashWithComparerIntrinsic<V3d>(comp, @this.skyField) + ((num21 << 6) + (num21 >> 2)));
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ namespace Comparison
     [DebuggerNonUserCode]
     internal static bool EqualTrailingFields(OrbitState @this, OrbitState that, IEqualityComparer comp, Unit unitVar)
     {
-      return @this.hy == that.hy && HashCompare.GenericEqualityWithComparerIntrinsic<MapExt<int, Tuple<V2i, MouseButtons>>>(comp, @this.hz, that.hz) && (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<MicroTime>>(comp, @this.ia, that.ia) && HashCompare.GenericEqualityWithComparerIntrinsic<CameraView>(comp, @this.ib, that.ib)) && (HashCompare.GenericEqualityWithComparerIntrinsic<V2d>(comp, @this.ic, that.ic) && HashCompare.GenericEqualityWithComparerIntrinsic<V2d>(comp, @this.ie, that.ie)) && (@this.ig == that.ig && @this.ih == that.ih && @this.ii == that.ii);
+      return @this.lockedToSceneField == that.lockedToSceneField && HashCompare.GenericEqualityWithComparerIntrinsic<MapExt<int, Tuple<V2i, MouseButtons>>>(comp, @this.dragStartsField, that.dragStartsField) && (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<MicroTime>>(comp, @this.lastRenderField, that.lastRenderField) && HashCompare.GenericEqualityWithComparerIntrinsic<CameraView>(comp, @this.viewField, that.viewField)) && (HashCompare.GenericEqualityWithComparerIntrinsic<V2d>(comp, @this.radiusRangeField, that.radiusRangeField) && HashCompare.GenericEqualityWithComparerIntrinsic<V2d>(comp, @this.thetaRangeField, that.thetaRangeField)) && (@this.moveSensitivityField == that.moveSensitivityField && @this.zoomSensitivityField == that.zoomSensitivityField && @this.speedField == that.speedField);
     }
 
     [DebuggerNonUserCode]
@@ -185,7 +185,7 @@ namespace Comparison
     {
       // Checks its fields first and then calls EqualTrailingFields, so the two together cover the
       // state from hq onward.
-      return @this.hq == that.hq && HashCompare.GenericEqualityWithComparerIntrinsic<V2d>(comp, @this.hr, that.hr) && (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<Animation<V3d>>>(comp, @this.hs, that.hs) && HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<Animation<V2d>>>(comp, @this.ht, that.ht)) && @this.hu == that.hu && @this.hv == that.hv && (@this.hw == that.hw && @this.hx == that.hx) && Comparers.EqualTrailingFields(@this, that, comp, (Unit) null);
+      return @this.radiusField == that.radiusField && HashCompare.GenericEqualityWithComparerIntrinsic<V2d>(comp, @this.shiftField, that.shiftField) && (HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<Animation<V3d>>>(comp, @this.centerAnimationField, that.centerAnimationField) && HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<Animation<V2d>>>(comp, @this.panAnimationField, that.panAnimationField)) && @this.targetPhiField == that.targetPhiField && @this.targetThetaField == that.targetThetaField && (@this.targetRadiusField == that.targetRadiusField && @this.draggingField == that.draggingField) && Comparers.EqualTrailingFields(@this, that, comp, (Unit) null);
     }
 
     /// <summary>
@@ -194,13 +194,13 @@ namespace Comparison
     [DebuggerNonUserCode]
     internal static bool EqualAngleFields(OrbitState @this, OrbitState obj, Unit unitVar)
     {
-      return HashCompare.GenericEqualityERIntrinsic<V2d>(@this.ic, obj.ic) && HashCompare.GenericEqualityERIntrinsic<V2d>(@this.ie, obj.ie) && @this.ig.Equals(obj.ig) && @this.ih.Equals(obj.ih) && @this.ii.Equals(obj.ii);
+      return HashCompare.GenericEqualityERIntrinsic<V2d>(@this.radiusRangeField, obj.radiusRangeField) && HashCompare.GenericEqualityERIntrinsic<V2d>(@this.thetaRangeField, obj.thetaRangeField) && @this.moveSensitivityField.Equals(obj.moveSensitivityField) && @this.zoomSensitivityField.Equals(obj.zoomSensitivityField) && @this.speedField.Equals(obj.speedField);
     }
 
     [DebuggerNonUserCode]
     internal static bool EqualViewFields(OrbitState @this, OrbitState obj, Unit unitVar)
     {
-      return @this.hv.Equals(obj.hv) && @this.hw.Equals(obj.hw) && (@this.hx == obj.hx && @this.hy == obj.hy) && (HashCompare.GenericEqualityERIntrinsic<MapExt<int, Tuple<V2i, MouseButtons>>>(@this.hz, obj.hz) && HashCompare.GenericEqualityERIntrinsic<FSharpOption<MicroTime>>(@this.ia, obj.ia)) && (HashCompare.GenericEqualityERIntrinsic<CameraView>(@this.ib, obj.ib) && Comparers.EqualAngleFields(@this, obj, (Unit) null));
+      return @this.targetThetaField.Equals(obj.targetThetaField) && @this.targetRadiusField.Equals(obj.targetRadiusField) && (@this.draggingField == obj.draggingField && @this.lockedToSceneField == obj.lockedToSceneField) && (HashCompare.GenericEqualityERIntrinsic<MapExt<int, Tuple<V2i, MouseButtons>>>(@this.dragStartsField, obj.dragStartsField) && HashCompare.GenericEqualityERIntrinsic<FSharpOption<MicroTime>>(@this.lastRenderField, obj.lastRenderField)) && (HashCompare.GenericEqualityERIntrinsic<CameraView>(@this.viewField, obj.viewField) && Comparers.EqualAngleFields(@this, obj, (Unit) null));
     }
 
     /// <summary>
@@ -210,7 +210,7 @@ namespace Comparison
     [DebuggerNonUserCode]
     internal static bool EqualLeadingFields(OrbitState @this, OrbitState obj, Unit unitVar)
     {
-      return @this.hp.Equals(obj.hp) && @this.hq.Equals(obj.hq) && (HashCompare.GenericEqualityERIntrinsic<V2d>(@this.hr, obj.hr) && HashCompare.GenericEqualityERIntrinsic<FSharpOption<Animation<V3d>>>(@this.hs, obj.hs)) && HashCompare.GenericEqualityERIntrinsic<FSharpOption<Animation<V2d>>>(@this.ht, obj.ht) && @this.hu.Equals(obj.hu) && Comparers.EqualViewFields(@this, obj, (Unit) null);
+      return @this.thetaField.Equals(obj.thetaField) && @this.radiusField.Equals(obj.radiusField) && (HashCompare.GenericEqualityERIntrinsic<V2d>(@this.shiftField, obj.shiftField) && HashCompare.GenericEqualityERIntrinsic<FSharpOption<Animation<V3d>>>(@this.centerAnimationField, obj.centerAnimationField)) && HashCompare.GenericEqualityERIntrinsic<FSharpOption<Animation<V2d>>>(@this.panAnimationField, obj.panAnimationField) && @this.targetPhiField.Equals(obj.targetPhiField) && Comparers.EqualViewFields(@this, obj, (Unit) null);
     }
   }
 }

@@ -57,16 +57,16 @@ namespace Velvilio.Volumes.Api
     [CompilationArgumentCounts(new int[] {1, 1, 1})]
     public static TValue SampleAt<T, TValue>(FSharpFunc<TValue, FSharpFunc<TValue, FSharpFunc<double, TValue>>> lerp, T dummy, MicroTime now, Animation<TValue> x)
     {
-      MicroTime microTime = now - x.hi;
+      MicroTime microTime = now - x.startTimeField;
       // A zero-length span divides by zero here; the resulting infinity or NaN then goes through
       // the range checks below.
-      double num1 = microTime / (x.hj - x.hi);
+      double num1 = microTime / (x.stopTimeField - x.startTimeField);
       if (num1 < 0.0)
-        return x.hk;
+        return x.startValueField;
       if (num1 > 1.0)
-        return x.hl;
-      double num2 = getParameter(x.hh, num1);
-      return FSharpFunc<TValue, TValue>.InvokeFast<double, TValue>(lerp, x.hk, x.hl, num2);
+        return x.stopValueField;
+      double num2 = getParameter(x.kindField, num1);
+      return FSharpFunc<TValue, TValue>.InvokeFast<double, TValue>(lerp, x.startValueField, x.stopValueField, num2);
     }
 
     /// <summary>
@@ -75,13 +75,13 @@ namespace Velvilio.Volumes.Api
     [CompilationArgumentCounts(new int[] {1, 1})]
     public static TValue SampleClamped<TValue>(FSharpFunc<TValue, FSharpFunc<TValue, FSharpFunc<double, TValue>>> lerp, MicroTime t, Animation<TValue> b)
     {
-      double num1 = (t - b.hi) / (b.hj - b.hi);
+      double num1 = (t - b.startTimeField) / (b.stopTimeField - b.startTimeField);
       if (num1 < 0.0)
-        return b.hk;
+        return b.startValueField;
       if (num1 > 1.0)
-        return b.hl;
-      double num2 = getParameter(b.hh, num1);
-      return FSharpFunc<TValue, TValue>.InvokeFast<double, TValue>(lerp, b.hk, b.hl, num2);
+        return b.stopValueField;
+      double num2 = getParameter(b.kindField, num1);
+      return FSharpFunc<TValue, TValue>.InvokeFast<double, TValue>(lerp, b.startValueField, b.stopValueField, num2);
     }
   }
 }

@@ -59,7 +59,7 @@ namespace Velvilio.Volumes.Api
                 // the crossing point.
                 if (h0 < 0.0 && h1 > 0.0)
                 {
-                    var pt = (p0 * (h1 + plane.Distance) - p1 * (h0 + plane.Distance)) / (h1 - h0);
+                    var pt = (p0 * h1 - p1 * h0) / (h1 - h0);
                     // The crossing point replaces the endpoint only if it is inside every other
                     // plane.
                     if (IsInsideHull(planes, i, 0, pt))
@@ -67,7 +67,7 @@ namespace Velvilio.Volumes.Api
                 }
                 else if (h1 < 0.0 && h0 > 0.0)
                 {
-                    var pt = (p0 * (h1 + plane.Distance) - p1 * (h0 + plane.Distance)) / (h1 - h0);
+                    var pt = (p0 * h1 - p1 * h0) / (h1 - h0);
                     if (IsInsideHull(planes, i, 0, pt))
                         p0 = pt;
                 }
