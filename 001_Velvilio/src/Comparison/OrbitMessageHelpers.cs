@@ -11,8 +11,8 @@ static class OrbitMessageHelpers {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal static int CompareKeyEventsGeneric(global::Velvilio.Volumes.Api.KeyEvent @this, global::Velvilio.Volumes.Api.KeyEvent obj, global::Microsoft.FSharp.Core.Unit unitVar) { 
       int first;
-      bool left = @this.it;
-      bool right = obj.it;
+      bool left = @this.ctrl;
+      bool right = obj.ctrl;
       int cmp1;
       // Booleans are mapped to 0/1 so that false < true. The result is always -1, 0 or 1, never
       // the raw difference.
@@ -32,8 +32,8 @@ static class OrbitMessageHelpers {
       }
       // The left and right locals are reused for each field in turn, so the field order here is
       // the sort order.
-      left = @this.iu;
-      right = obj.iu;
+      left = @this.shift;
+      right = obj.shift;
       int cmp2;
       if(((left ? 1 : 0)) < ((right ? 1 : 0))) {
          cmp2 = -1;
@@ -48,8 +48,8 @@ static class OrbitMessageHelpers {
       if (second > 0) {
         return second;
       }
-      left = @this.iv;
-      right = obj.iv;
+      left = @this.alt;
+      right = obj.alt;
       int cmp3;
       if(((left ? 1 : 0)) < ((right ? 1 : 0))) {
          cmp3 = -1;
@@ -65,8 +65,8 @@ static class OrbitMessageHelpers {
         return third;
       }
       // The last field's comparison is returned as is. If all four flags match, the result is 0.
-      left = @this.iw;
-      right = obj.iw;
+      left = @this.meta;
+      right = obj.meta;
       if(((left ? 1 : 0)) < ((right ? 1 : 0))) {
          return -1;
       }
@@ -76,8 +76,8 @@ static class OrbitMessageHelpers {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     internal static int CompareKeyEventsDirect(global::Velvilio.Volumes.Api.KeyEvent @this, global::Velvilio.Volumes.Api.KeyEvent objTemp, global::Microsoft.FSharp.Core.Unit unitVar) { 
       int first;
-      bool left = @this.it;
-      bool right = objTemp.it;
+      bool left = @this.ctrl;
+      bool right = objTemp.ctrl;
       int cmp1;
       if(((left ? 1 : 0)) < ((right ? 1 : 0))) {
          cmp1 = -1;
@@ -92,8 +92,8 @@ static class OrbitMessageHelpers {
       if (first > 0) {
         return first;
       }
-      left = @this.iu;
-      right = objTemp.iu;
+      left = @this.shift;
+      right = objTemp.shift;
       int cmp2;
       if(((left ? 1 : 0)) < ((right ? 1 : 0))) {
          cmp2 = -1;
@@ -108,8 +108,8 @@ static class OrbitMessageHelpers {
       if (second > 0) {
         return second;
       }
-      left = @this.iv;
-      right = objTemp.iv;
+      left = @this.alt;
+      right = objTemp.alt;
       int cmp3;
       if(((left ? 1 : 0)) < ((right ? 1 : 0))) {
          cmp3 = -1;
@@ -124,8 +124,8 @@ static class OrbitMessageHelpers {
       if (third > 0) {
         return third;
       }
-      left = @this.iw;
-      right = objTemp.iw;
+      left = @this.meta;
+      right = objTemp.meta;
       if(((left ? 1 : 0)) < ((right ? 1 : 0))) {
          return -1;
       }
@@ -154,7 +154,7 @@ static class OrbitMessageHelpers {
         // PointerUp has no button, so it mixes only three fields. This matches its equality check,
         // which also skips any button.
         num = 1;
-        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, message.item3) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, message._pos) + ((num << 6) + (num >> 2)));
         num = -1640531527 + ((message._isTouch ? 1 : 0) + ((num << 6) + (num >> 2)));
         num = -1640531527 + (message._id + ((num << 6) + (num >> 2)));
         return num;
@@ -162,7 +162,7 @@ static class OrbitMessageHelpers {
       case 2: {
         OrbitMessage.PointerMove message = (OrbitMessage.PointerMove)@this;
         num = 2;
-        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, message.item4) + ((num << 6) + (num >> 2)));
+        num = -1640531527 + (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, message._pos) + ((num << 6) + (num >> 2)));
         num = -1640531527 + ((message._isTouch ? 1 : 0) + ((num << 6) + (num >> 2)));
         num = -1640531527 + ((int)message._button + ((num << 6) + (num >> 2)));
         num = -1640531527 + (message._id + ((num << 6) + (num >> 2)));
@@ -300,7 +300,7 @@ static class OrbitMessageHelpers {
           {
             if (message._isTouch == other._isTouch)
             {
-              return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.V2i>(comp, message.item3, other.item3);
+              return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.V2i>(comp, message._pos, other._pos);
             }
             else
             {
@@ -321,7 +321,7 @@ static class OrbitMessageHelpers {
             {
               if (message._isTouch == other._isTouch)
               {
-                return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.V2i>(comp, message.item4, other.item4);
+                return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.V2i>(comp, message._pos, other._pos);
               }
               else
               {
@@ -505,7 +505,7 @@ static class OrbitMessageHelpers {
           {
             if (message._isTouch == other._isTouch)
             {
-              return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Aardvark.Base.V2i>(message.item3, other.item3);
+              return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Aardvark.Base.V2i>(message._pos, other._pos);
             }
             else
             {
@@ -526,7 +526,7 @@ static class OrbitMessageHelpers {
             {
               if (message._isTouch == other._isTouch)
               {
-                return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Aardvark.Base.V2i>(message.item4, other.item4);
+                return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Aardvark.Base.V2i>(message._pos, other._pos);
               }
               else
               {
