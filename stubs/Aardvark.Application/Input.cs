@@ -25,8 +25,6 @@ namespace Aardvark.Application
         public static Cursor Default { get; } = new Cursor("Default");
         public static Cursor None { get; } = new Cursor("None");
         public static Cursor Hand { get; } = new Cursor("Hand");
-        public static Cursor Text { get; } = new Cursor("Text");
-        public static Cursor Crosshair { get; } = new Cursor("Crosshair");
         public override string ToString() => Name;
     }
 
@@ -87,10 +85,9 @@ namespace Aardvark.Application
     public sealed partial class EventMouse
     {
         readonly ChangeableValue<PixelPosition> position;
-        readonly FSharpEvent<MouseButtons> down = new FSharpEvent<MouseButtons>(), up = new FSharpEvent<MouseButtons>(), click = new FSharpEvent<MouseButtons>(), doubleClick = new FSharpEvent<MouseButtons>();
+        readonly FSharpEvent<MouseButtons> down = new FSharpEvent<MouseButtons>(), up = new FSharpEvent<MouseButtons>(), click = new FSharpEvent<MouseButtons>();
         readonly FSharpEvent<Tuple<PixelPosition, PixelPosition>> move = new FSharpEvent<Tuple<PixelPosition, PixelPosition>>();
         readonly FSharpEvent<double> scroll = new FSharpEvent<double>();
-        readonly ChangeableValue<double> totalScroll = new ChangeableValue<double>(0.0);
         readonly Func<V2i> viewportSize;
 
         public EventMouse(Func<V2i> viewportSize)
@@ -100,11 +97,9 @@ namespace Aardvark.Application
         }
 
         public IAdaptiveValue<PixelPosition> Position => position;
-        public IAdaptiveValue<double> TotalScroll => totalScroll;
         public IEvent<FSharpHandler<MouseButtons>, MouseButtons> Down => down.Publish;
         public IEvent<FSharpHandler<MouseButtons>, MouseButtons> Up => up.Publish;
         public IEvent<FSharpHandler<MouseButtons>, MouseButtons> Click => click.Publish;
-        public IEvent<FSharpHandler<MouseButtons>, MouseButtons> DoubleClick => doubleClick.Publish;
         /// <summary>(previous, current) position.</summary>
         public IEvent<FSharpHandler<Tuple<PixelPosition, PixelPosition>>, Tuple<PixelPosition, PixelPosition>> Move => move.Publish;
         public IEvent<FSharpHandler<double>, double> Scroll => scroll.Publish;
@@ -122,13 +117,8 @@ namespace Aardvark.Application
         public void Release(MouseButtons b) => up.Trigger(b);
         /// <summary>Down, Up, then Click of the button.</summary>
         public void ClickButton(MouseButtons b) { Press(b); Release(b); click.Trigger(b); }
-        public void DoubleClickButton(MouseButtons b) { ClickButton(b); ClickButton(b); doubleClick.Trigger(b); }
 
-        public void ScrollBy(double delta)
-        {
-            TransactionModule.transact(FuncConvert.FromAction(() => totalScroll.Value = totalScroll.Value + delta));
-            scroll.Trigger(delta);
-        }
+        public void ScrollBy(double delta) => scroll.Trigger(delta);
     }
 
     /// <summary>A function of a value that may read adaptive values with the token it is run with.</summary>

@@ -85,12 +85,12 @@ namespace Aardvark.Application.WinForms
             lock (pending) running = true;
             try
             {
-                while (!closed)
+                while (!closed && (limit < 0 || FrameCount < limit))
                 {
                     RenderFrame();
-                    if (limit >= 0 && FrameCount >= limit) Close();
-                    else Thread.Sleep(16);
+                    Thread.Sleep(16);
                 }
+                Close();
             }
             finally
             {

@@ -18,15 +18,9 @@ namespace Aardvark.Base
         public static readonly M33d Identity = new M33d(1, 0, 0, 0, 1, 0, 0, 0, 1);
 
         public M33d Transposed => new M33d(M00, M10, M20, M01, M11, M21, M02, M12, M22);
-        public double Determinant => M00 * (M11 * M22 - M12 * M21) - M01 * (M10 * M22 - M12 * M20) + M02 * (M10 * M21 - M11 * M20);
 
         public static V3d operator *(M33d m, V3d v) =>
             new V3d(m.M00 * v.X + m.M01 * v.Y + m.M02 * v.Z, m.M10 * v.X + m.M11 * v.Y + m.M12 * v.Z, m.M20 * v.X + m.M21 * v.Y + m.M22 * v.Z);
-
-        public static M33d operator *(M33d a, M33d b) => new M33d(
-            a.M00 * b.M00 + a.M01 * b.M10 + a.M02 * b.M20, a.M00 * b.M01 + a.M01 * b.M11 + a.M02 * b.M21, a.M00 * b.M02 + a.M01 * b.M12 + a.M02 * b.M22,
-            a.M10 * b.M00 + a.M11 * b.M10 + a.M12 * b.M20, a.M10 * b.M01 + a.M11 * b.M11 + a.M12 * b.M21, a.M10 * b.M02 + a.M11 * b.M12 + a.M12 * b.M22,
-            a.M20 * b.M00 + a.M21 * b.M10 + a.M22 * b.M20, a.M20 * b.M01 + a.M21 * b.M11 + a.M22 * b.M21, a.M20 * b.M02 + a.M21 * b.M12 + a.M22 * b.M22);
 
         public bool Equals(M33d o) => M00 == o.M00 && M01 == o.M01 && M02 == o.M02 && M10 == o.M10 && M11 == o.M11 && M12 == o.M12 && M20 == o.M20 && M21 == o.M21 && M22 == o.M22;
         public override bool Equals(object o) => o is M33d m && Equals(m);
@@ -54,29 +48,10 @@ namespace Aardvark.Base
         public static readonly M44d Identity = new M44d(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1);
         public static readonly M44d Zero = new M44d();
 
-        public double this[int row, int col]
-        {
-            get
-            {
-                switch (row * 4 + col)
-                {
-                    case 0: return M00; case 1: return M01; case 2: return M02; case 3: return M03;
-                    case 4: return M10; case 5: return M11; case 6: return M12; case 7: return M13;
-                    case 8: return M20; case 9: return M21; case 10: return M22; case 11: return M23;
-                    case 12: return M30; case 13: return M31; case 14: return M32; case 15: return M33;
-                    default: throw new IndexOutOfRangeException();
-                }
-            }
-        }
-
         public V4d R0 => new V4d(M00, M01, M02, M03);
         public V4d R1 => new V4d(M10, M11, M12, M13);
         public V4d R2 => new V4d(M20, M21, M22, M23);
         public V4d R3 => new V4d(M30, M31, M32, M33);
-        public V4d C3 => new V4d(M03, M13, M23, M33);
-
-        public static M44d FromRows(V4d r0, V4d r1, V4d r2, V4d r3) =>
-            new M44d(r0.X, r0.Y, r0.Z, r0.W, r1.X, r1.Y, r1.Z, r1.W, r2.X, r2.Y, r2.Z, r2.W, r3.X, r3.Y, r3.Z, r3.W);
 
         public M44d Transposed => new M44d(M00, M10, M20, M30, M01, M11, M21, M31, M02, M12, M22, M32, M03, M13, M23, M33);
 
@@ -215,22 +190,12 @@ namespace Aardvark.Base
         public static Trafo3d RotationY(double angle) => Rotation(V3d.YAxis, angle);
         public static Trafo3d RotationZ(double angle) => Rotation(V3d.ZAxis, angle);
 
-        /// <summary>The transformation that maps the given axes and origin to the world (columns x, y, z, origin).</summary>
-        public static Trafo3d FromBasis(V3d xAxis, V3d yAxis, V3d zAxis, V3d origin)
-        {
-            var m = new M44d(xAxis.X, yAxis.X, zAxis.X, origin.X, xAxis.Y, yAxis.Y, zAxis.Y, origin.Y, xAxis.Z, yAxis.Z, zAxis.Z, origin.Z, 0, 0, 0, 1);
-            return new Trafo3d(m);
-        }
-
         /// <summary>a * b applies a first, then b.</summary>
         public static Trafo3d operator *(Trafo3d a, Trafo3d b) => new Trafo3d(b.Forward * a.Forward, a.Backward * b.Backward);
 
         public V3d TransformPos(V3d p) => Mat.TransformPos(Forward, p);
         public V3d TransformDir(V3d d) => Mat.TransformDir(Forward, d);
         public V3d TransformPosProj(V3d p) => Mat.TransformPosProj(Forward, p);
-        public V3d InvTransformPos(V3d p) => Mat.TransformPos(Backward, p);
-        public V3d InvTransformDir(V3d d) => Mat.TransformDir(Backward, d);
-        public V3d InvTransformPosProj(V3d p) => Mat.TransformPosProj(Backward, p);
 
         public bool Equals(Trafo3d o) => Forward.Equals(o.Forward) && Backward.Equals(o.Backward);
         public override bool Equals(object o) => o is Trafo3d t && Equals(t);

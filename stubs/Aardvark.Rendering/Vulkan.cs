@@ -91,7 +91,13 @@ namespace Aardvark.Rendering.Vulkan
     public sealed partial class Device : IDisposable
     {
         public string Name { get; }
+        /// <summary>The runtime over this device (uploads and downloads go through it).</summary>
+        public Runtime Runtime { get; internal set; }
         public Device(string name) { Name = name; }
+
+        public Image CreateImage(V3i size, int levels, int count, int samples, TextureDimension dimension, TextureFormat format) =>
+            new Image(Runtime, size, dimension, format, levels, samples, count);
+
         public void Dispose() { }
     }
 
@@ -136,9 +142,10 @@ namespace Aardvark.Rendering.Vulkan
         /// <summary>The value a level's slice was last cleared to (zero if never).</summary>
         public V4d ClearValue(int level, int slice) { lock (data) return clear.TryGetValue(Tuple.Create(level, slice), out var v) ? v : V4d.Zero; }
 
-        /// <summary>Copies a box of texels (tightly packed at src) into the level's slice at offset.</summary>
+        /// <summary>Copies a box of texels (tightly packed at src) into the level's slice at offset (3D images: slice 0).</summary>
         public void Write(int level, int slice, V3i offset, V3i size, IntPtr src)
         {
+            if (Dimension == TextureDimension.Texture3D) slice = 0;
             var ls = LevelSize(level); int ts = TexelSize;
             lock (data)
             {
@@ -163,16 +170,21 @@ namespace Aardvark.Rendering.Vulkan
             for (int i = 0; i + texel.Length <= bytes.Length; i += texel.Length) Buffer.BlockCopy(texel, 0, bytes, i, texel.Length);
         }
 
-        /// <summary>Copies a 2D region of a level's slice into target (texel layout of the format), or the clear value.</summary>
+        /// <summary>
+        /// Copies a 2D region of a level's slice (of 3D images: the z-slice) into target (texel layout
+        /// of the format), or the clear value where nothing was uploaded.
+        /// </summary>
         public void Read(int level, int slice, V2i offset, V2i size, Array target, int channels)
         {
+            int z = 0;
+            if (Dimension == TextureDimension.Texture3D) { z = slice; slice = 0; }
             lock (data)
             {
                 if (!data.TryGetValue(Tuple.Create(level, slice), out var bytes)) { TextureFormats.Fill(target, channels, ClearValue(level, slice)); return; }
                 var ls = LevelSize(level); int ts = TexelSize; int row = size.X * ts;
                 if (Buffer.ByteLength(target) < row * size.Y) throw new ArgumentException("target too small for " + Format);
                 for (int y = 0; y < size.Y; y++)
-                    Buffer.BlockCopy(bytes, ((offset.Y + y) * ls.X + offset.X) * ts, target, y * row, row);
+                    Buffer.BlockCopy(bytes, ((z * ls.Y + offset.Y + y) * ls.X + offset.X) * ts, target, y * row, row);
             }
         }
     }
@@ -181,7 +193,7 @@ namespace Aardvark.Rendering.Vulkan
     public sealed partial class Runtime : IRuntime, IDisposable
     {
         public Device Device { get; }
-        public Runtime(Device device) { Device = device; }
+        public Runtime(Device device) { Device = device; device.Runtime = this; }
 
         public IFramebufferSignature CreateFramebufferSignature(IEnumerable<Tuple<Symbol, TextureFormat>> colorAttachments, FSharpOption<TextureFormat> depthStencil, int samples, int layers, IEnumerable<string> perLayerUniforms) =>
             new FramebufferSignature(this, colorAttachments, depthStencil, samples, layers, perLayerUniforms);

@@ -119,7 +119,7 @@ namespace Aardvark.SceneGraph
             public static ISg empty { get; } = new SceneGraph.Sg.Group(Enumerable.Empty<ISg>());
             public static ISg ofSeq(IEnumerable<ISg> nodes) => new SceneGraph.Sg.Group(nodes);
             public static ISg ofList(FSharpList<ISg> nodes) => new SceneGraph.Sg.Group(nodes);
-            public static ISg andAlso(ISg a, ISg b) => new SceneGraph.Sg.Group(new[] { b, a });
+            public static ISg andAlso(ISg a, ISg b) => new SceneGraph.Sg.Group(new[] { a, b });
             public static ISg dynamic(IAdaptiveValue<ISg> sg) => new SceneGraph.Sg.DynamicNode(sg);
             public static ISg onOff(IAdaptiveValue<bool> active, ISg sg) => Apply(SgAttributes.IsActive, active, sg);
 
