@@ -70,7 +70,7 @@ namespace Aardvark.Rendering
                 var objects = sources().SelectMany(s => AdaptiveSets.RenderObjectsOf(s, token)).OrderBy(o => o.RenderPass?.Order ?? 0).ToList();
                 foreach (var o in objects)
                 {
-                    if (!activated.ContainsKey(o)) activated[o] = o is RenderObject a && a.Activate != null ? a.Activate.Invoke(null) : null;
+                    if (!activated.ContainsKey(o)) activated[o] = Activate(o);
                     if (o is RenderObject ro)
                     {
                         if (ro.IsActive != null && !ro.IsActive.GetValue(token)) continue;
@@ -79,6 +79,23 @@ namespace Aardvark.Rendering
                 }
                 RenderObjects = objects;
             }
+        }
+
+        /// <summary>Calls the object's Activate and acquires its resource inputs; disposing the result undoes both.</summary>
+        static IDisposable Activate(IRenderObject o)
+        {
+            if (!(o is RenderObject ro)) return null;
+            var resources = ro.Inputs.OfType<IAdaptiveResource>().ToList();
+            foreach (var r in resources) r.Acquire();
+            var activation = ro.Activate?.Invoke(null);
+            return new Disposable(() => { activation?.Dispose(); foreach (var r in resources) r.Release(); });
+        }
+
+        sealed class Disposable : IDisposable
+        {
+            readonly Action dispose;
+            public Disposable(Action dispose) { this.dispose = dispose; }
+            public void Dispose() => dispose();
         }
 
         public void Dispose()
