@@ -1,5 +1,5 @@
 // Replacement for FSharp.Data.Adaptive (minimal part needed by the renderer/window stand-ins; to be
-// reconciled with the full replacement): adaptive objects and values, a changeable value, transact.
+// reconciled with the full replacement): IAdaptiveObject, IAdaptiveValue(<T>), ChangeableValue<T>, AVal.constant/map/map2, transact.
 using System;
 using Microsoft.FSharp.Core;
 
