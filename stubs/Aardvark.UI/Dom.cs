@@ -34,9 +34,9 @@ namespace Aardvark.UI
                                           Func<Guid, string, FSharpList<string>, IEnumerable<msg>> server) =>
             new Event<msg>(FuncConvert.FromFunc(client), FuncConvert.FromFunc(server));
 
-        /// <summary>Both handlers run: client code one after the other, messages of both in order.</summary>
+        /// <summary>Both handlers run: client code one after the other (a failing part does not stop the next), messages of both in order.</summary>
         internal static Event<msg> Combine(Event<msg> a, Event<msg> b) =>
-            Create((send, id) => string.Join(";", new[] { a.Client(send, id), b.Client(send, id) }.Where(s => s != "")),
+            Create((send, id) => string.Join(" ", new[] { a.Client(send, id), b.Client(send, id) }.Where(s => s != "").Select(s => "try { " + s + " } catch (e) { console.error(e); }")),
                    (session, name, args) => a.Server(session, name, args).Concat(b.Server(session, name, args)).ToArray());
 
         internal string Client(FSharpFunc<string, FSharpFunc<FSharpList<string>, string>> send, string id) =>

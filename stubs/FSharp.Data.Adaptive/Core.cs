@@ -111,11 +111,12 @@ namespace FSharp.Data.Adaptive
             if (current != null) return f();
             var t = new Transaction();
             current = t;
-            T result;
-            try { result = f(); }
-            finally { current = null; }
-            t.Commit();
-            return result;
+            try { return f(); }
+            finally
+            {
+                current = null;
+                t.Commit();
+            }
         }
 
         void Commit()
