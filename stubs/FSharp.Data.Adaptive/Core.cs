@@ -88,8 +88,6 @@ namespace FSharp.Data.Adaptive
         readonly List<IAdaptiveObject> changed = new List<IAdaptiveObject>();
         readonly List<Action> afterCommit = new List<Action>();
 
-        public static Transaction Running => current;
-
         /// <summary>Marks <paramref name="o"/> at the end of the running transaction, or now if none runs.</summary>
         public static void Mark(IAdaptiveObject o)
         {
