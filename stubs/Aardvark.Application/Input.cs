@@ -121,32 +121,4 @@ namespace Aardvark.Application
         public void ScrollBy(double delta) => scroll.Trigger(delta);
     }
 
-    /// <summary>A function of a value that may read adaptive values with the token it is run with.</summary>
-    public sealed partial class AdaptiveFunc<T>
-    {
-        readonly FSharpFunc<AdaptiveToken, FSharpFunc<T, T>> f;
-        public AdaptiveFunc(FSharpFunc<AdaptiveToken, FSharpFunc<T, T>> f) { this.f = f; }
-        public T Run(AdaptiveToken token, T value) => FSharpFunc<AdaptiveToken, T>.InvokeFast(f, token, value);
-        public static AdaptiveFunc<T> Identity { get; } = new AdaptiveFunc<T>(FuncConvert.FromFunc<AdaptiveToken, T, T>((t, v) => v));
-    }
-
-    [CompilationMapping(SourceConstructFlags.Module)]
-    public static partial class AVal
-    {
-        /// <summary>
-        /// A function that reads the input each run and applies f(previous input, current input, value);
-        /// the first run only records the input and returns the value.
-        /// </summary>
-        public static AdaptiveFunc<B> withLast<A, B>(FSharpFunc<A, FSharpFunc<A, FSharpFunc<B, B>>> f, IAdaptiveValue<A> input)
-        {
-            bool has = false; A last = default(A);
-            return new AdaptiveFunc<B>(FuncConvert.FromFunc<AdaptiveToken, B, B>((t, v) =>
-            {
-                var now = input.GetValue(t);
-                if (!has) { has = true; last = now; return v; }
-                var prev = last; last = now;
-                return FSharpFunc<A, A>.InvokeFast(f, prev, now, v);
-            }));
-        }
-    }
 }

@@ -74,8 +74,9 @@ namespace Aardvark.Rendering
     /// A resource created on the first Acquire and destroyed on the last Release. Each evaluation
     /// computes the value anew: the stand-in keeps no dependency graph of its inputs.
     /// </summary>
-    public abstract partial class AdaptiveResource<T> : IAdaptiveResource<T>
+    public abstract partial class AdaptiveResource<T> : AdaptiveObject, IAdaptiveResource<T>
     {
+        public Type ContentType => typeof(T);
         int refCount;
         public bool IsCreated => refCount > 0;
 
