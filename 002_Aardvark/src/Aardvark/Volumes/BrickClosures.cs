@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Aardvark.Base;
 using Aardvark.Volumes;
 using Microsoft.FSharp.Core;
-using Microsoft.FSharp.Core.OptimizedClosures;
+using static Microsoft.FSharp.Core.OptimizedClosures;
 using Microsoft.FSharp.Collections;
 
 #pragma warning disable 1591

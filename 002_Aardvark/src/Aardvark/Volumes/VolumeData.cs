@@ -43,7 +43,7 @@ public partial class VolumeData<a> : VolumeData
     /// </summary>
     public override Range1d GetInterval(double percent)
     {
-        var hist = base.GetHistogram();
+        var hist = this.GetHistogram();
         // The cast to long comes before the multiplications, so large volumes do not overflow int.
         var totalCount = (long)Size.X * Size.Y * Size.Z;
         var total = totalCount;
@@ -226,7 +226,7 @@ public struct Brick<a> : IEquatable<Brick<a>>
     {
         var size = this.size;
         var dstTensor = this.Data.SubTensor4(new V4i(border, 0), new V4i(size, 1));
-        var tup = NativeTensor4<a>.Using<Tuple<double, double, double, double, Box3i>>(dstTensor, BrickClosures.BrickStatsCalculator<a>.Instance);
+        var tup = NativeTensor4<a>.Using<Tuple<double, double, double, double, Box3i>>(dstTensor, BrickClosures.VolumeStatistics<a>.Instance);
         var box = tup.Item5;
         var stddev = tup.Item4;
         var avg = tup.Item3;

@@ -206,7 +206,7 @@ public struct BrickInfo : IEquatable<BrickInfo>, IStructuralEquatable {
 /// helpers: opening and creating, level sizes, histograms and blocking wrappers.
 /// </summary>
 [global::System.Serializable]
-public abstract class VolumeStore : global::System.IDisposable {
+public abstract partial class VolumeStore : global::System.IDisposable {
   /// <summary>
   /// Cache for HistogramRelative. It stays null until the first read.
   /// </summary>
@@ -261,7 +261,7 @@ public abstract class VolumeStore : global::System.IDisposable {
     if(header.Magic != 111520795881302ul) {
       throw new System.Exception("not a volume-store");
     }
-    var pixFormat = Aardvark.Volumes.VolumeStoreUtils.TextureFormat.toPixFormat.Invoke(header.Format);
+    var pixFormat = TextureAtlasSlotUtils.FormatMap.Invoke(header.Format);
     // Version 1 uses the uncompressed creator and versions 2 to 4 the compressed one, each picked
     // by the element type of the stored format. Any other version throws "bad store version".
     if(header.Version == 1) {
@@ -290,12 +290,12 @@ public abstract class VolumeStore : global::System.IDisposable {
     var minMaxValue = Microsoft.FSharp.Core.Operators.DefaultArg<bool>(minMax, false);
     var compressValue = Microsoft.FSharp.Core.Operators.DefaultArg<bool>(compress, true);
     var filterNanValue = Microsoft.FSharp.Core.Operators.DefaultArg<bool>(filterNan, false);
-    var progressValue = Microsoft.FSharp.Core.Operators.DefaultArg<Microsoft.FSharp.Core.FSharpFunc<double, Microsoft.FSharp.Core.Unit>>(progress, BrickClosures.IgnoreProgress.Instance);
+    var progressValue = Microsoft.FSharp.Core.Operators.DefaultArg<Microsoft.FSharp.Core.FSharpFunc<double, Microsoft.FSharp.Core.Unit>>(progress, BrickClosures.IgnoreDouble.Instance);
     // A single border value is turned into a V3i for the import config. A missing border or
     // brickSize stays None and is passed through unchanged.
-    var border2 = Microsoft.FSharp.Core.OptionModule.Map<int, Aardvark.Base.V3i>(BrickClosures.BorderToV3i.Instance, border);
+    var border2 = Microsoft.FSharp.Core.OptionModule.Map<int, Aardvark.Base.V3i>(BrickClosures.ToCubeSize.Instance, border);
     if(!(exists) || overwriteValue) {
-      Microsoft.FSharp.Core.FSharpFunc<global::System.Type, string>.InvokeFast<Aardvark.Volumes.VolumeImportConfig, Microsoft.FSharp.Core.Unit>(BrickClosures.ImporterLookup.Instance, ty, storeFile, new Aardvark.Volumes.VolumeImportConfig(info: info, brickSize: brickSize, border: border2, computeMinMaxMips: minMaxValue, filterNan: filterNanValue, compress: compressValue, progress: progressValue));
+      Microsoft.FSharp.Core.FSharpFunc<global::System.Type, string>.InvokeFast<Aardvark.Volumes.VolumeImportConfig, Microsoft.FSharp.Core.Unit>(BrickClosures.CompressedImporterLookup.Instance, ty, storeFile, new Aardvark.Volumes.VolumeImportConfig(info: info, brickSize: brickSize, border: border2, minMax: minMaxValue, filterNan: filterNanValue, compress: compressValue, progress: progressValue));
     }
     // The result is always obtained through Open, so it reflects what is on disk whether or not an
     // import ran.
@@ -328,7 +328,7 @@ public abstract class VolumeStore : global::System.IDisposable {
   public System.Threading.Tasks.Task<Aardvark.Volumes.VolumeData> GetVolumeDataAsync(int level) {
     var size = this.GetSize(level);
     var data = this.CreateVolumeData(size);
-    Microsoft.FSharp.Control.FSharpAsync<Aardvark.Volumes.VolumeData> _arg1 = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Aardvark.Volumes.VolumeData>(new BrickClosures.DelayedVolumeRead(this, level, data));
+    Microsoft.FSharp.Control.FSharpAsync<Aardvark.Volumes.VolumeData> _arg1 = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Aardvark.Volumes.VolumeData>(new BrickClosures.ReadLevelVolumeData(this, level, data));
     return Microsoft.FSharp.Control.FSharpAsync.StartAsTask<Aardvark.Volumes.VolumeData>(_arg1, taskCreationOptions: null, cancellationToken: null);
   }
   
@@ -420,7 +420,7 @@ public abstract class VolumeStore : global::System.IDisposable {
     // from reaching shift counts of 32 and above.
     if(level < 0 || level >= this.Levels) {
       matchValue = Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThenFail<Microsoft.FSharp.Core.FSharpFunc<int, Microsoft.FSharp.Core.FSharpFunc<int, Microsoft.FSharp.Core.Unit>>, Microsoft.FSharp.Core.Unit>(new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<int, Microsoft.FSharp.Core.FSharpFunc<int, Microsoft.FSharp.Core.Unit>>, Microsoft.FSharp.Core.Unit, string, Microsoft.FSharp.Core.Unit, System.Tuple<int, int>>("[VolumeStore] level %d out of bounds [0..%d)"));
-      Microsoft.FSharp.Core.FSharpFunc<int, int>.InvokeFast<Microsoft.FSharp.Core.Unit>(new BrickClosures.IntCurriedAdapter(matchValue), level, this.Levels);
+      Microsoft.FSharp.Core.FSharpFunc<int, int>.InvokeFast<Microsoft.FSharp.Core.Unit>(new BrickClosures.IntCurriedClosure2(matchValue), level, this.Levels);
     }
     var sz = this.Size;
     var div = 1 << level;

@@ -1,6 +1,6 @@
 using System;
 using Aardvark.Base.IL;
-using Aardvark.Base.IL.Frontend;
+using static Aardvark.Base.IL.Frontend;
 using Microsoft.FSharp.Core;
 using static Aardvark.Base.IL.JumpCondition;
 using Step = Microsoft.FSharp.Core.FSharpFunc<Aardvark.Base.IL.Frontend.CodeGenState, System.Tuple<Aardvark.Base.IL.Frontend.CodeGenState, Microsoft.FSharp.Core.Unit>>;

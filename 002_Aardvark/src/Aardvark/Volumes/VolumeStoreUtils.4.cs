@@ -1,6 +1,6 @@
 using System;
 using Microsoft.FSharp.Core;
-using Aardvark.Base.IL.Frontend;
+using static Aardvark.Base.IL.Frontend;
 using CodeGenStep = Microsoft.FSharp.Core.FSharpFunc<Aardvark.Base.IL.Frontend.CodeGenState, System.Tuple<Aardvark.Base.IL.Frontend.CodeGenState, Microsoft.FSharp.Core.Unit>>;
 
 namespace Aardvark.Volumes {

@@ -195,7 +195,7 @@ namespace Aardvark.Volumes
             for (int i = 0; i < hist.Length; i++) total = checked(total + hist[i]);
             // li and ri are returned alongside the trimmed bins so callers can map bins back to
             // positions in the full histogram, whose length is the fourth item.
-            var trimmed = Array.trim(hist);
+            var trimmed = Velvilio.Volumes.Api.Array.TrimZeros(hist);
             var li = trimmed.Item1;
             var ri = trimmed.Item2;
             var values = trimmed.Item3;
@@ -206,7 +206,7 @@ namespace Aardvark.Volumes
             // trimmed bins unchanged.
             if (count < relative.Length)
             {
-                var downSampled = Array.downSample(count, relative);
+                var downSampled = VolumeStoreUtils.Array.downSample(count, relative);
                 return Tuple.Create(downSampled, li, ri, hist.Length);
             }
             else

@@ -57,17 +57,17 @@ namespace App.TextureAtlas
             int h = 0;
             // All arithmetic is unchecked int, so overflow wraps instead of throwing. The shifts
             // are arithmetic, so a negative h stays negative under h >> 2.
-            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.vr) + ((h << 6) + (h >> 2));
-            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.vq) + ((h << 6) + (h >> 2));
-            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.vp) + ((h << 6) + (h >> 2));
-            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.vn) + ((h << 6) + (h >> 2));
-            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.vm) + ((h << 6) + (h >> 2));
-            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.vl) + ((h << 6) + (h >> 2));
-            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.vk) + ((h << 6) + (h >> 2));
+            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.content) + ((h << 6) + (h >> 2));
+            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.stdDev) + ((h << 6) + (h >> 2));
+            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.average) + ((h << 6) + (h >> 2));
+            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.max) + ((h << 6) + (h >> 2));
+            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.min) + ((h << 6) + (h >> 2));
+            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.size) + ((h << 6) + (h >> 2));
+            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.id) + ((h << 6) + (h >> 2));
             // vj is an int and goes in as its own value, with no call through the comparer.
-            h = -1640531527 + (@this.vj + ((h << 6) + (h >> 2)));
-            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.vi) + ((h << 6) + (h >> 2));
-            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.vh) + ((h << 6) + (h >> 2));
+            h = -1640531527 + (@this.index + ((h << 6) + (h >> 2)));
+            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.textureBounds) + ((h << 6) + (h >> 2));
+            h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.bounds) + ((h << 6) + (h >> 2));
             return h;
         }
 
@@ -82,26 +82,26 @@ namespace App.TextureAtlas
         {
             // Box3d fields go through the comparer, so the comparer decides how their components
             // match.
-            if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.vi, that.vi))
+            if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.textureBounds, that.textureBounds))
             {
-                if (@this.vj == that.vj)
+                if (@this.index == that.index)
                 {
-                    if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.vk, that.vk))
+                    if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.id, that.id))
                     {
-                        if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.vl, that.vl))
+                        if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.size, that.size))
                         {
                             // A plain == on doubles: NaN never matches, and 0.0 and -0.0 do match.
-                            if (@this.vm == that.vm)
+                            if (@this.min == that.min)
                             {
-                                if (@this.vn == that.vn)
+                                if (@this.max == that.max)
                                 {
-                                    if (@this.vp == that.vp)
+                                    if (@this.average == that.average)
                                     {
-                                        if (@this.vq == that.vq)
+                                        if (@this.stdDev == that.stdDev)
                                         {
                                             // Reached only when vi, vj, vk, vl, vm, vn, vp and vq
                                             // all match. The result then rests on vr alone.
-                                            return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.vr, that.vr);
+                                            return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.content, that.content);
                                         }
                                         else
                                         {
@@ -152,8 +152,8 @@ namespace App.TextureAtlas
         [DebuggerNonUserCode]
         internal static bool AreSlotsEquivalent(global::Aardvark.Volumes.TextureAtlasSlot @this, global::Aardvark.Volumes.TextureAtlasSlot obj, global::Microsoft.FSharp.Core.Unit unitVar)
         {
-            double x = @this.vm;
-            double tv = obj.vm;
+            double x = @this.min;
+            double tv = obj.min;
             bool gec;
             // Equal values, including 0.0 against -0.0, count as a match.
             if (x == tv)
@@ -173,8 +173,8 @@ namespace App.TextureAtlas
             // false before vr is compared.
             if (gec)
             {
-                x = @this.vn;
-                tv = obj.vn;
+                x = @this.max;
+                tv = obj.max;
                 bool gec1;
                 if (x == tv)
                 {
@@ -190,8 +190,8 @@ namespace App.TextureAtlas
                 }
                 if (gec1)
                 {
-                    x = @this.vp;
-                    tv = obj.vp;
+                    x = @this.average;
+                    tv = obj.average;
                     bool gec2;
                     if (x == tv)
                     {
@@ -207,8 +207,8 @@ namespace App.TextureAtlas
                     }
                     if (gec2)
                     {
-                        x = @this.vq;
-                        tv = obj.vq;
+                        x = @this.stdDev;
+                        tv = obj.stdDev;
                         bool gec3;
                         if (x == tv)
                         {
@@ -226,7 +226,7 @@ namespace App.TextureAtlas
                         {
                             // The Box3d field uses the same NaN-equals-NaN equality as the double
                             // fields above, not the comparer-based form used in EqualSlots.
-                            return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Aardvark.Base.Box3d>(@this.vr, obj.vr);
+                            return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<global::Aardvark.Base.Box3d>(@this.content, obj.content);
                         }
                         else
                         {

@@ -58,7 +58,7 @@ namespace App.TextureAtlas
             /// </summary>
             public override FSharpFunc<CodeGenState, Tuple<CodeGenState, Unit>> Invoke(Unit _arg7)
             {
-                FSharpFunc<Unit, FSharpFunc<CodeGenState, Tuple<CodeGenState, Unit>>> a = BrickClosures.UnitStateIdentity.Instance;
+                FSharpFunc<Unit, FSharpFunc<CodeGenState, Tuple<CodeGenState, Unit>>> a = BrickClosures.IdentityStateFunc.UnitFuncInstance;
                 FSharpFunc<CodeGenState, Tuple<CodeGenState, Unit>> b = IL.ret;
                 return new BindState2(a, b);
             }

@@ -61,7 +61,7 @@ namespace App.TextureAtlas
             public override FSharpFunc<CodeGenState, Tuple<CodeGenState, Unit>> Invoke(Unit unit)
             {
                 return (FSharpFunc<CodeGenState, Tuple<CodeGenState, Unit>>)new BindState(
-                    (FSharpFunc<Unit, FSharpFunc<CodeGenState, Tuple<CodeGenState, Unit>>>)new NewObjectReturnStep(this.ctor),
+                    (FSharpFunc<Unit, FSharpFunc<CodeGenState, Tuple<CodeGenState, Unit>>>)new NewObjFunc(this.ctor),
                     (FSharpFunc<CodeGenState, Tuple<CodeGenState, Unit>>)IL.ldarg(0));
             }
         }

@@ -232,11 +232,9 @@ namespace App.TextureAtlas
                 // or negative.
                 V3i remaining = srcEnd - absoluteStart;
                 V3i brickSize = Store.realBrickSize;
-                // Extent is min(remaining, realBrickSize) per axis. It is measured from
-                // absoluteStart, not from the brick's own end, so when start is nonzero the size
-                // can reach past the brick's core into its border. Example: start.X 8, remaining.X
-                // 100, size.X 32, ending 8 voxels past the core.
-                V3i size = new V3i(Math.Min(remaining.X, brickSize.X), Math.Min(remaining.Y, brickSize.Y), Math.Min(remaining.Z, brickSize.Z));
+                // Extent is min(remaining, realBrickSize - start) per axis, so the copy ends at
+                // the brick's core. Example: start.X 8, remaining.X 100, size.X 32 gives 24.
+                V3i size = new V3i(Math.Min(remaining.X, brickSize.X - start.X), Math.Min(remaining.Y, brickSize.Y - start.Y), Math.Min(remaining.Z, brickSize.Z - start.Z));
                 // Destination position keeps the same displacement from dstOffset as the source
                 // voxel has from srcOffset.
                 V3i target = dstOffset + (absoluteStart - srcOffset);
@@ -304,7 +302,7 @@ namespace App.TextureAtlas
             /// </summary>
             public override FSharpAsync<Unit> Invoke(Brick<T> brick)
             {
-                Tensor4<T> tensor = brick.t;
+                Tensor4<T> tensor = brick.Data;
                 FSharpFunc<NativeTensor4<T>, Unit> copy = new TensorCopyAction<T>(Store, pDst, srcOff, size, dstOff);
                 NativeTensor4<T>.Using<Unit>(tensor, copy);
                 return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
@@ -449,12 +447,11 @@ namespace App.TextureAtlas
 
             /// <summary>
             /// Builds a summary with a uniform border from Store.border on all three axes.
-            /// brick.avg is passed for two consecutive arguments.
             /// </summary>
             public override BrickInfo Invoke(Brick<T> brick)
             {
                 V3i size = brick.size;
-                return new BrickInfo(level, id, new V3i(Store.border, Store.border, Store.border), size, brick.vmin, brick.vmax, brick.avg, brick.avg, brick.box);
+                return new BrickInfo(level, id, new V3i(Store.border, Store.border, Store.border), size, brick.vmin, brick.vmax, brick.avg, brick.stddev, brick.box);
             }
         }
 

@@ -120,15 +120,14 @@ namespace App.TextureAtlas
             }
             public override BrickInfo Invoke(Brick<a> brick)
             {
-                Tensor4<a> tensor = brick.t;
+                Tensor4<a> tensor = brick.Data;
                 FSharpFunc<NativeTensor4<a>, Unit> copy = new TensorCopyFunc<a>(this.pDst);
                 // The whole brick tensor, border included, is pinned and copied into pDst. pDst
                 // must have the brick's full extent, because copyFast gets no sub-range here.
                 NativeTensor4<a>.Using<Unit>(tensor, copy);
                 V3i size = brick.size;
-                // Border offset is the store's single border value on every axis. brick.avg is
-                // passed twice, so both average fields of the BrickInfo get the same value.
-                return new BrickInfo(this.level, this.id, new V3i(this.Store.border, this.Store.border, this.Store.border), size, brick.vmin, brick.vmax, brick.avg, brick.avg, brick.box);
+                // Border offset is the store's single border value on every axis.
+                return new BrickInfo(this.level, this.id, new V3i(this.Store.border, this.Store.border, this.Store.border), size, brick.vmin, brick.vmax, brick.avg, brick.stddev, brick.box);
             }
         }
 
@@ -273,7 +272,7 @@ namespace App.TextureAtlas
             }
             public override Unit Invoke(NativeVolume<a> pDst)
             {
-                Tensor4<a> tensor = this.brick.t;
+                Tensor4<a> tensor = this.brick.Data;
                 FSharpFunc<NativeTensor4<a>, Unit> func = new SliceCopyFunc<a>(this.Store, this.ZOffset, this.id, this.brick, pDst);
                 // The brick tensor is pinned inside the pinned destination, so both native views
                 // are valid together only within this nested call.
@@ -437,7 +436,7 @@ namespace App.TextureAtlas
         }
 
         [Serializable]
-        internal sealed class ReadThreadCrashLogger<a>
+        internal sealed partial class ReadThreadCrashLogger<a>
         {
             public SparseVolumeStore<a> @this;
             public V3i brickSize;

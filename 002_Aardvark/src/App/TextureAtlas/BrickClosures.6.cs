@@ -271,10 +271,10 @@ namespace App.TextureAtlas
                 // srcEnd.X 100 it is 36 for brick 2 and 4 for brick 3.
                 global::Aardvark.Base.V3i v3i4 = this.srcEnd - v3i3;
                 global::Aardvark.Base.V3i realBrickSize = this.Store.realBrickSize;
-                // The copy size is the remaining count, capped at one brick edge. In the example
+                // The copy size is the remaining count, capped at the rest of the brick. In the example
                 // that is 32 for brick 2 and 4 for brick 3. Since the count is srcEnd minus the
                 // start, srcEnd is exclusive.
-                global::Aardvark.Base.V3i v3i5 = new global::Aardvark.Base.V3i(((v3i4.X < realBrickSize.X) ? v3i4.X : realBrickSize.X), ((v3i4.Y < realBrickSize.Y) ? v3i4.Y : realBrickSize.Y), ((v3i4.Z < realBrickSize.Z) ? v3i4.Z : realBrickSize.Z));
+                global::Aardvark.Base.V3i v3i5 = new global::Aardvark.Base.V3i(((v3i4.X < realBrickSize.X - v3i2.X) ? v3i4.X : realBrickSize.X - v3i2.X), ((v3i4.Y < realBrickSize.Y - v3i2.Y) ? v3i4.Y : realBrickSize.Y - v3i2.Y), ((v3i4.Z < realBrickSize.Z - v3i2.Z) ? v3i4.Z : realBrickSize.Z - v3i2.Z));
                 // The variable is reused here for the destination start, so the size must be taken
                 // from it before this line. Each copied voxel keeps its distance from srcOffset,
                 // so brick 2 lands at dstOffset.X + 24.
@@ -400,7 +400,7 @@ namespace App.TextureAtlas
                 // The store keeps one border width for all three axes, so it is repeated into a
                 // V3i here. Keep this argument list in step with BrickTensorMapper, which builds
                 // the same summary.
-                return new global::Aardvark.Volumes.BrickInfo(this.level, this.BrickId, new global::Aardvark.Base.V3i(this.Store.border, this.Store.border, this.Store.border), size, brick.vmin, brick.vmax, brick.avg, brick.avg, brick.box);
+                return new global::Aardvark.Volumes.BrickInfo(this.level, this.BrickId, new global::Aardvark.Base.V3i(this.Store.border, this.Store.border, this.Store.border), size, brick.vmin, brick.vmax, brick.avg, brick.stddev, brick.box);
             }
         }
 
@@ -612,7 +612,7 @@ namespace App.TextureAtlas
                 // The summary is built only after the copy returns. If the copy throws, no
                 // BrickInfo is produced, so a returned summary always means pDst was written.
                 global::Aardvark.Base.V3i size = brick.size;
-                return new global::Aardvark.Volumes.BrickInfo(this.level, this.BrickId, new global::Aardvark.Base.V3i(this.Store.border, this.Store.border, this.Store.border), size, brick.vmin, brick.vmax, brick.avg, brick.avg, brick.box);
+                return new global::Aardvark.Volumes.BrickInfo(this.level, this.BrickId, new global::Aardvark.Base.V3i(this.Store.border, this.Store.border, this.Store.border), size, brick.vmin, brick.vmax, brick.avg, brick.stddev, brick.box);
             }
         }
     }

@@ -260,7 +260,7 @@ namespace App.TextureAtlas
         /// </summary>
         internal static Task CopyBrickAsync<a>(SparseVolumeStore<a> x, int level, NativeTensor4<a> pDst, V3i bi, V3i srcOff, V3i dstOff, V3i size)
         {
-            return x.withBrick<Unit>(new BrickCopyClosure<a>(x, pDst, srcOff, dstOff, size), level, bi);
+            return x.withBrick<Unit>(new SubTensorCopier<a>(x, pDst, srcOff, dstOff, size), level, bi);
         }
         /// <summary>
         /// Behaves the same as HalveSizeRef: it returns the old size and stores the halved size,
@@ -407,13 +407,13 @@ namespace App.TextureAtlas
             // The importer and creator tables are concurrent dictionaries keyed by element type,
             // so loaders can be registered and looked up from several threads.
             Aardvark.Volumes.VolumeStore.importers = new System.Collections.Concurrent.ConcurrentDictionary<Type, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.FSharpFunc<VolumeImportConfig, Unit>>>();
-            Aardvark.Volumes.VolumeStore.wn = 3;
+            Aardvark.Volumes.VolumeStore.loadGeneration = 3;
             Aardvark.Volumes.VolumeStore.compressedImporters = new System.Collections.Concurrent.ConcurrentDictionary<Type, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Core.FSharpFunc<VolumeImportConfig, Unit>>>();
-            Aardvark.Volumes.VolumeStore.wn = 4;
+            Aardvark.Volumes.VolumeStore.loadGeneration = 4;
             Aardvark.Volumes.VolumeStore.creators = new System.Collections.Concurrent.ConcurrentDictionary<Type, Microsoft.FSharp.Core.FSharpFunc<FileStream, VolumeStore>>();
-            Aardvark.Volumes.VolumeStore.wn = 5;
+            Aardvark.Volumes.VolumeStore.loadGeneration = 5;
             Aardvark.Volumes.VolumeStore.compresseCcreators = new System.Collections.Concurrent.ConcurrentDictionary<Type, Microsoft.FSharp.Core.FSharpFunc<FileStream, VolumeStore>>();
-            Aardvark.Volumes.VolumeStore.wn = 6;
+            Aardvark.Volumes.VolumeStore.loadGeneration = 6;
         }
 
         [Serializable]
