@@ -11,6 +11,7 @@ namespace Aardvark.Volumes
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
+    [MBrace.FsPickler.CustomPickler]
     public sealed class Coord : IEquatable<Coord>, IStructuralEquatable
     {
         internal double densityField;
@@ -33,6 +34,18 @@ namespace Aardvark.Volumes
             densityField = density;
             colorField = color;
             opacityField = opacity;
+        }
+
+        /// <summary>FsPickler writes a point as five named doubles: density, r, g, b, opacity.</summary>
+        public static MBrace.FsPickler.Pickler<Coord> CreatePickler(MBrace.FsPickler.IPicklerResolver resolver)
+        {
+            var value = resolver.Resolve<double>();
+            var reader = new App.TextureAtlas.SerializationSetup.CoordReader(value);
+            var writer = new App.TextureAtlas.SerializationSetup.CoordWriter(value);
+            // FsPickler's Pickler.FromPrimitives is an F# extension member; C# reaches it by its compiled name.
+            var fromPrimitives = typeof(MBrace.FsPickler.Pickler).Assembly.GetType("MBrace.FsPickler.ExtensionMethods")
+                .GetMethod("Pickler.FromPrimitives.Static").MakeGenericMethod(typeof(Coord));
+            return (MBrace.FsPickler.Pickler<Coord>)fromPrimitives.Invoke(null, new object[] { reader, writer, null, null, null, null });
         }
 
         public bool Equals(Coord obj) => !(obj is null) && densityField.Equals(obj.densityField) && colorField.Equals(obj.colorField) && opacityField.Equals(obj.opacityField);

@@ -269,7 +269,7 @@ namespace Aardvark.Volumes
 
     internal static TransferFunction.TransferPoint ToTransferPoint(Coord c)
     {
-      return new TransferFunction.TransferPoint(c.wp, new V4d(c.wq.ToV3d(), c.wr));
+      return new TransferFunction.TransferPoint(c.density, new V4d(c.color.ToV3d(), c.opacity));
     }
 
     public static V4d interpolate(FSharpList<Coord> points, Double f)
@@ -292,7 +292,7 @@ namespace Aardvark.Volumes
 
     internal static TransferFunction.TransferPoint ConvertCoord(Coord c)
     {
-      return new TransferFunction.TransferPoint(c.wp, new V4d(c.wq.ToV3d(), c.wr));
+      return new TransferFunction.TransferPoint(c.density, new V4d(c.color.ToV3d(), c.opacity));
     }
 
     public static PixImage<float> toPixImage(int size, FSharpList<Coord> points)
@@ -354,11 +354,11 @@ namespace Aardvark.Volumes
 
       public override Coord Invoke(Coord c)
       {
-        double wp = c.wp;
-        C3f wq = c.wq;
+        double wp = c.density;
+        C3f wq = c.color;
         // Opacity o maps to 1.2 * o - 0.1, clamped to [0, 1]. For example, 0.5 stays 0.5, 0.9
         // becomes 0.98, and 0.05 becomes 0.
-        double num1 = 1.2 * (double) c.wr - 0.1;
+        double num1 = 1.2 * (double) c.opacity - 0.1;
         double num2 = 0.0;
         double a = Math.Max(num2, num1);
         double num4 = Math.Min(1.0, a);
@@ -525,7 +525,7 @@ namespace Aardvark.Volumes
 
       public override double Invoke(Coord c)
       {
-        return c.wp;
+        return c.density;
       }
 
       internal static readonly TransferFunction.PositionSortKey PositionSortKeyInstance = new TransferFunction.PositionSortKey();
@@ -540,7 +540,7 @@ namespace Aardvark.Volumes
 
       public override double Invoke(Coord c)
       {
-        return c.wp;
+        return c.density;
       }
 
       internal static readonly TransferFunction.PixImagePositionKey PixImagePositionKeyInstance = new TransferFunction.PixImagePositionKey();
@@ -565,9 +565,9 @@ namespace Aardvark.Volumes
         // Segments are half-open [left, right). A point equal to the last position matches
         // nothing. Zero-width segments from duplicate positions are skipped, so lambda never
         // divides by zero.
-        if (left.wp > this.point || right.wp <= this.point)
+        if (left.density > this.point || right.density <= this.point)
           return (FSharpOption<a>) null;
-        double lambda = (this.point - left.wp) / (right.wp - left.wp);
+        double lambda = (this.point - left.density) / (right.density - left.density);
         return FSharpOption<a>.Some(FSharpFunc<double, double>.InvokeFast<Coord, Coord, a>(this.lerp, this.point, lambda, left, right));
       }
     }
@@ -581,7 +581,7 @@ namespace Aardvark.Volumes
 
       public override double Invoke(Coord c)
       {
-        return c.wp;
+        return c.density;
       }
 
       internal static readonly TransferFunction.AddPeakSortKey AddPeakSortKeyInstance = new TransferFunction.AddPeakSortKey();
@@ -596,9 +596,9 @@ namespace Aardvark.Volumes
 
       public override Coord Invoke(double density, double lambda, Coord left, Coord right)
       {
-        C3f asC3F = (left.wq.ToV3d() * lambda + right.wq.ToV3d() * (1.0 - lambda)).ToC3f();
-        double num1 = left.wp;
-        double num2 = right.wp;
+        C3f asC3F = (left.color.ToV3d() * lambda + right.color.ToV3d() * (1.0 - lambda)).ToC3f();
+        double num1 = left.density;
+        double num2 = right.density;
         return new Coord(density, asC3F, num1 + (num2 - num1) * lambda);
       }
 
@@ -614,9 +614,9 @@ namespace Aardvark.Volumes
 
       public override Coord Invoke(Coord c)
       {
-        double wp = c.wp;
-        C3f wq = c.wq;
-        double a = c.wr * 0.5;
+        double wp = c.density;
+        C3f wq = c.color;
+        double a = c.opacity * 0.5;
         return new Coord(wp, wq, a);
       }
 
@@ -632,7 +632,7 @@ namespace Aardvark.Volumes
 
       public override double Invoke(Coord c)
       {
-        return c.wp;
+        return c.density;
       }
 
       internal static readonly TransferFunction.ResultSortKey ResultSortKeyInstance = new TransferFunction.ResultSortKey();
@@ -653,9 +653,9 @@ namespace Aardvark.Volumes
         {
           int index4 = (index2 + index3) / 2;
           Coord coord = arr[index4];
-          if ((double) coord.wp > v)
+          if ((double) coord.density > v)
             index3 = index4 - 1;
-          else if ((double) coord.wp < v)
+          else if ((double) coord.density < v)
           {
             index2 = index4 + 1;
           }
@@ -669,11 +669,11 @@ namespace Aardvark.Volumes
         if (index3 < 0)
           return 0.0;
         if (index3 == index1)
-          return (double) arr[index1].wr;
+          return (double) arr[index1].opacity;
         Coord coord1 = arr[index3];
         Coord coord2 = arr[index3 + 1];
-        double d = ((double) v - (double) coord1.wp) / ((double) coord2.wp - (double) coord1.wp);
-        return (1.0 - d) * (double) coord1.wr + d * (double) coord2.wr;
+        double d = ((double) v - (double) coord1.density) / ((double) coord2.density - (double) coord1.density);
+        return (1.0 - d) * (double) coord1.opacity + d * (double) coord2.opacity;
       }
 
       /// <summary>

@@ -289,8 +289,8 @@ namespace Aardvark.Volumes
                                                           [OptionalArgument] FSharpOption<FSharpFunc<double, TMsg>> progress = null)
         {
             // Keyed by message type and element type. The cached delegate works on boxed messages
-            // so one generic instantiation serves any TMsg, and the result is cast back to
-            // ProcList<TMsg, Unit>.
+            // so one generic instantiation serves any TMsg, and its messages are cast back to
+            // TMsg.
             var creator = creatorsProc.GetOrAdd(Tuple.Create(typeof(TMsg), info.Format.Type), key =>
             {
                 var genericMethod = typeof(VolumeData).GetMethod("openProcScheduler0", BindingFlags.NonPublic | BindingFlags.Static);
@@ -309,7 +309,7 @@ namespace Aardvark.Volumes
                     : null;
             var boxedError = FSharpFunc<Exception, object>.FromConverter(e => (object)error.Invoke(e));
 
-            return (ProcList<TMsg, Unit>)creator.Invoke(info).Invoke(boxedFin).Invoke(boxedProgress).Invoke(boxedError);
+            return ProcListModule.map(FSharpFunc<object, TMsg>.FromConverter(o => (TMsg)o), (ProcList<object, Unit>)creator.Invoke(info).Invoke(boxedFin).Invoke(boxedProgress).Invoke(boxedError));
         }
 
         public static VolumeData Create(Aardvark.Rendering.TextureFormat fmt, V3i size)

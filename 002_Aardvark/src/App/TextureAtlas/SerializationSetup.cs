@@ -63,11 +63,11 @@ namespace App.TextureAtlas
             /// </summary>
             public override Unit Invoke(WriteState ws, Coord c)
             {
-                ValuePickler.Write(ws, "density", c.wp);
-                ValuePickler.Write(ws, "r", c.wq.R);
-                ValuePickler.Write(ws, "g", c.wq.G);
-                ValuePickler.Write(ws, "b", c.wq.B);
-                ValuePickler.Write(ws, "opacity", c.wr);
+                ValuePickler.Write(ws, "density", c.density);
+                ValuePickler.Write(ws, "r", c.color.R);
+                ValuePickler.Write(ws, "g", c.color.G);
+                ValuePickler.Write(ws, "b", c.color.B);
+                ValuePickler.Write(ws, "opacity", c.opacity);
                 // Unit is represented by null, so returning null is the F# unit value.
                 return null;
             }
