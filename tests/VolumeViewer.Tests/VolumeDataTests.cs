@@ -81,5 +81,28 @@ namespace VolumeViewer.Tests
                 Assert.Equal(new Range1d(0.0, 95.0 / 256.0), vol.GetInterval(0.5));
             }
         }
+
+        [Fact]
+        public void MappedFilesAreWrittenFlushedAndReadBack()
+        {
+            var data = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
+            var path = Path.Combine(dir, "new.bin");
+            var f = new MappedFileNew(path, 8192);
+            System.Runtime.InteropServices.Marshal.Copy(data, 0, f.Pointer + 100, data.Length);
+            Assert.True(f.Enqueue.Invoke(f.Pointer + 100).Invoke((IntPtr)data.Length).Wait(10000));
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                var back = new byte[8192];
+                fs.Read(back, 0, back.Length);
+                Assert.Equal(data, back.Skip(100).Take(data.Length));
+            }
+            f.Dispose();
+
+            var old = new MappedFile(Path.Combine(dir, "old.bin"), 6000);
+            System.Runtime.InteropServices.Marshal.Copy(data, 0, old.Pointer, data.Length);
+            Assert.True(old.Flush(0, data.Length).Wait(10000));
+            old.Dispose();
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "old.bin")).Take(data.Length));
+        }
     }
 }
