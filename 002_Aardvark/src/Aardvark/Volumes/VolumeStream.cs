@@ -195,7 +195,7 @@ namespace Aardvark.Volumes
             for (int i = 0; i < hist.Length; i++) total = checked(total + hist[i]);
             // li and ri are returned alongside the trimmed bins so callers can map bins back to
             // positions in the full histogram, whose length is the fourth item.
-            var trimmed = Array.trim(hist);
+            var trimmed = Velvilio.Volumes.Api.Array.TrimZeros(hist);
             var li = trimmed.Item1;
             var ri = trimmed.Item2;
             var values = trimmed.Item3;
@@ -206,7 +206,7 @@ namespace Aardvark.Volumes
             // trimmed bins unchanged.
             if (count < relative.Length)
             {
-                var downSampled = Array.downSample(count, relative);
+                var downSampled = VolumeStoreUtils.Array.downSample(count, relative);
                 return Tuple.Create(downSampled, li, ri, hist.Length);
             }
             else
@@ -289,8 +289,8 @@ namespace Aardvark.Volumes
                                                           [OptionalArgument] FSharpOption<FSharpFunc<double, TMsg>> progress = null)
         {
             // Keyed by message type and element type. The cached delegate works on boxed messages
-            // so one generic instantiation serves any TMsg, and the result is cast back to
-            // ProcList<TMsg, Unit>.
+            // so one generic instantiation serves any TMsg, and its messages are cast back to
+            // TMsg.
             var creator = creatorsProc.GetOrAdd(Tuple.Create(typeof(TMsg), info.Format.Type), key =>
             {
                 var genericMethod = typeof(VolumeData).GetMethod("openProcScheduler0", BindingFlags.NonPublic | BindingFlags.Static);
@@ -309,7 +309,7 @@ namespace Aardvark.Volumes
                     : null;
             var boxedError = FSharpFunc<Exception, object>.FromConverter(e => (object)error.Invoke(e));
 
-            return (ProcList<TMsg, Unit>)creator.Invoke(info).Invoke(boxedFin).Invoke(boxedProgress).Invoke(boxedError);
+            return ProcListModule.map(FSharpFunc<object, TMsg>.FromConverter(o => (TMsg)o), (ProcList<object, Unit>)creator.Invoke(info).Invoke(boxedFin).Invoke(boxedProgress).Invoke(boxedError));
         }
 
         public static VolumeData Create(Aardvark.Rendering.TextureFormat fmt, V3i size)
