@@ -17,14 +17,10 @@ namespace Aardvark.Rendering
         Rgba32i = 36226, Rgb32i = 36227, Rgba16i = 36232, Rgb16i = 36233, Rgba8i = 36238, Rgb8i = 36239,
         R8Snorm = 36756, Rg8Snorm = 36757, Rgb8Snorm = 36758, Rgba8Snorm = 36759,
         R16Snorm = 36760, Rg16Snorm = 36761, Rgb16Snorm = 36762, Rgba16Snorm = 36763,
+        Depth24Stencil8 = 35056,
     }
 
     public enum TextureDimension { Texture1D = 1, Texture2D = 2, Texture3D = 3, TextureCube = 4 }
-
-    public partial interface ITexture
-    {
-        bool WantMipMaps { get; }
-    }
 
     /// <summary>One level of one slice: its size and a way to reach its bytes.</summary>
     public partial interface INativeTextureData

@@ -94,17 +94,31 @@ namespace Aardvark.UI
 
             void UpdateJobs(ThreadPool<msg> pool)
             {
-                var wanted = pool.store;
+                var wanted = pool.Store;
                 foreach (var id in jobs.Keys.ToArray())
                 {
-                    if (wanted.TryFind(id) != null) continue;
+                    if (wanted.ContainsKey(id)) continue;
                     jobs[id].Dispose();
                     jobs.Remove(id);
                 }
                 foreach (var job in wanted)
-                    if (!jobs.ContainsKey(job.Item1)) jobs[job.Item1] = job.Item2.Start(emit);
+                {
+                    if (jobs.ContainsKey(job.Key)) continue;
+                    var cts = new System.Threading.CancellationTokenSource();
+                    var list = job.Value;
+                    System.Threading.Tasks.Task.Run(() => list.Start(m => emit.Invoke(m), cts.Token));
+                    jobs[job.Key] = new Job(cts);
+                }
             }
         }
+    }
+
+    /// <summary>A started job of the thread pool: disposing it cancels the job.</summary>
+    sealed class Job : IDisposable
+    {
+        readonly System.Threading.CancellationTokenSource cts;
+        public Job(System.Threading.CancellationTokenSource cts) { this.cts = cts; }
+        public void Dispose() { cts.Cancel(); cts.Dispose(); }
     }
 
     /// <summary>A running app: its adaptive view and the function that feeds it messages (per session).</summary>
