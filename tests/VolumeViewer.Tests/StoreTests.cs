@@ -95,6 +95,28 @@ namespace VolumeViewer.Tests
         }
 
         [Fact]
+        public void MinMaxStoreKeepsBlockMinimaAndMaximaThroughTheGeneratedLerps()
+        {
+            var info = VolumeInfoModule.tryOfFileWithSize(Size, new FileInfo(WriteRaw())).Value;
+            var file = Path.Combine(dir, "minmax.store");
+            using (var store = VolumeStore.Create(file, info, FSharpOption<bool>.Some(true), FSharpOption<V3i>.Some(new V3i(16, 16, 16)), FSharpOption<int>.Some(1),
+                FSharpOption<bool>.Some(true), FSharpOption<bool>.Some(false), FSharpOption<bool>.Some(true), null))
+            using (var level1 = store.GetVolumeData(1))
+            {
+                Assert.True(store.MinMaxMipMaps);
+                var t = ((VolumeData<ushort>)level1).Tensor;
+                // level-1 voxel (12,5,3) stands for the block (24..25, 10..11, 6..7)
+                Assert.Equal(Voxel(24, 10, 6), t[12, 5, 3, 1]);
+                Assert.Equal(Voxel(25, 11, 7), t[12, 5, 3, 2]);
+                Assert.InRange(t[12, 5, 3, 0], Voxel(24, 10, 6), Voxel(25, 11, 7));
+            }
+            Assert.Equal(7.0f, VolumeStoreUtils.Lerp<float>.lerpFilterNan.Invoke(0.5).Invoke(float.NaN).Invoke(7.0f));
+            Assert.Equal((byte)200, VolumeStoreUtils.Lerp<byte>.max.Invoke(0.5).Invoke(200).Invoke(3));
+            Assert.Equal((byte)3, VolumeStoreUtils.Lerp<byte>.Min.Invoke(0.5).Invoke(200).Invoke(3));
+            Assert.Equal((byte)200, VolumeStoreUtils.Lerp<byte>.Min.Invoke(0.01).Invoke(200).Invoke(3));
+        }
+
+        [Fact]
         public void FolderOfPngSlicesBecomesAStore()
         {
             var slices = Path.Combine(dir, "slices");

@@ -77,6 +77,11 @@ namespace VolumeViewer.Tests
                 vol.SaveSlices(dir, FSharpOption<string>.Some("slice{0}"), FSharpOption<string>.Some(".png"));
                 var back = (PixImage<byte>)PixImage.Load(Path.Combine(dir, "slice2.png"));
                 Assert.Equal(((PixImage<byte>)vol.GetSliceZ(2)).Data, back.Data);
+                using (var stream = VolumeStream.Open(info))
+                {
+                    Assert.Equal(((PixImage<byte>)vol.GetSliceZ(3)).Data, ((VolumeStream<byte>)stream).getSlice(3).Data);
+                    Assert.Equal(((PixImage<byte>)vol.GetSliceZ(1)).Data, ((VolumeStream<byte>)stream).getSlice(1).Data);
+                }
                 Assert.Equal(1L, vol.GetHistogram()[77]);
                 Assert.Equal(new Range1d(0.0, 95.0 / 256.0), vol.GetInterval(0.5));
             }

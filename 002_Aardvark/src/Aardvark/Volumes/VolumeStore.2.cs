@@ -31,6 +31,18 @@ namespace Aardvark.Volumes
 
         public double GetOtsuThreshold() => BrickClosures.GetOtsuThreshold(this, null);
 
+        /// <summary>
+        /// Colour format of volumes read from a store: the input's, or for min/max stores the one
+        /// with the store's channel count (value, minimum, maximum), so whole bricks fit.
+        /// </summary>
+        internal static Col.Format StoreFormat(PixFormat input, int storeChannels, int channels)
+        {
+            if (storeChannels == channels) return input.Format;
+            var f = VglParser.tryGetFormat(storeChannels);
+            if (f == null) throw new Exception(string.Format("[VolumeStore] no colour format with {0} channels", storeChannels));
+            return f.Value;
+        }
+
         /// <summary>Store header, histogram and where the data begins, read from an open stream.</summary>
         internal static Tuple<VolumeStoreUtils.VolumeStoreHeader, long[]> ReadHeader(Stream s)
         {
@@ -152,7 +164,7 @@ namespace Aardvark.Volumes
         public override Type ValueType => typeof(T);
         public override void Release() => store.Dispose();
         public override V3i GetBrickCount(int level) => levelBrickCount[level];
-        public override VolumeData CreateVolumeData(V3i size) => new VolumeData<T>(size, format.Format);
+        public override VolumeData CreateVolumeData(V3i size) => new VolumeData<T>(size, StoreFormat(format, storeChannels, channels));
 
         public override Task<BrickInfo> ReadBrickAsync<T1>(int level, V3i id, NativeTensor4<T1> dst) =>
             TaskModule.map(new BrickClosures.BrickInfoFunc<T>(this, level, id, (NativeTensor4<T>)(object)dst), readBrick(getBrickOffset(level, id)));
@@ -278,7 +290,7 @@ namespace Aardvark.Volumes
         public override int StoreChannels => storeChannels;
         public override Type ValueType => typeof(T);
         public override V3i GetBrickCount(int level) => levelBrickCount[level];
-        public override VolumeData CreateVolumeData(V3i size) => new VolumeData<T>(size, format.Format);
+        public override VolumeData CreateVolumeData(V3i size) => new VolumeData<T>(size, StoreFormat(format, storeChannels, channels));
 
         /// <summary>Ends the read threads after the queued reads and closes the file.</summary>
         public override void Release()

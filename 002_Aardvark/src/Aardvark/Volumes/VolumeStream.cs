@@ -11,7 +11,7 @@ using Microsoft.FSharp.Core;
 namespace Aardvark.Volumes
 {
     [Serializable]
-    public abstract class VolumeStream : IDisposable
+    public abstract partial class VolumeStream : IDisposable
     {
         public abstract VolumeInfo Info { get; }
 
@@ -43,7 +43,7 @@ namespace Aardvark.Volumes
     }
 
     [Serializable]
-    public abstract class VolumeStream<T> : VolumeStream where T : unmanaged
+    public abstract partial class VolumeStream<T> : VolumeStream where T : unmanaged
     {
         internal static int readAhead = 20;
         internal static int bufferSize = 20;
@@ -113,7 +113,7 @@ namespace Aardvark.Volumes
     {
         internal Exception innerError;
 
-        public VolumeReadError(Exception inner)
+        public VolumeReadError(Exception inner) : base("VolumeReadError", inner)
         {
             innerError = inner;
         }
@@ -234,8 +234,8 @@ namespace Aardvark.Volumes
             }
 
             // Zero-padding width is ceil(log10(Z)): 100 slices give "00" (indices 00..99), 250
-            // give "000". With Z = 1 the pad is empty and plain numbers are written.
-            var pad = new string('0', (int)Math.Ceiling(Math.Log10((double)s.Z)));
+            // give "000". With Z = 1 (or no slices) the pad is empty and plain numbers are written.
+            var pad = new string('0', s.Z > 0 ? (int)Math.Ceiling(Math.Log10((double)s.Z)) : 0);
 
             // One image is reused for every slice, so each ReadSliceZ must overwrite all of it.
             var dst = PixImage.Create(Format, (long)s.X, (long)s.Y);
