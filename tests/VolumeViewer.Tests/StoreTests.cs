@@ -160,6 +160,10 @@ namespace VolumeViewer.Tests
             Assert.IsType<VolumeStoreUtils.StreamTooShort>(Assert.ThrowsAny<Exception>(() => VolumeStore.Open(truncated)));
             Assert.Null(VolumeStoreInfo.TryOfFile(truncated));
             Assert.Null(VolumeInfoModule.tryOfFileWithSize(new V3i(41, 30, 20), new FileInfo(info.Source is VolumeDataSource.Raw r ? r.Item : "")));
+            // a .vgi descriptor beside the raw file gives its size and element type
+            Assert.Null(VolumeInfoModule.tryOfFileInfo(new FileInfo(Path.Combine(dir, "vol.raw"))));
+            File.WriteAllLines(Path.Combine(dir, "vol.vgi"), new[] { "[file1]", "size = 40 30 20", "bitsperelement = 16", "Name = C:/scans/vol.raw" });
+            Assert.Equal(info, VolumeInfoModule.tryOfFileInfo(new FileInfo(Path.Combine(dir, "vol.raw"))).Value);
         }
     }
 }
