@@ -82,6 +82,8 @@ namespace VolumeViewer.Tests
                     Assert.Equal(((PixImage<byte>)vol.GetSliceZ(3)).Data, ((VolumeStream<byte>)stream).getSlice(3).Data);
                     Assert.Equal(((PixImage<byte>)vol.GetSliceZ(1)).Data, ((VolumeStream<byte>)stream).getSlice(1).Data);
                 }
+                vol.SaveRawFile(Path.Combine(dir, "copy.raw"));
+                Assert.Equal(File.ReadAllBytes(raw), File.ReadAllBytes(Path.Combine(dir, "copy.raw")));
                 Assert.Equal(1L, vol.GetHistogram()[77]);
                 Assert.Equal(new Range1d(0.0, 95.0 / 256.0), vol.GetInterval(0.5));
             }
