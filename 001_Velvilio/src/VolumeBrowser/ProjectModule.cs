@@ -12,7 +12,7 @@ namespace VolumeBrowser {
     /// <summary>
     /// Contains functions for writing and reading projects.
     /// </summary>
-    public static class ProjectModule {
+    public static partial class ProjectModule {
         /// <summary>
         /// Writes a named three-element JSON array [X, Y, Z]; ReadVector is its inverse and rejects
         /// any other length.
@@ -50,7 +50,7 @@ namespace VolumeBrowser {
                 // Bump this and extend deserialize together.
                 w.WriteNumber("version", 3);
                 {
-                    var e = anno.gb;
+                    var e = anno.kind;
                     // A kind other than Point or Line writes no "kind" property, and deserialize
                     // then throws on the missing property.
                     if (e is AnnotationKind.Point pp)
@@ -66,11 +66,11 @@ namespace VolumeBrowser {
                     }
                 }
 
-                w.WriteString("message", anno.gd);
-                fs.WriteVector(w, "camera", anno.gc);
-                w.WriteBoolean("selected", anno.ge);
-                w.WriteBoolean("showSphere", anno.gf);
-                w.WriteString("id", anno.gg); 
+                w.WriteString("message", anno.message);
+                fs.WriteVector(w, "camera", anno.camera);
+                w.WriteBoolean("selected", anno.selected);
+                w.WriteBoolean("showSphere", anno.showSphere);
+                w.WriteString("id", anno.id); 
 
                 w.WriteEndObject();
             }
@@ -208,10 +208,10 @@ namespace VolumeBrowser {
                 // Matching ignores case and surrounding whitespace; any unknown mode falls back to
                 // Isosurface instead of failing.
                 var mode = j.GetProperty("renderMode").GetString().Trim().ToLower() switch {
-                    "iso" => VolumeRenderMode.Isosurface,
+                    "iso" => VolumeRenderMode.Iso,
                     "dvr" => VolumeRenderMode.Dvr,
-                    "exp" => VolumeRenderMode.ExpEmissionAbsorption,
-                    _ => VolumeRenderMode.Isosurface
+                    "exp" => VolumeRenderMode.Experimental,
+                    _ => VolumeRenderMode.Iso
                 };
                 var skipping = j.GetProperty("skipping").GetBoolean();
                 var lighting = j.GetProperty("lighting").GetBoolean();
@@ -330,11 +330,11 @@ namespace VolumeBrowser {
             // example, iso 0.4 with range size 1 gives points at 0.25, 0.4 and 0.55.
             var tf =
                 FSharpList<Aardvark.Volumes.Coord>.Cons(
-                    new Aardvark.Volumes.Coord(Math.Max(0.0, iso - 0.15*(ranges.fv.Size)), C3f.White, 0.0),
+                    new Aardvark.Volumes.Coord(Math.Max(0.0, iso - 0.15*(ranges.thresholdRange.Size)), C3f.White, 0.0),
                     FSharpList<Aardvark.Volumes.Coord>.Cons(
                         new Aardvark.Volumes.Coord(iso, C3f.White, 0.5), 
                         FSharpList<Aardvark.Volumes.Coord>.Cons(
-                            new Aardvark.Volumes.Coord(Math.Min(1.0, iso + 0.15*(ranges.fv.Size)), C3f.White, 0.0), 
+                            new Aardvark.Volumes.Coord(Math.Min(1.0, iso + 0.15*(ranges.thresholdRange.Size)), C3f.White, 0.0), 
                             FSharpList<Aardvark.Volumes.Coord>.Empty
                             )
                         )
@@ -356,7 +356,7 @@ namespace VolumeBrowser {
             string name = System.IO.Path.GetFileNameWithoutExtension(storePath);
             return FSharpOption<RangedProject<Velvilio.Volumes.Api.DataRanges, Project, VolumeStoreInfo>>.Some(new RangedProject<Velvilio.Volumes.Api.DataRanges, Project, VolumeStoreInfo>(
                 ranges,
-                new Project(4, DateTime.Now, storePath, FSharpOption<string>.Some(name), null, iso, VolumeRenderMode.Isosurface, false, true, FSharpOption<Box3d>.Some(bounds),
+                new Project(4, DateTime.Now, storePath, FSharpOption<string>.Some(name), null, iso, VolumeRenderMode.Iso, false, true, FSharpOption<Box3d>.Some(bounds),
                 slices, bb.Center, orbitRadius, 0.0, 0.0, FSharpList<VolumeBrowser.Annotation>.Empty, null, FSharpOption<FSharpList<Aardvark.Volumes.Coord>>.Some(tf)),
                 info
             ));

@@ -188,7 +188,7 @@ namespace VolumeViewer
                     // to the JSON project path.
                     if (string.Equals(System.IO.Path.GetExtension(prevFilePath), ".store"))
                     {
-                        FSharpOption<StoreLookup<DataRanges, Project, VolumeStoreInfo>> store = ProjectModule.tryOfStore(prevFilePath);
+                        FSharpOption<RangedProject<DataRanges, Project, VolumeStoreInfo>> store = ProjectModule.tryOfStore(prevFilePath);
                         if (store == null)
                         {
                             return model;

@@ -49,7 +49,7 @@ namespace Velvilio.Volumes.Api {
                 AttributeMap.ofSeq<msg>(attr),
                 AListModule.mapi<AdaptiveAnnotation, DomNode<msg>>(FuncConvert.FromFunc<Index, AdaptiveAnnotation, DomNode<msg>>((idx, ann) => {
                     // ofSeqCond takes adaptive optional attributes; because the class depends on
-                    // ann._selected_, only this attribute is recomputed when the selection
+                    // ann.selected, only this attribute is recomputed when the selection
                     // changes, and the entry's children are left untouched.
                     var annAttr = AttributeMap.ofSeqCond<msg>(
                         FSharpList<Tuple<string, IAdaptiveValue<FSharpOption<AttributeValue<msg>>>>>.Cons(
@@ -61,7 +61,7 @@ namespace Velvilio.Volumes.Api {
                                     return FSharpOption<AttributeValue<msg>>.Some(AttributeValue<msg>.NewString("active item"));
                                 }
                                 return FSharpOption<AttributeValue<msg>>.Some(AttributeValue<msg>.NewString("item"));
-                            }), ann._selected_)),
+                            }), ann.selected)),
                             FSharpList<Tuple<string, IAdaptiveValue<FSharpOption<AttributeValue<msg>>>>>.Empty
                         )
                     );
@@ -124,7 +124,7 @@ namespace Velvilio.Volumes.Api {
                                                             )
                                                         )
                                                     ),
-                                                    ann._message_),
+                                                    ann.message),
                                                 FSharpList<DomNode<msg>>.Cons(
                                                     new InnerNode<msg>(
                                                         "a",

@@ -16,7 +16,7 @@ namespace Velvilio.Volumes.Api
 
             // Trim returns the first and last occupied bin indices and the histogram cut to that
             // span.
-            var (newMin, newMax, trimmed) = Aardvark.Volumes.Array.trim(arr);
+            var (newMin, newMax, trimmed) = Velvilio.Volumes.Api.Array.TrimZeros(arr);
             var nativeRange = new Range1i(newMin, newMax);
             // Bin indices are divided by the bin count, so a span of bins 256..1024 of 4096
             // becomes 0.0625..0.25.

@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using Aardvark.Base;
+using Aardvark.Volumes;
+using Microsoft.FSharp.Core;
+
+namespace Velvilio.Importer
+{
+    /// <summary>What the importer reads (input: a raw file with its descriptor, or a folder of slices) and writes (output: a .store).</summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.RecordType)]
+    public sealed class ImportConfig
+    {
+        public bool proposePlaceholder { get; }
+        public FSharpOption<string> tileSource { get; }
+        public bool generateMipMaps { get; }
+        public string input { get; }
+        public string output { get; }
+        public FSharpOption<string> storeCache { get; }
+        public FSharpOption<string> nameOverload { get; }
+        public VolumeImportApi.Quota quota { get; }
+
+        public ImportConfig(bool proposePlaceholder, FSharpOption<string> tileSource, bool generateMipMaps, string input, string output,
+            FSharpOption<string> storeCache, FSharpOption<string> nameOverload, VolumeImportApi.Quota quota)
+        {
+            this.proposePlaceholder = proposePlaceholder;
+            this.tileSource = tileSource;
+            this.generateMipMaps = generateMipMaps;
+            this.input = input;
+            this.output = output;
+            this.storeCache = storeCache;
+            this.nameOverload = nameOverload;
+            this.quota = quota;
+        }
+    }
+
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static class ImportConfigModule
+    {
+        public static ImportConfig empty { get; } =
+            new ImportConfig(false, null, true, "", "", null, null, new VolumeImportApi.Quota(Environment.ProcessorCount));
+    }
+
+    /// <summary>The outcome of an import: the store written, or why none was.</summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.SumType)]
+    public abstract class ImportResult
+    {
+        public static ImportResult NewSuccess(string storeFile) => new Success(storeFile);
+        public static ImportResult NewFailure(string message) => new Failure(message);
+        public bool IsSuccess => this is Success;
+
+        public sealed class Success : ImportResult
+        {
+            public string storeFile { get; }
+            internal Success(string storeFile) { this.storeFile = storeFile; }
+        }
+
+        public sealed class Failure : ImportResult
+        {
+            public string message { get; }
+            internal Failure(string message) { this.message = message; }
+        }
+    }
+
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static class CLI
+    {
+        /// <summary>
+        /// Imports config.input (a folder of slices, or a file that its .vgi/.vgl descriptor
+        /// describes) into the store config.output, with mip levels.
+        /// </summary>
+        public static ImportResult run(ImportConfig config)
+        {
+            try
+            {
+                var info = Directory.Exists(config.input)
+                    ? VolumeInfoModule.tryOfFolder(config.input, ".*")
+                    : VolumeInfoModule.tryOfFileInfo(new FileInfo(config.input));
+                if (info == null) return ImportResult.NewFailure("cannot read " + config.input);
+                VolumeStore.Create(config.output, info.Value, FSharpOption<bool>.Some(true), null, null, null, null, null,
+                    FSharpOption<FSharpFunc<double, Unit>>.Some(FSharpFunc<double, Unit>.FromConverter(p => { Report.Line("[import] {0:0.0}%", 100.0 * p); return null; })))
+                    .Dispose();
+                return ImportResult.NewSuccess(config.output);
+            }
+            catch (Exception e)
+            {
+                return ImportResult.NewFailure(e.Message);
+            }
+        }
+    }
+}
