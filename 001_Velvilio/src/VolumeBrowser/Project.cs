@@ -124,7 +124,7 @@ namespace VolumeBrowser
     /// <summary>A viewer project: the store it shows and how (.cti file, JSON through ProjectModule).</summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
-    public sealed class Project : IEquatable<Project>
+    public sealed partial class Project : IEquatable<Project>
     {
         public int Version { get; }
         public DateTime Creation { get; }

@@ -9,8 +9,8 @@ namespace Helpers
     public static class FileDialog
     {
         /// <summary>
-        /// Blocks the caller until the dialog closes and returns whatever FileName holds, so a
-        /// cancelled dialog still yields Some.
+        /// Blocks the caller until the dialog closes and returns the chosen FileName; a cancelled
+        /// dialog yields None.
         /// </summary>
         public static FSharpOption<string> openDialog(string filter)
         {
@@ -20,8 +20,7 @@ namespace Helpers
                 var filterString = filter;
                 var dia = new System.Windows.Forms.OpenFileDialog();
                 dia.Filter = filterString;
-                dia.ShowDialog();
-                tcs.TrySetResult(dia.FileName);
+                tcs.TrySetResult(dia.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dia.FileName : null);
             });
             // The common dialogs need an STA thread, which the calling thread may not be.
             thread.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -29,7 +28,7 @@ namespace Helpers
             try
             {
                 // Result waits for the dialog thread to set the value.
-                return FSharpOption<string>.Some(tcs.Task.Result);
+                return tcs.Task.Result == null ? null : FSharpOption<string>.Some(tcs.Task.Result);
             }
             catch (Exception e)
             {
@@ -39,7 +38,7 @@ namespace Helpers
         }
         
         /// <summary>
-        /// Same blocking pattern as openDialog, returning SelectedPath even when cancelled.
+        /// Same blocking pattern as openDialog, returning SelectedPath (None when cancelled).
         /// </summary>
         public static FSharpOption<string> openFolder()
         {
@@ -47,13 +46,12 @@ namespace Helpers
             var thread = new System.Threading.Thread(() =>
             {
                 var dial = new System.Windows.Forms.FolderBrowserDialog();
-                dial.ShowDialog();
-                tcs.TrySetResult(dial.SelectedPath);
+                tcs.TrySetResult(dial.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dial.SelectedPath : null);
             });
             thread.SetApartmentState(System.Threading.ApartmentState.STA);
             thread.Start();
             try {
-                return FSharpOption<string>.Some(tcs.Task.Result);
+                return tcs.Task.Result == null ? null : FSharpOption<string>.Some(tcs.Task.Result);
             }
             catch (Exception e)
             {
@@ -75,14 +73,13 @@ namespace Helpers
             
                 var dia = new System.Windows.Forms.SaveFileDialog();
                 dia.Filter = filterString;
-                dia.ShowDialog();
-                tcs.TrySetResult(dia.FileName);
+                tcs.TrySetResult(dia.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dia.FileName : null);
             });
             thread.SetApartmentState(System.Threading.ApartmentState.STA);
             thread.Start();
             try
             {
-                return FSharpOption<string>.Some(tcs.Task.Result);
+                return tcs.Task.Result == null ? null : FSharpOption<string>.Some(tcs.Task.Result);
             }
             catch (Exception e)
             {

@@ -179,7 +179,7 @@ namespace VolumeViewer
             {
                 // Import work runs on the import source's thread pool; each import message it
                 // produces is wrapped as an import message of the app.
-                return ThreadPoolModule.map<ImportMessage, Message>(ImportMessageConverter.Instance, m.importSource.apm);
+                return ThreadPoolModule.map<ImportMessage, Message>(ImportMessageConverter.Instance, m.importSource.threads);
             }
         }
 

@@ -44,8 +44,8 @@ public static partial class FileOpenModal {
 
     internal static IAdaptiveIndexList<DomNode<Message>> FileInfoRows(FileOpenInfo v, Unit unitVar) {
         // %A formats the creation text with F#'s structured printer rather than as plain %s text.
-        string created = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("%A")).Invoke(v.aoq.Creation.ToString());
-        string annotations = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, string>>(new PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>("%d Annotations.")).Invoke(v.aoq.Annotations.Length);
+        string created = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("%A")).Invoke(v.project.Creation.ToString());
+        string annotations = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, string>>(new PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>("%d Annotations.")).Invoke(v.project.Annotations.Length);
         return AListModule.append<DomNode<Message>>(
             AListModule.single<DomNode<Message>>(Row(NoAttributes, "Created on", Text(created))),
             AListModule.single<DomNode<Message>>(Row(NoAttributes, "Annotations", Text(annotations))));
@@ -135,13 +135,13 @@ public static partial class FileOpenModal {
         internal static readonly SettingsTitle Instance = new SettingsTitle();
 
         /// <summary>
-        /// The title shows only the file name from aor and is empty while no file is open.
+        /// The title shows only the file name from projectPath and is empty while no file is open.
         /// </summary>
         public override string Invoke(FSharpOption<FileOpenInfo> file) {
             if (file == null) {
                 return "";
             }
-            return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Settings for '%s'")).Invoke(Path.GetFileName(file.Value.aor));
+            return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Settings for '%s'")).Invoke(Path.GetFileName(file.Value.projectPath));
         }
     }
 
@@ -149,13 +149,13 @@ public static partial class FileOpenModal {
         internal static readonly InfoFileLabel Instance = new InfoFileLabel();
 
         /// <summary>
-        /// Unlike the title, this label keeps the full aor path.
+        /// Unlike the title, this label keeps the full projectPath.
         /// </summary>
         public override string Invoke(FSharpOption<FileOpenInfo> file) {
             if (file == null) {
                 return "";
             }
-            return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Info File: '%s'")).Invoke(file.Value.aor);
+            return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Info File: '%s'")).Invoke(file.Value.projectPath);
         }
     }
 
@@ -170,7 +170,7 @@ public static partial class FileOpenModal {
             IAdaptiveIndexList<DomNode<Message>> pathRow = AListModule.single<DomNode<Message>>(Row(ClassAttribute("two wide column"), "File path:", Text(info)));
             IAdaptiveIndexList<DomNode<Message>> details;
             // File details need DataInfo; without it, only the path row is shown.
-            if (f == null || f.Value.aoq.DataInfo == null) {
+            if (f == null || f.Value.project.DataInfo == null) {
                 details = AListModule.empty<DomNode<Message>>();
             } else {
                 details = FileInfoRows(f.Value, null);
@@ -203,7 +203,7 @@ public static partial class FileOpenModal {
             if (file == null) {
                 return "";
             }
-            FSharpOption<string> option = file.Value.aop;
+            FSharpOption<string> option = file.Value.storePath;
             if (option == null) {
                 return "";
             }
@@ -222,8 +222,8 @@ public static partial class FileOpenModal {
             FSharpOption<VolumeStoreInfo> storeInfo = null;
             // The store file is probed only when the file carries a store path; otherwise
             // storeInfo stays None and the locate button is shown.
-            if (f != null && f.Value.aop != null) {
-                storeInfo = VolumeStoreInfo.TryOfFile(f.Value.aop.Value);
+            if (f != null && f.Value.storePath != null) {
+                storeInfo = VolumeStoreInfo.TryOfFile(f.Value.storePath.Value);
             }
             // VolumeInfoRows yields td cells, either one cell with the locate button or the path
             // label and value. They are wrapped in a single tr so the table always has one path
@@ -250,10 +250,10 @@ public static partial class FileOpenModal {
         internal static readonly BellaRelButtonClass Instance = new BellaRelButtonClass();
 
         /// <summary>
-        /// The class string is chosen by the ape flag, green when it is set and red otherwise.
+        /// The class string is chosen by the bellaRelMode flag, green when it is set and red otherwise.
         /// </summary>
         public override IAdaptiveHashMap<string, AttributeValue<Message>> Invoke(BellaRel v) {
-            if (v.ape) {
+            if (v.bellaRelMode) {
                 return AMapModule.single<string, AttributeValue<Message>>("class", AttributeValue<Message>.NewString("ui disabled green button"));
             }
             return AMapModule.single<string, AttributeValue<Message>>("class", AttributeValue<Message>.NewString("ui disabled red button"));
@@ -264,7 +264,7 @@ public static partial class FileOpenModal {
         internal static readonly BellaRelStateText Instance = new BellaRelStateText();
 
         public override string Invoke(BellaRel v) {
-            if (v.ape) {
+            if (v.bellaRelMode) {
                 return "enabled";
             }
             return "disabled";
@@ -313,7 +313,7 @@ public static partial class FileOpenModal {
             // with a store path.
             if (f == null) {
                 actions = awt(null);
-            } else if (f.Value.aop == null) {
+            } else if (f.Value.storePath == null) {
                 actions = aws(null);
             } else {
                 actions = awr(null);

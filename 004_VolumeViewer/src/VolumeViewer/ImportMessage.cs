@@ -10,7 +10,7 @@ namespace VolumeViewer
     /// exactly one constructor, so the tag alone fixes the case.
     /// </summary>
     [Serializable]
-    public class ImportMessage : IEquatable<ImportMessage>, IStructuralEquatable, IComparable<ImportMessage>, IComparable, IStructuralComparable
+    public partial class ImportMessage : IEquatable<ImportMessage>, IStructuralEquatable, IComparable<ImportMessage>, IComparable, IStructuralComparable
     {
         internal readonly int tag;
 

@@ -249,7 +249,7 @@ namespace App.Rendering
                 // Cases without a payload hash to their tag, so different empty cases still hash
                 // apart.
                 default:
-                    return @this._tag;
+                    return @this.tag;
             }
         }
         [System.Diagnostics.DebuggerNonUserCodeAttribute]

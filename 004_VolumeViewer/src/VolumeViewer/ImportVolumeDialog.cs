@@ -27,7 +27,7 @@ namespace VolumeViewer
                 var info = VolumeInfoModule.tryOfFileWithSize(m.customSizeValue, new FileInfo(rawFile.Item));
                 if (info == null)
                     return m;
-                return new ImportModel(m.sourceOption, FSharpOption<VolumeInfo>.Some(info.Value), m.outputFileOption, m.progressOption, m.completedOption, m.customSizeValue, m.importedFlag, m.threadPool);
+                return new ImportModel(m.sourceOption, FSharpOption<Aardvark.Volumes.VolumeInfo>.Some(info.Value), m.outputFileOption, m.progressOption, m.completedOption, m.customSizeValue, m.importedFlag, m.threadPool);
             }
             return m;
         }
@@ -159,7 +159,7 @@ namespace VolumeViewer
 
                 // The continuation runs only after the store has been created, so Finished is
                 // emitted after all progress reports and marks the dialog as imported.
-                return VolumeStoreUtils.__nf47fad71534d241b1136fdf5<VolumeStore, ImportMessage, Unit>(
+                return VolumeStoreUtils.UsingList<VolumeStore, ImportMessage, Unit>(
                     FSharp.Data.Adaptive.__n2e024f5884c23caebdb63fd6.proclist,
                     store,
                     FuncConvert.FromFunc<VolumeStore, ProcList<ImportMessage, Unit>>(_ => ProcListModule.single<ImportMessage, Unit>(ImportMessage.Finished)));
@@ -259,7 +259,7 @@ namespace VolumeViewer
             // Metadata is shown once either a source is chosen or a volume description exists, so
             // an undetectable raw file still gets its manual-size rows.
             var showMetadata = AValModule.map2(
-                FuncConvert.FromFunc<FSharpOption<VolumeInfo>, FSharpOption<VolumeSource>, bool>((info, source) => info != null || source != null),
+                FuncConvert.FromFunc<FSharpOption<Aardvark.Volumes.VolumeInfo>, FSharpOption<VolumeSource>, bool>((info, source) => info != null || source != null),
                 m.importModel.volumeInfo,
                 m.importModel.source);
 
@@ -273,7 +273,7 @@ namespace VolumeViewer
             // The import step appears only when both the volume description and the output file
             // are set, matching the check at the start of ImportVolumeStore.
             var readyToImport = AValModule.map2(
-                FuncConvert.FromFunc<FSharpOption<VolumeInfo>, FSharpOption<string>, bool>((info, outputFile) => info != null && outputFile != null),
+                FuncConvert.FromFunc<FSharpOption<Aardvark.Volumes.VolumeInfo>, FSharpOption<string>, bool>((info, outputFile) => info != null && outputFile != null),
                 m.importModel.volumeInfo,
                 m.importModel.outputFile);
 
@@ -283,11 +283,11 @@ namespace VolumeViewer
         private static IAdaptiveIndexList<DomNode<Message>> ReadyToImportBinder(AdaptiveModel m, bool showMetadata, bool readyToImport)
         {
             return AListModule.bind(
-                FuncConvert.FromFunc<FSharpOption<VolumeInfo>, IAdaptiveIndexList<DomNode<Message>>>(info => ContentBuilder(m, showMetadata, readyToImport, info)),
+                FuncConvert.FromFunc<FSharpOption<Aardvark.Volumes.VolumeInfo>, IAdaptiveIndexList<DomNode<Message>>>(info => ContentBuilder(m, showMetadata, readyToImport, info)),
                 m.importModel.volumeInfo);
         }
 
-        private static IAdaptiveIndexList<DomNode<Message>> ContentBuilder(AdaptiveModel m, bool showMetadata, bool readyToImport, FSharpOption<VolumeInfo> info)
+        private static IAdaptiveIndexList<DomNode<Message>> ContentBuilder(AdaptiveModel m, bool showMetadata, bool readyToImport, FSharpOption<Aardvark.Volumes.VolumeInfo> info)
         {
             var header = AListModule.single(Element("div", Attributes(StringAttribute<Message>("class", "header")), TextSpan<Message>("Import CT Data")));
             var content = AListModule.single(Element("div", Attributes(StringAttribute<Message>("class", "content")), ImportDialogBodySequence(m, showMetadata, readyToImport, info).ToArray()));
@@ -304,7 +304,7 @@ namespace VolumeViewer
             return AListModule.single(Element("div", Attributes(StringAttribute<Message>("class", "actions")), ActionsSequence(m).ToArray()));
         }
 
-        private static System.Collections.Generic.IEnumerable<DomNode<Message>> ImportDialogBodySequence(AdaptiveModel m, bool showMetadata, bool readyToImport, FSharpOption<VolumeInfo> info)
+        private static System.Collections.Generic.IEnumerable<DomNode<Message>> ImportDialogBodySequence(AdaptiveModel m, bool showMetadata, bool readyToImport, FSharpOption<Aardvark.Volumes.VolumeInfo> info)
         {
             yield return DividerHeader("1. Data Source");
 
@@ -336,7 +336,7 @@ namespace VolumeViewer
             yield return Element("table", Attributes(StringAttribute<Message>("class", "ui definition table")),
                 Element("tbody", Attributes<Message>(),
                     AListModule.bind(
-                        FuncConvert.FromFunc<FSharpOption<VolumeInfo>, IAdaptiveIndexList<DomNode<Message>>>(volumeInfo => VolumeInfoRowsBuilder(m, volumeInfo)),
+                        FuncConvert.FromFunc<FSharpOption<Aardvark.Volumes.VolumeInfo>, IAdaptiveIndexList<DomNode<Message>>>(volumeInfo => VolumeInfoRowsBuilder(m, volumeInfo)),
                         m.importModel.volumeInfo)));
 
             if (info == null)
@@ -390,14 +390,14 @@ namespace VolumeViewer
             yield return progress<Message, Message>(FuncConvert.FromFunc<Unit, Message>(_ => Message.Nop), percent, m.importModel.progress);
         }
 
-        private static IAdaptiveIndexList<DomNode<Message>> VolumeInfoRowsBuilder(AdaptiveModel m, FSharpOption<VolumeInfo> volumeInfo)
+        private static IAdaptiveIndexList<DomNode<Message>> VolumeInfoRowsBuilder(AdaptiveModel m, FSharpOption<Aardvark.Volumes.VolumeInfo> volumeInfo)
         {
             return AListModule.bind(
                 FuncConvert.FromFunc<FSharpOption<VolumeSource>, IAdaptiveIndexList<DomNode<Message>>>(source => SourceRowsBuilder(m, volumeInfo, source)),
                 m.importModel.source);
         }
 
-        private static IAdaptiveIndexList<DomNode<Message>> SourceRowsBuilder(AdaptiveModel m, FSharpOption<VolumeInfo> volumeInfo, FSharpOption<VolumeSource> source)
+        private static IAdaptiveIndexList<DomNode<Message>> SourceRowsBuilder(AdaptiveModel m, FSharpOption<Aardvark.Volumes.VolumeInfo> volumeInfo, FSharpOption<VolumeSource> source)
         {
             // The spacer row sets the width of the label column for the rows below it.
             var spacer = AListModule.single(Row(
@@ -409,13 +409,13 @@ namespace VolumeViewer
             // to manual size input.
             if (volumeInfo != null)
             {
-                switch (volumeInfo.Value)
+                switch (volumeInfo.Value.Source)
                 {
-                    case VolumeInfo.Raw raw:
-                        rows = RawVolumeRows(raw.size, raw.format, raw.file);
+                    case VolumeDataSource.Raw raw:
+                        rows = RawVolumeRows(volumeInfo.Value.Size, volumeInfo.Value.Format, raw.Item);
                         break;
-                    case VolumeInfo.Slices slices:
-                        rows = SliceVolumeRows(slices.size, slices.format, slices.files);
+                    case VolumeDataSource.Slices slices:
+                        rows = SliceVolumeRows(volumeInfo.Value.Size, volumeInfo.Value.Format, slices.Item);
                         break;
                     default:
                         rows = AListModule.empty<DomNode<Message>>();

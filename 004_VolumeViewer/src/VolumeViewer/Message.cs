@@ -19,7 +19,7 @@ namespace VolumeViewer
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
     [System.Diagnostics.DebuggerDisplayAttribute("{__DebugDisplay(),nq}")]
     [CompilationMapping(SourceConstructFlags.SumType)]
-    public class Message : System.IEquatable<Message>, System.Collections.IStructuralEquatable
+    public partial class Message : System.IEquatable<Message>, System.Collections.IStructuralEquatable
     {
         /// <summary>
         /// This field alone picks the case. Subclasses carry the payload, and every Is* property

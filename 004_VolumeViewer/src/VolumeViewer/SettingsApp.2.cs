@@ -30,7 +30,7 @@ public static partial class SettingsApp
     {
         var matchValue_0400 = matchValue;
         var value = matchValue_0400.Value;
-        var matchValue_041 = value.aoo;
+        var matchValue_041 = value.storePath;
 
         if (matchValue_041 == null)
         {
@@ -38,25 +38,25 @@ public static partial class SettingsApp
         }
 
         var path = matchValue_041.Value;
-        var creation = value.aon.Creation;
-        var dataInfo = value.aon.DataInfo;
-        var isoThreshold = value.aon.IsoThreshold;
-        var transferFunction = value.aon.TransferFunction;
-        var renderMode = value.aon.RenderMode;
-        var skipping = value.aon.Skipping;
-        var lighting = value.aon.Lighting;
-        var worldBox = value.aon.WorldBox;
-        var slices = value.aon.Slices;
-        var orbitCenter = value.aon.OrbitCenter;
-        var orbitRadius = value.aon.OrbitRadius;
-        var orbitPhi = value.aon.OrbitPhi;
-        var orbitTheta = value.aon.OrbitTheta;
+        var creation = value.project.Creation;
+        var dataInfo = value.project.DataInfo;
+        var isoThreshold = value.project.IsoThreshold;
+        var transferFunction = value.project.TransferFunction;
+        var renderMode = value.project.RenderMode;
+        var skipping = value.project.Skipping;
+        var lighting = value.project.Lighting;
+        var worldBox = value.project.WorldBox;
+        var slices = value.project.Slices;
+        var orbitCenter = value.project.OrbitCenter;
+        var orbitRadius = value.project.OrbitRadius;
+        var orbitPhi = value.project.OrbitPhi;
+        var orbitTheta = value.project.OrbitTheta;
         // Annotations come from the live model list and not from the stored project, so edits made
         // since loading are saved.
         var annotations = model.annotationList.AsList;
-        var selectedAnnotation = value.aon.SelectedAnnotation;
+        var selectedAnnotation = value.project.SelectedAnnotation;
 
-        var project = new Project(value.aon.Version, creation, value.aon.StorePath, value.aon.Name, dataInfo, isoThreshold,
+        var project = new Project(value.project.Version, creation, value.project.StorePath, value.project.Name, dataInfo, isoThreshold,
             renderMode, skipping, lighting, worldBox, slices, orbitCenter, orbitRadius, orbitPhi, orbitTheta, annotations, selectedAnnotation, transferFunction);
         var serialize = ProjectModule.serialize(project);
 
@@ -72,7 +72,7 @@ public static partial class SettingsApp
             return model;
         }
 
-        Log.WriteLine("project file not found. did not save.");
+        Log.Line("project file not found. did not save.");
 
         return model;
     }
@@ -89,9 +89,9 @@ public static partial class SettingsApp
     {
         var matchValue_0400 = matchValue;
         var value = matchValue_0400.Value;
-        var project = new Project(value.aon.Version, value.aon.Creation, value.aon.StorePath, value.aon.Name, value.aon.DataInfo, value.aon.IsoThreshold,
-            value.aon.RenderMode, value.aon.Skipping, value.aon.Lighting, value.aon.WorldBox, value.aon.Slices, value.aon.OrbitCenter, value.aon.OrbitRadius,
-            value.aon.OrbitPhi, value.aon.OrbitTheta, model.annotationList.AsList, value.aon.SelectedAnnotation, value.aon.TransferFunction);
+        var project = new Project(value.project.Version, value.project.Creation, value.project.StorePath, value.project.Name, value.project.DataInfo, value.project.IsoThreshold,
+            value.project.RenderMode, value.project.Skipping, value.project.Lighting, value.project.WorldBox, value.project.Slices, value.project.OrbitCenter, value.project.OrbitRadius,
+            value.project.OrbitPhi, value.project.OrbitTheta, model.annotationList.AsList, value.project.SelectedAnnotation, value.project.TransferFunction);
         var serialize = ProjectModule.serialize(project);
 
         PrintfModule.PrintFormatToStringThen<Unit, FSharpFunc<string, Unit>>(LogLoadFunc.ReportTimedBeginnerInstance,
@@ -99,7 +99,7 @@ public static partial class SettingsApp
         File.WriteAllText(file, serialize);
         Report.End();
 
-        var volumeInfo = new VolumeInfo(value.aol, value.aom, value.aon, FSharpOption<string>.Some(file));
+        var volumeInfo = new VolumeInfo(value.name, value.storeInfo, value.project, FSharpOption<string>.Some(file));
         var model_1 = new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, FSharpOption<VolumeInfo>.Some(volumeInfo),
             model.fileOpenInfo, model.transferLists, model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap,
             model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit, model.measurement, model.annotationList, model.selectedIndex, model.clipState,
@@ -126,7 +126,7 @@ public static partial class SettingsApp
             else
             {  var origin = matchValue_0400.Value;
                 var end = matchValue_043.Value;
-                return atn(model, origin, end, null);
+                return AddMeasurement(end, model, FSharpOption<Measurement>.Some(origin), null);
             }
         }
         else
@@ -137,7 +137,7 @@ public static partial class SettingsApp
             else
             {
                 var value_009 = matchValue_043.Value;
-                var font = new Measurement(value_009.aot, null, "-", false, value_009.aou);
+                var font = new Measurement(value_009.physicalPosition, null, "-", false, value_009.position);
                 var model_1 = new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists,
                     model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate,
                     model.cameraKind, model.cursorPosition, model.hasSecondHit, FSharpOption<Measurement>.Some(font), model.annotationList, model.selectedIndex, model.clipState,
@@ -162,7 +162,7 @@ public static partial class SettingsApp
     {
         var matchValue_0400 = matchValue;
         var value_0010 = matchValue_0400.Value;
-        var tuple_0400 = Velvilio.Volumes.Api.Logics.computeTarget(value_0010.aom, ann, V3d.III);
+        var tuple_0400 = Velvilio.Volumes.Api.Logics.computeTarget(value_0010.storeInfo, ann, V3d.III);
         var matchValue_044 = tuple_0400.Item1;
         var newVal = new Annotation(ann.kind, ann.camera, ann.message, true, ann.showSphere, ann.id);
         var values_105 = model.annotationList.Set(o,
@@ -258,7 +258,7 @@ public static partial class SettingsApp
         VolumeInfo volumeInfo,
         Unit unitVar)
     {
-        var volInfo = volumeInfo.aom;
+        var volInfo = volumeInfo.storeInfo;
         var volSize = new V3d(volInfo.Size);
         // Scales the volume so its longest axis is 1, e.g. Size (512, 256, 128) gives a box from
         // zero to (1, 0.5, 0.25). PlacePosition and ApplyVolumeAt must use the same layout or
@@ -295,7 +295,7 @@ public static partial class SettingsApp
     {
         var iso = ((Message.SetThreshold)msg).item1;
         var temp = ((Message.SetThreshold)msg)._temporarilySwitchMode;
-        Log.WriteWarn(ExtraTopLevelOperators.PrintFormatToString(
+        Log.Warn(ExtraTopLevelOperators.PrintFormatToString(
             new PrintfFormat<FSharpFunc<double, string>, Unit, string, string, double>("threshold: %.4f")).Invoke(iso));
         var model_1 = new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists,
             model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, iso, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate,
@@ -323,7 +323,7 @@ public static partial class SettingsApp
         // fails; an empty list divides by zero.
         var index_0400 = index % model.volumeInfos.Length;
         var volInfo = model.volumeInfos[index_0400];
-        var volSize = new V3d(volInfo.aom.Size);
+        var volSize = new V3d(volInfo.storeInfo.Size);
         // The same unit-longest-axis box as in PlacePosition, so NormMax of its size is always 1
         // and both orbit radii below come out as 4.
         var meterLayout = new Box3d(V3d.Zero, volSize / volSize.NormMax);
@@ -338,30 +338,30 @@ public static partial class SettingsApp
         var newVol = FSharpOption<VolumeInfo>.Some(volInfo);
         // A transfer function stored with the project wins; otherwise the current coordinates
         // stay. Both the active and the current coordinates get the same value.
-        var newTransfer = volInfo.aon.TransferFunction != null
-                ? volInfo.aon.TransferFunction.Value
+        var newTransfer = volInfo.project.TransferFunction != null
+                ? volInfo.project.TransferFunction.Value
                 : model.transferCoords;
-        var newTransfers = volInfo.aon.TransferFunction != null
-            ? volInfo.aon.TransferFunction.Value
+        var newTransfers = volInfo.project.TransferFunction != null
+            ? volInfo.project.TransferFunction.Value
             : model.transferCoords;
         // The preset selection is cleared only when the project brings its own function, since
         // that function matches no preset.
-        var newTransIdx = volInfo.aon.TransferFunction == null
+        var newTransIdx = volInfo.project.TransferFunction == null
             ? model.transferSelection
             : FSharpOption<int>.None;
-        var newIso = volInfo.aon.IsoThreshold;
+        var newIso = volInfo.project.IsoThreshold;
         var newMeasure = FSharpOption<Measurement>.None;
 
         // Rebuilds the annotation list from the project, so annotations from the previous volume
         // are dropped while the selected index is kept as is.
-        var values_2 = volInfo.aon.Annotations.Aggregate(IndexList<Annotation>.Empty, (current, value_017) =>
+        var values_2 = volInfo.project.Annotations.Aggregate(IndexList<Annotation>.Empty, (current, value_017) =>
             current.Add(value_017));
-        var newRenderMode = volInfo.aon.RenderMode;
+        var newRenderMode = volInfo.project.RenderMode;
         // Loading a volume also recomputes the histogram ranges, clears the measurement, turns
         // clipping off and resets the clip offset to 1.
         var model_5 = new Model(model.shareData, orbitState,
             model.volumeInfos, model.datasetLabels, index_0400, newVol, model.fileOpenInfo, model.transferLists, model.transferLabels, newTransIdx,
-            newTransfer, newTransfers, new RefEqual<DataRanges>(Histogram.computeHistogramAndRanges(volInfo.aom)),
+            newTransfer, newTransfers, new RefEqual<DataRanges>(Histogram.computeHistogramAndRanges(volInfo.storeInfo)),
             newIso, newRenderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit,
             newMeasure, values_2,
             model.selectedIndex, Clipping.Off,
@@ -379,8 +379,8 @@ public static partial class SettingsApp
         var model_1 = new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo,
             model.transferLists, model.transferLabels,
             FSharpOption<int>.None,
-            model.dataInfo is { } matchValue_003 && matchValue_003.Value.aon.TransferFunction != null
-                ? matchValue_003.Value.aon.TransferFunction.Value
+            model.dataInfo is { } matchValue_003 && matchValue_003.Value.project.TransferFunction != null
+                ? matchValue_003.Value.project.TransferFunction.Value
                 : model.transferLists.Length > 0
                     ? model.transferLists[0]
                     : model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep,

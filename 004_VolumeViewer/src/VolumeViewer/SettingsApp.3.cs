@@ -27,10 +27,10 @@ namespace VolumeViewer
             // 0..1. This only lines up when the threshold sits in that same 0..1 span; a threshold
             // outside it can put an outer point on the wrong side of the centre.
             double leftX = position - 0.15 * size;
-            Coord item = new Coord(double.Max(0.0, leftX), C3f.White, 0.0);
+            Coord item = new Coord(Math.Max(0.0, leftX), C3f.White, 0.0);
             Coord item_ = new Coord(position, C3f.White, 0.5);
             double rightX = position + 0.15 * size;
-            Coord item_1 = new Coord(double.Min(1.0, rightX), C3f.White, 0.0);
+            Coord item_1 = new Coord(Math.Min(1.0, rightX), C3f.White, 0.0);
 
             // The list order is left, centre, right, so the x values ascend as long as the
             // clamping above does not push an outer point past the centre.
@@ -63,7 +63,7 @@ namespace VolumeViewer
                     return new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists, model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit, model.measurement, model.annotationList, model.selectedIndex, model.clipState, model.clipOffset, model.interactionState, ImportVolumeDialog.update(emit, importMessage, model.importSource));
                 }
 
-                case Message.Tags.ToggleRenderMode:
+                case Message.Tags.ToggleMode:
                 {
                     // This flips only between Dvr and Iso. Any other current mode becomes Iso, and
                     // previousRenderMode is left as it is.
@@ -74,11 +74,11 @@ namespace VolumeViewer
                 case Message.Tags.SetThreshold:
                     return HandleSetThreshold(model, msg, null);
 
-                case Message.Tags.OpenOutcomeMessage:
+                case Message.Tags.ActivateImportedFile:
                 {
                     Report.Warn("implement activate file");
-                    FSharpOption<string> activateFile = model.importSource.activateFile;
-                    bool dialogShown = model.importSource.dialogShown;
+                    FSharpOption<string> activateFile = model.importSource.outputFile;
+                    bool dialogShown = model.importSource.imported;
                     // This reopens the remembered file only when both a file is set and the dialog
                     // has been shown. It recurses into update with an OpenFile message, so that
                     // case's own checks and loading apply.
@@ -89,7 +89,7 @@ namespace VolumeViewer
                     return model;
                 }
 
-                case Message.Tags.ToggleMode:
+                case Message.Tags.IsoDone:
                 {
                     FSharpOption<VolumeRenderMode> previous = model.previousRenderMode;
                     // With no stored previous mode there is nothing to go back to, so the model is
@@ -99,7 +99,7 @@ namespace VolumeViewer
                         return model;
                     }
                     // This restores the stored mode and clears previousRenderMode, so a second
-                    // ToggleMode does nothing until a previous mode is stored again.
+                    // IsoDone does nothing until a previous mode is stored again.
                     return new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists, model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, previous.Value, null, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit, model.measurement, model.annotationList, model.selectedIndex, model.clipState, model.clipOffset, model.interactionState, model.importSource);
                 }
 
@@ -166,7 +166,7 @@ namespace VolumeViewer
                     return new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists, model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, secondHit, model.measurement, model.annotationList, model.selectedIndex, model.clipState, model.clipOffset, model.interactionState, model.importSource);
                 }
 
-                case Message.Tags.FocusCursor:
+                case Message.Tags.SetCenter:
                 {
                     FSharpOption<Position> cursorPosition = model.cursorPosition;
                     // Without a cursor position there is nothing to focus on, so the camera stays
@@ -219,21 +219,21 @@ namespace VolumeViewer
                         return model;
                     }
                     FileOpenInfo p = current.Value;
-                    // This keeps the stored field of view, speed and position, so a later
-                    // LoadStore can use the relocated file with the earlier camera settings.
-                    FileOpenInfo fileInfo = new FileOpenInfo(FSharpOption<string>.Some(file), p.fov0, p.speed, p.position);
+                    // This keeps the project and its file, so a later LoadFile opens the relocated
+                    // store with that project.
+                    FileOpenInfo fileInfo = new FileOpenInfo(p.project, p.projectPath, FSharpOption<string>.Some(file));
                     return new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, FSharpOption<FileOpenInfo>.Some(fileInfo), model.transferLists, model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit, model.measurement, model.annotationList, model.selectedIndex, model.clipState, model.clipOffset, model.interactionState, model.importSource);
                 }
 
-                case Message.Tags.LoadStore:
+                case Message.Tags.LoadFile:
                 {
                     FSharpOption<FileOpenInfo> current = model.fileOpenInfo;
                     // Both a FileOpenInfo and a file inside it are required. LocateStore is the
                     // case that sets that file.
-                    if (current != null && current.Value.file != null)
+                    if (current != null && current.Value.storePath != null)
                     {
                         FileOpenInfo fileInfo = current.Value;
-                        FSharpOption<VolumeStoreInfo> storeInfo = VolumeStoreInfo.TryOfFile(fileInfo.file.Value);
+                        FSharpOption<VolumeStoreInfo> storeInfo = VolumeStoreInfo.TryOfFile(fileInfo.storePath.Value);
                         if (storeInfo == null)
                         {
                             Report.Warn("could not load - after dialog could not load volume store.");
@@ -244,7 +244,7 @@ namespace VolumeViewer
                     return model;
                 }
 
-                case Message.Tags.UpdateMeasurement:
+                case Message.Tags.AddAnnotation:
                     // The same message updates either the measurement or the annotation, depending
                     // on the current interaction mode.
                     if (model.interactionState.IsMeasurements)
@@ -264,7 +264,7 @@ namespace VolumeViewer
                     return applyProjectAndSync(new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists, model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit, model.measurement, model.annotationList.Remove(item), model.selectedIndex, model.clipState, model.clipOffset, model.interactionState, model.importSource));
                 }
 
-                case Message.Tags.ClearMeasurement:
+                case Message.Tags.CancelMeasurement:
                     // This drops the measurement without syncing, so share peers are not told
                     // about it from here.
                     return new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists, model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit, null, model.annotationList, model.selectedIndex, model.clipState, model.clipOffset, model.interactionState, model.importSource);
@@ -275,7 +275,7 @@ namespace VolumeViewer
                     return new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists, model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit, model.measurement, model.annotationList, model.selectedIndex, model.clipState, model.clipOffset, interaction, model.importSource);
                 }
 
-                case Message.Tags.TransferFunction_Reset:
+                case Message.Tags.ResetTransferFunction:
                     // Resetting the transfer function rebuilds it from the current threshold
                     // rather than restoring a preset.
                     return SetThresholdTransferFunction(model, null);
@@ -358,7 +358,7 @@ namespace VolumeViewer
                     return model;
                 }
 
-                case Message.Tags.ToggleBellaRelMode:
+                case Message.Tags.ToggleBellaRelEnabled:
                 {
                     BellaRel share = model.shareData;
                     // This flips only the share-mode flag; the connection, session and user stay
@@ -371,11 +371,11 @@ namespace VolumeViewer
             }
         }
 
-        public static string TransferFunctionId => AppState.TransferFunctionId;
+        public static string TransferFunctionId => AppState.ApplicationTitle;
 
-        internal static Guid ActionGuid => AppState.ActionGuid;
+        internal static Guid ActionGuid => AppState.WindowGuid;
 
-        internal static Guid StateGuid => AppState.StateGuid;
+        internal static Guid StateGuid => AppState.SessionGuid;
 
         /// <summary>
         /// This maps v into the 0..1 span of the current histogram range. For a range 100..300, v =
@@ -413,6 +413,6 @@ namespace VolumeViewer
             return new InnerNode<Message>("div", tag, attributes, content);
         }
 
-        public static FSharpList<Reference> dependencies => AppState.dependencies;
+        public static FSharpList<Reference> dependencies => AppState.References;
     }
 }

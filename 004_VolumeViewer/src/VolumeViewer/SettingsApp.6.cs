@@ -136,7 +136,7 @@ namespace VolumeViewer
 
             public override Tuple<int, string> Invoke(int i, VolumeInfo d)
             {
-                return new Tuple<int, string>(i, d.aol);
+                return new Tuple<int, string>(i, d.name);
             }
 
             internal static readonly VolumeIndexMapper VolumeIndexNameInstance = new VolumeIndexMapper();
@@ -195,7 +195,7 @@ namespace VolumeViewer
                 // is returned unchanged.
                 if (i == model.activeDataIndex)
                 {
-                    return new VolumeInfo(p.aol, p.aom, Project, p.aoo);
+                    return new VolumeInfo(p.name, p.storeInfo, Project, p.storePath);
                 }
                 return p;
             }
@@ -254,7 +254,7 @@ namespace VolumeViewer
 
             public override VolumeBrowser.Annotation Invoke(FSharp.Data.Adaptive.Index index, VolumeBrowser.Annotation v)
             {
-                return SettingsApp.atp(v);
+                return AnnotationFlagClearer.AnnotationFlagClearerInstance.Invoke(v);
             }
 
             internal static readonly AnnotationMapper AnnotationMapperInstance = new AnnotationMapper();

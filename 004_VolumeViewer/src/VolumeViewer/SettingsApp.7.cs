@@ -257,7 +257,7 @@ namespace VolumeViewer {
       public override Message Invoke(Unit unit) {
         var data = Model._data_.GetValue(AdaptiveToken.Top);
         if (data != null) {
-          if (data.Value.cti != null) {
+          if (data.Value.storePath != null) {
             return Message.SaveCti;
           }
           var path = Helpers.FileDialog.openSaveDialog("Velvilio Volume Info (*.cti)|*.cti");
@@ -283,7 +283,7 @@ namespace VolumeViewer {
       /// </summary>
       public override IAdaptiveHashMap<string, AttributeValue<Message>> Invoke(FSharpOption<VolumeInfo> volume) {
         IAdaptiveHashMap<string, AttributeValue<Message>> classAttribute;
-        if (volume != null && volume.Value.cti != null) {
+        if (volume != null && volume.Value.storePath != null) {
           classAttribute = AMapModule.single<string, AttributeValue<Message>>("class", AttributeValue<Message>.NewString("ui inverted basic gey button"));
         } else {
           classAttribute = AMapModule.single<string, AttributeValue<Message>>("class", AttributeValue<Message>.NewString("ui disabled inverted basic gey button"));

@@ -137,7 +137,7 @@ namespace VolumeViewer;
                 // notice.
                 if (d == null)
                     return AListModule.empty<DomNode<Message>>();
-                var dataInfo = d.Value.header.DataInfo;
+                var dataInfo = d.Value.project.DataInfo;
                 // When the header has no DataInfo, the notice text is shown instead.
                 var text = dataInfo == null ? "No Info available." : dataInfo.Value;
                 return AListModule.single<DomNode<Message>>(new TextNode<Message>("span", null, AttributeMap<Message>.Empty, AValModule.constant<string>(text)));
@@ -156,7 +156,7 @@ namespace VolumeViewer;
             {
                 if (d == null)
                     return AListModule.empty<DomNode<Message>>();
-                var subTitleInfo = d.Value.subTitleInfo;
+                var subTitleInfo = d.Value.storePath;
                 // When subTitleInfo is None, the same notice text is shown.
                 var text = subTitleInfo == null ? "No Info available." : subTitleInfo.Value;
                 return AListModule.single<DomNode<Message>>(new TextNode<Message>("span", null, AttributeMap<Message>.Empty, AValModule.constant<string>(text)));
@@ -175,7 +175,7 @@ namespace VolumeViewer;
             {
                 // Only DVR counts as the first mode, so every other render mode makes the DVR
                 // button green.
-                return mode == VolumeRenderMode.DVR;
+                return mode == VolumeRenderMode.Dvr;
             }
         }
 

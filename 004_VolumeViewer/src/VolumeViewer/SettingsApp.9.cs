@@ -157,7 +157,7 @@ namespace VolumeViewer
       {
         switch (mode)
         {
-          case VolumeRenderMode.Threshold:
+          case VolumeRenderMode.Iso:
           {
             IAdaptiveIndexList<DomNode<Message>> labelCell = AListModule.single<DomNode<Message>>(
               new InnerNode<Message>(

@@ -88,7 +88,7 @@ namespace VolumeViewer {
             if (infos.Length > 0) {
                 return CreateModelFromVolumes(bellaRel, transferFunctions, infos, emptyTransfer, null);
             }
-            return CreateEmptyModel(bellaRel, emptyTransfer, null);
+            return CreateEmptyModel(bellaRel, transferFunctions, emptyTransfer, null);
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace VolumeViewer {
             var storepath = info.storePath;
             // Writes to disk only when the share allows project files in the directory and the
             // volume has a store path. Otherwise the update stays in memory.
-            if (model.shareData.saveProjectFilesInDirectory) {
+            if (model.shareData.ready) {
                 if (storepath != null) {
                     Velvilio.BellaRel.Synchronization.saveProject(model.shareData, storepath.Value, updatedProject);
                 }
@@ -218,7 +218,7 @@ namespace VolumeViewer {
         }
 
         /// <summary>
-        /// Precondition: matchValue is Some and fileInfo.projectPath is Some, because both are read
+        /// Precondition: matchValue is Some and fileInfo.storePath is Some, because both are read
         /// with .Value.
         /// </summary>
         [DebuggerNonUserCode]
@@ -229,7 +229,7 @@ namespace VolumeViewer {
             if (name != null) {
                 label = name.Value;
             } else {
-                label = System.IO.Path.GetFileName(fileInfo.storePath);
+                label = System.IO.Path.GetFileName(fileInfo.storePath.Value);
             }
             var size = new V3d(storeInfo.Size);
             var scaledBox = new Box3d(V3d.Zero, size / size.NormMax);
@@ -243,9 +243,9 @@ namespace VolumeViewer {
                 orbit.lockedToScene, orbit.dragStarts, orbit.lastRender, orbit.view, new V2d(0.0001, 100), orbit.thetaRange, orbit.moveSensitivity,
                 orbit.zoomSensitivity, orbit.speed));
             var source = fileInfo.project;
-            // The project's store path is replaced with the project file path, so later saves go
-            // to that file.
-            var project_1 = new VolumeBrowser.Project(source.Version, source.Creation, fileInfo.projectPath.Value, source.Name, source.DataInfo, source.IsoThreshold, source.RenderMode, source.Skipping, source.Lighting, source.WorldBox, source.Slices, source.OrbitCenter, source.OrbitRadius, source.OrbitPhi, source.OrbitTheta, source.Annotations, source.SelectedAnnotation, source.TransferFunction);
+            // The project's store path becomes the store that was opened (possibly located anew),
+            // while saves go to the project file.
+            var project_1 = new VolumeBrowser.Project(source.Version, source.Creation, fileInfo.storePath.Value, source.Name, source.DataInfo, source.IsoThreshold, source.RenderMode, source.Skipping, source.Lighting, source.WorldBox, source.Slices, source.OrbitCenter, source.OrbitRadius, source.OrbitPhi, source.OrbitTheta, source.Annotations, source.SelectedAnnotation, source.TransferFunction);
             // The new orbit, fresh histogram ranges, a cleared measurement and clipping reset to
             // off with offset 1 must be in the model before applyProject runs. applyProject keeps
             // these fields as they are.
@@ -254,7 +254,7 @@ namespace VolumeViewer {
                 model.annotationList, model.selectedIndex, Clipping.Off, 1, model.interactionState, model.importSource));
             // The label comes from the project name, and from the file name of the store path when
             // the project has no name.
-            var volumeInfo = new VolumeInfo(label, storeInfo, project_1, FSharpOption<string>.Some(fileInfo.storePath));
+            var volumeInfo = new VolumeInfo(label, storeInfo, project_1, FSharpOption<string>.Some(fileInfo.projectPath));
             return new Model(model_1.shareData, model_1.orbitState, model_1.volumeInfos, model_1.datasetLabels, model_1.activeDataIndex, FSharpOption<VolumeInfo>.Some(volumeInfo), model_1.fileOpenInfo, model_1.transferLists, model_1.transferLabels, model_1.transferSelection, model_1.transferCoords, model_1.currentTransferCoords, model_1.rangesRef, model_1.thresholdValue, model_1.renderMode, model_1.previousRenderMode, model_1.eyeGap, model_1.cameraStep, model_1.sampleRate, model_1.cameraKind, model_1.cursorPosition, model_1.hasSecondHit, model_1.measurement, model_1.annotationList, model_1.selectedIndex, model_1.clipState, model_1.clipOffset, model_1.interactionState, model_1.importSource);
         }
 

@@ -239,7 +239,7 @@ namespace VolumeViewer
     public sealed class ImportModel : IEquatable<ImportModel>, IStructuralEquatable
     {
         internal FSharpOption<VolumeSource> sourceOption;
-        internal FSharpOption<VolumeInfo> volumeInfoOption;
+        internal FSharpOption<Aardvark.Volumes.VolumeInfo> volumeInfoOption;
         internal FSharpOption<string> outputFileOption;
         internal FSharpOption<double> progressOption;
         internal FSharpOption<string> completedOption;
@@ -252,7 +252,7 @@ namespace VolumeViewer
             get { return sourceOption; }
         }
 
-        public FSharpOption<VolumeInfo> volumeInfo
+        public FSharpOption<Aardvark.Volumes.VolumeInfo> volumeInfo
         {
             get { return volumeInfoOption; }
         }
@@ -287,7 +287,7 @@ namespace VolumeViewer
             get { return threadPool; }
         }
 
-        public ImportModel(FSharpOption<VolumeSource> source, FSharpOption<VolumeInfo> volumeInfo, FSharpOption<string> outputFile, FSharpOption<double> progress, FSharpOption<string> completed, V3i customSize, bool imported, ThreadPool<ImportMessage> threads)
+        public ImportModel(FSharpOption<VolumeSource> source, FSharpOption<Aardvark.Volumes.VolumeInfo> volumeInfo, FSharpOption<string> outputFile, FSharpOption<double> progress, FSharpOption<string> completed, V3i customSize, bool imported, ThreadPool<ImportMessage> threads)
         {
             sourceOption = source;
             volumeInfoOption = volumeInfo;

@@ -9,7 +9,7 @@ namespace VolumeViewer
         /// Each cell below mirrors one field of ImportModel. Every option cell uses None for "not
         /// yet known", for example no source picked or no progress reported.
         /// </summary>
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeSource>> _source_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.VolumeSource>> _source_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::Aardvark.Volumes.VolumeInfo>> _volumeInfo_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<string>> _outputFile_;
         /// <summary>
@@ -24,7 +24,7 @@ namespace VolumeViewer
         /// The thread pool is kept as a changeable value, so replacing the pool swaps the whole
         /// background work set that the viewer observes.
         /// </summary>
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::FSharp.Data.Adaptive.ThreadPool<global::ImportMessage>> _threads_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::FSharp.Data.Adaptive.ThreadPool<global::VolumeViewer.ImportMessage>> _threads_;
         /// <summary>
         /// The last model applied, kept only as the baseline for the shallow-equality check in
         /// Update.
@@ -91,11 +91,11 @@ namespace VolumeViewer
             return this.__adaptive;
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeSource>> source
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.VolumeSource>> source
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeSource>>)(this._source_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.VolumeSource>>)(this._source_));
           }
         }
         public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::Aardvark.Volumes.VolumeInfo>> volumeInfo
@@ -140,11 +140,11 @@ namespace VolumeViewer
             return ((global::FSharp.Data.Adaptive.IAdaptiveValue<bool>)(this._imported_));
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::FSharp.Data.Adaptive.ThreadPool<global::ImportMessage>> threads
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::FSharp.Data.Adaptive.ThreadPool<global::VolumeViewer.ImportMessage>> threads
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::FSharp.Data.Adaptive.ThreadPool<global::ImportMessage>>)(this._threads_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::FSharp.Data.Adaptive.ThreadPool<global::VolumeViewer.ImportMessage>>)(this._threads_));
           }
         }
     }
@@ -160,13 +160,13 @@ namespace VolumeViewer
         /// annotations, import) are updated recursively rather than swapped out, so references to
         /// them stay valid across updates.
         /// </summary>
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::BellaRel> _bellaRel_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::VolumeViewer.BellaRel> _bellaRel_;
         internal global::Velvilio.Volumes.Api.AdaptiveOrbitState _camera_;
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::VolumeInfo[]> _datasets_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::VolumeViewer.VolumeInfo[]> _datasets_;
         internal global::FSharp.Data.Adaptive.ChangeableHashMap<int, string> _datasetNames_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<int> _dataIndex_;
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeInfo>> _data_;
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::FileOpenInfo>> _file_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.VolumeInfo>> _data_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.FileOpenInfo>> _file_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Collections.FSharpList<global::Aardvark.Volumes.Coord>[]> _transfers_;
         internal global::FSharp.Data.Adaptive.ChangeableHashMap<int, string> _transferNames_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<int>> _transferIndex_;
@@ -186,13 +186,13 @@ namespace VolumeViewer
         internal global::FSharp.Data.Adaptive.ChangeableValue<double> _eyeSeparation_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<double> _cameraSpeed_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<double> _subsampling_;
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::CameraMode> _cameraMode_;
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::Position>> _cursor_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::VolumeViewer.CameraMode> _cameraMode_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.Position>> _cursor_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<bool> _secondHit_;
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::Measurement>> _currentMeasurement_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.Measurement>> _currentMeasurement_;
         internal global::FSharp.Data.Traceable.ChangeableModelList<global::VolumeBrowser.Annotation, global::VolumeBrowser.AdaptiveAnnotation, global::VolumeBrowser.AdaptiveAnnotation> _annotations_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<global::Microsoft.FSharp.Core.FSharpOption<global::FSharp.Data.Adaptive.Index>> _selectedAnnotation_;
-        internal global::FSharp.Data.Adaptive.ChangeableValue<global::Clipping> _clipping_;
+        internal global::FSharp.Data.Adaptive.ChangeableValue<global::VolumeViewer.Clipping> _clipping_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<double> _clipDistance_;
         internal global::FSharp.Data.Adaptive.ChangeableValue<global::Velvilio.Volumes.Api.Interaction> _interaction_;
         /// <summary>
@@ -309,11 +309,11 @@ namespace VolumeViewer
             return this.__adaptive;
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::BellaRel> bellaRel
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeViewer.BellaRel> bellaRel
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::BellaRel>)(this._bellaRel_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeViewer.BellaRel>)(this._bellaRel_));
           }
         }
         public global::Velvilio.Volumes.Api.AdaptiveOrbitState camera
@@ -323,11 +323,11 @@ namespace VolumeViewer
             return ((global::Velvilio.Volumes.Api.AdaptiveOrbitState)(this._camera_));
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeInfo[]> datasets
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeViewer.VolumeInfo[]> datasets
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeInfo[]>)(this._datasets_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeViewer.VolumeInfo[]>)(this._datasets_));
           }
         }
         public global::FSharp.Data.Adaptive.IAdaptiveHashMap<int, string> datasetNames
@@ -344,18 +344,18 @@ namespace VolumeViewer
             return ((global::FSharp.Data.Adaptive.IAdaptiveValue<int>)(this._dataIndex_));
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeInfo>> data
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.VolumeInfo>> data
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeInfo>>)(this._data_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.VolumeInfo>>)(this._data_));
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::FileOpenInfo>> file
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.FileOpenInfo>> file
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::FileOpenInfo>>)(this._file_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.FileOpenInfo>>)(this._file_));
           }
         }
         public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Collections.FSharpList<global::Aardvark.Volumes.Coord>[]> transfers
@@ -442,18 +442,18 @@ namespace VolumeViewer
             return ((global::FSharp.Data.Adaptive.IAdaptiveValue<double>)(this._subsampling_));
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::CameraMode> cameraMode
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeViewer.CameraMode> cameraMode
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::CameraMode>)(this._cameraMode_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeViewer.CameraMode>)(this._cameraMode_));
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::Position>> cursor
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.Position>> cursor
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::Position>>)(this._cursor_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.Position>>)(this._cursor_));
           }
         }
         public global::FSharp.Data.Adaptive.IAdaptiveValue<bool> secondHit
@@ -463,11 +463,11 @@ namespace VolumeViewer
             return ((global::FSharp.Data.Adaptive.IAdaptiveValue<bool>)(this._secondHit_));
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::Measurement>> currentMeasurement
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.Measurement>> currentMeasurement
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::Measurement>>)(this._currentMeasurement_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::VolumeViewer.Measurement>>)(this._currentMeasurement_));
           }
         }
         /// <summary>
@@ -488,11 +488,11 @@ namespace VolumeViewer
             return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Microsoft.FSharp.Core.FSharpOption<global::FSharp.Data.Adaptive.Index>>)(this._selectedAnnotation_));
           }
         }
-        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::Clipping> clipping
+        public global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeViewer.Clipping> clipping
         {
           get
           {
-            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::Clipping>)(this._clipping_));
+            return ((global::FSharp.Data.Adaptive.IAdaptiveValue<global::VolumeViewer.Clipping>)(this._clipping_));
           }
         }
         public global::FSharp.Data.Adaptive.IAdaptiveValue<double> clipDistance

@@ -2,7 +2,7 @@ using Aardvark.UI;
 
 namespace App.Rendering
 {
-    internal static class AppState
+    internal static partial class AppState
     {
         /// <summary>
         /// Option fields default to null, which F# reads as None, so nothing counts as active until

@@ -129,7 +129,7 @@ namespace Velvilio.Volumes.Api
     /// <summary>What a click in the view does: place annotations, or measure (true while a first point is set).</summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.SumType)]
-    public abstract class Interaction : IEquatable<Interaction>
+    public abstract partial class Interaction : IEquatable<Interaction>
     {
         internal readonly int _tag;
         internal Interaction(int tag) { _tag = tag; }
