@@ -23,24 +23,24 @@ namespace App.Rendering
             OptionalDisposable = null;
 
             InitialModel = new Model(
-                motion: OrbitController.initial,
+                camera: OrbitController.initial,
                 scene: Scene.Cube,
                 cursorKind: CursorKind.ReprojectWorld,
                 readback: Readback.Center,
                 displayMode: DisplayMode.Stereo,
-                fovMode: FovMode.Perspective,
-                thickness: 0.01,
+                cameraMode: FovMode.Perspective,
+                eyeSeparation: 0.01,
                 systemCursor: SystemCursor.Hide,
                 cursorStyle: CursorStyle.Sphere,
                 fadeBorder: FadeBorder.NoFading,
-                versionToken: null,
-                cursorTrace: IndexList<V3d>.Empty
+                cursor: null,
+                annotations: IndexList<V3d>.Empty
             );
 
             // Unpersist pairs two things: a factory that builds an adaptive model from a plain
             // Model, and an updater that pushes later Models into it.
             ViewerApp = new Aardvark.UI.App<Model, AdaptiveModel, TestViewerApp.Message>(
-                new Aardvark.UI.Unpersist<Model, AdaptiveModel>(
+                new Adaptify.Unpersist<Model, AdaptiveModel>(
                     TestViewerApp.AdaptiveModelFactory.Instance,
                     TestViewerApp.AdaptiveModelUpdater.Instance),
                 TestViewerApp.initial,

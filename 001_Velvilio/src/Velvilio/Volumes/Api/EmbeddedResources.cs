@@ -1,0 +1,5 @@
+namespace Velvilio.Volumes.Api
+{
+    /// <summary>Marks the assembly whose embedded resources the settings pages serve.</summary>
+    public sealed class EmbeddedResources { }
+}
