@@ -1,5 +1,5 @@
 namespace Velvilio.Volumes.Api
 {
-    /// <summary>Marks the assembly whose embedded resources (the page's scripts and styles) the settings server offers.</summary>
+    /// <summary>Marks the assembly whose embedded resources the settings pages serve.</summary>
     public sealed class EmbeddedResources { }
 }
