@@ -124,7 +124,7 @@ namespace VolumeBrowser
     /// <summary>A viewer project: the store it shows and how (.cti file, JSON through ProjectModule).</summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
-    public sealed partial class Project : IEquatable<Project>
+    public sealed class Project : IEquatable<Project>, IStructuralEquatable
     {
         public int Version { get; }
         public DateTime Creation { get; }
@@ -164,6 +164,8 @@ namespace VolumeBrowser
             Equals(SelectedAnnotation, o.SelectedAnnotation) && Equals(TransferFunction, o.TransferFunction);
         public override bool Equals(object obj) => Equals(obj as Project);
         public override int GetHashCode() => (StorePath ?? "").GetHashCode() ^ Creation.GetHashCode();
+        public bool Equals(object obj, IEqualityComparer comp) => Equals(obj as Project);
+        public int GetHashCode(IEqualityComparer comp) => GetHashCode();
     }
 
     /// <summary>A project together with the data ranges and store info it was made from.</summary>

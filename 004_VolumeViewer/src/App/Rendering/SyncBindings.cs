@@ -1,6 +1,6 @@
 namespace App.Rendering
 {
-    using Velvilio.BellaRel.Synchronization;
+    using static Velvilio.BellaRel.Synchronization;
 
     /// <summary>
     /// Binds the file-sync hooks for text: one reads a file from the local server by name, the

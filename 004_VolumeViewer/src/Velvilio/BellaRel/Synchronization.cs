@@ -21,6 +21,7 @@ namespace Velvilio.BellaRel
         /// needs to build this type from a request body.
         /// </summary>
         [CLIMutable]
+        [CompilationMapping(SourceConstructFlags.RecordType)]
         public sealed class UpdateFileRequest : IEquatable<UpdateFileRequest>, IStructuralEquatable, IComparable<UpdateFileRequest>, IComparable, IStructuralComparable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -296,6 +297,7 @@ namespace Velvilio.BellaRel
         }
 
         [CLIMutable]
+        [CompilationMapping(SourceConstructFlags.RecordType)]
         public sealed class GetFileRequest : IEquatable<GetFileRequest>, IStructuralEquatable, IComparable<GetFileRequest>, IComparable, IStructuralComparable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -894,7 +896,7 @@ namespace Velvilio.BellaRel
         /* computes a string that can be used on the server as a key for a project file */
         public static string getServerPath(VolumeViewer.BellaRel bellaRel, string localProjectPath)
         {
-            return "home" + "/" + bellaRel.apc + "/" + System.IO.Path.GetFileName(localProjectPath);
+            return "home" + "/" + bellaRel.user + "/" + System.IO.Path.GetFileName(localProjectPath);
         }
 
         /* Get the current state of a project file from the server. */
@@ -905,11 +907,11 @@ namespace Velvilio.BellaRel
                 // This repeats the key rule of getServerPath; if that method changes, this line
                 // and the one in saveProject must change with it, or fetch and save will address
                 // different server files.
-                var serverPath = "home" + "/" + bellaRel.apc + "/" + System.IO.Path.GetFileName(localProjectPath);
+                var serverPath = "home" + "/" + bellaRel.user + "/" + System.IO.Path.GetFileName(localProjectPath);
                 // Any failure in building the path, posting, a non-success status or deserializing
                 // ends in the catch below, so callers only see the None result and never an
                 // exception.
-                return ProjectModule.tryDeserialize(Synchronization.postGetString<GetFileRequest>(bellaRel.apb, bellaRel.apd, "getFile", new GetFileRequest(serverPath, "YOUR_USER_ID")));
+                return ProjectModule.tryDeserialize(Synchronization.postGetString<GetFileRequest>(bellaRel.connection, bellaRel.session, "getFile", new GetFileRequest(serverPath, bellaRel.user)));
             }
             catch (Exception e)
             {
@@ -929,11 +931,11 @@ namespace Velvilio.BellaRel
             {
                 // Must produce the same key as fetchProject, or a saved version would never be
                 // fetched again.
-                var serverPath = "home" + "/" + bellaRel.apc + "/" + System.IO.Path.GetFileName(localProjectPath);
+                var serverPath = "home" + "/" + bellaRel.user + "/" + System.IO.Path.GetFileName(localProjectPath);
                 var serializedProject = ProjectModule.serialize(project);
                 // The call blocks until the server answers, because postUnit runs the request
                 // synchronously; calling this on a UI thread stalls it for the whole round trip.
-                Synchronization.postUnit<UpdateFileRequest>(bellaRel.apb, bellaRel.apd, "update", new UpdateFileRequest(serverPath, serializedProject, "YOUR_USER_ID"));
+                Synchronization.postUnit<UpdateFileRequest>(bellaRel.connection, bellaRel.session, "update", new UpdateFileRequest(serverPath, serializedProject, bellaRel.user));
             }
             catch (Exception e)
             {

@@ -129,7 +129,7 @@ namespace Velvilio.Volumes.Api
     /// <summary>What a click in the view does: place annotations, or measure (true while a first point is set).</summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.SumType)]
-    public abstract partial class Interaction : IEquatable<Interaction>
+    public abstract class Interaction : IEquatable<Interaction>, IStructuralEquatable
     {
         internal readonly int _tag;
         internal Interaction(int tag) { _tag = tag; }
@@ -141,6 +141,8 @@ namespace Velvilio.Volumes.Api
         public bool Equals(Interaction obj) => obj != null && obj._tag == _tag && (_tag == 0 || ((Measurements)this).item == ((Measurements)obj).item);
         public override bool Equals(object obj) => Equals(obj as Interaction);
         public override int GetHashCode() => _tag == 0 ? 0 : (((Measurements)this).item ? 3 : 2);
+        public bool Equals(object obj, IEqualityComparer comp) => Equals(obj as Interaction);
+        public int GetHashCode(IEqualityComparer comp) => GetHashCode();
 
         internal sealed class AnnotationsCase : Interaction { internal AnnotationsCase() : base(0) { } }
         public sealed class Measurements : Interaction
