@@ -29,5 +29,10 @@ namespace Aardvark.Volumes
 		Iso = 0,
 		Dvr = 1,
 		Experimental = 2,
+		// The same three modes under the names the project file reader and the settings page use.
+		Isosurface = Iso,
+		Threshold = Iso,
+		DVR = Dvr,
+		ExpEmissionAbsorption = Experimental,
 	}
 }

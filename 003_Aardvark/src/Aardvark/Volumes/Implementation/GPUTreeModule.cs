@@ -5,7 +5,7 @@ using Microsoft.FSharp.Core;
 
 namespace Aardvark.Volumes.Implementation
 {
-    public static class GPUTreeModule 
+    public static partial class GPUTreeModule 
     {
         public static GPUTree empty => TreeHolder.EmptyTree;
 
@@ -35,10 +35,10 @@ namespace Aardvark.Volumes.Implementation
                 var id = (int)data.X;
                 var minmax = data.YZ;
                 --stackPtr;
-                var start = tree.fs[id];
-                var end = tree.fs[id + 1];
+                var start = tree.first[id];
+                var end = tree.first[id + 1];
                 var count = end - start;
-                // A node with no children (fs[id] equal to fs[id + 1]) counts as a leaf.
+                // A node with no children (first[id] equal to first[id + 1]) counts as a leaf.
                 if (!(count != 0))
                 {
                     if (minmax.X < min.contents)
@@ -52,13 +52,13 @@ namespace Aardvark.Volumes.Implementation
                     int i;
                     for (i = start; i <= end - 1; i++)
                     {
-                        var slotid = tree.ft[i];
+                        var slotid = tree.children[i];
                         // Each child test starts from the parent's entry distance and the caller's
                         // tmax, so a child's range stays inside both.
                         var arg = new FSharpRef<double>(minmax.X);
                         var arg0 = new FSharpRef<double>(tmax.contents);
                         if (AtlasInfoModule.intersectsRay(
-                          origin, invDir, arg, arg0, tree.fr[slotid]))
+                          origin, invDir, arg, arg0, tree.infos[slotid]))
                         {
                             stack[stackPtr] = new V3d(slotid, arg.contents, arg0.contents);
                             ++stackPtr;
@@ -85,13 +85,13 @@ namespace Aardvark.Volumes.Implementation
         public static int intersectsRay(V3d origin, V3d invDir, 
           FSharpRef<double> tmin, FSharpRef<double> tmax, GPUTree tree)
         {
-            // A tree with fq at zero or below is treated as empty and misses every ray.
-            if (!(tree.fq <= 0)) {
+            // A tree with count at zero or below is treated as empty and misses every ray.
+            if (!(tree.count <= 0)) {
                 var tmin1 = new FSharpRef<double>(tmin.contents);
                 var tmax1 = new FSharpRef<double>(tmax.contents);
                 // Tests the root box on copies, so the caller's tmin and tmax change only when a
                 // leaf is really hit.
-                if (AtlasInfoModule.intersectsRay(origin, invDir, tmin1, tmax1, tree.fr[0])) {
+                if (AtlasInfoModule.intersectsRay(origin, invDir, tmin1, tmax1, tree.infos[0])) {
                     return FindClosestHit(
                       origin, invDir, tmin, tmax, tree,
                       tmin1, tmax1, null);

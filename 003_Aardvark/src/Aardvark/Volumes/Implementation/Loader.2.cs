@@ -6,8 +6,8 @@ using Microsoft.FSharp.Core;
 
 namespace Aardvark.Volumes.Implementation {
     /// <summary>
-    /// Packs brick data in the W components of the four vectors: fo.W is the level, fp.W the
-    /// texture slot, fm.W and fn.W the value range. fm.XYZ and fn.XYZ are the box bounds.
+    /// Packs brick data in the W components of the four vectors: ScaleAndLevel.W is the level, OffsetAndTexture.W the
+    /// texture slot, Min.W and Max.W the value range. Min.XYZ and Max.XYZ are the box bounds.
     /// </summary>
     [ReflectedDefinition]
     public static class AtlasInfoModule {
@@ -15,32 +15,32 @@ namespace Aardvark.Volumes.Implementation {
         /// The level is stored as a double and truncated on read, so it must be written as a whole
         /// number.
         /// </summary>
-        [Inline] public static int level(AtlasInfo info) { return (int)info.fo.W; }
-        [Inline] public static int textureIndex(AtlasInfo info) { return (int)info.fp.W; }
-        [Inline] public static V2d valueRange(AtlasInfo info) { return new V2d((double)info.fm.W, (double)info.fn.W); }
-        [Inline] public static V3d rayDirFactor(AtlasInfo info) { return new V3d(info.fo.XYZ); }
-        [Inline] public static V3d originOffset(AtlasInfo info) { return new V3d(info.fp.XYZ); }
+        [Inline] public static int level(AtlasInfo info) { return (int)info.ScaleAndLevel.W; }
+        [Inline] public static int textureIndex(AtlasInfo info) { return (int)info.OffsetAndTexture.W; }
+        [Inline] public static V2d valueRange(AtlasInfo info) { return new V2d((double)info.Min.W, (double)info.Max.W); }
+        [Inline] public static V3d rayDirFactor(AtlasInfo info) { return new V3d(info.ScaleAndLevel.XYZ); }
+        [Inline] public static V3d originOffset(AtlasInfo info) { return new V3d(info.OffsetAndTexture.XYZ); }
 
         [Inline]
         public static bool contains(V3d tc, AtlasInfo info) {
             // Both bounds are inclusive, so a point on a face of the box counts as inside.
-            return tc.X >= info.fm.X && tc.X <= info.fn.X &&
-                   tc.Y >= info.fm.Y && tc.Y <= info.fn.Y &&
-                   tc.Z >= info.fm.Z && tc.Z <= info.fn.Z;
+            return tc.X >= info.Min.X && tc.X <= info.Max.X &&
+                   tc.Y >= info.Min.Y && tc.Y <= info.Max.Y &&
+                   tc.Z >= info.Min.Z && tc.Z <= info.Max.Z;
         }
 
         [Inline]
-        public static V3d boundsMin(AtlasInfo info) { return new V3d(info.fm.XYZ); }
+        public static V3d boundsMin(AtlasInfo info) { return new V3d(info.Min.XYZ); }
 
         [Inline]
-        public static V3d boundsMax(AtlasInfo info) { return new V3d(info.fn.XYZ); }
+        public static V3d boundsMax(AtlasInfo info) { return new V3d(info.Max.XYZ); }
 
         // Method to determine if a ray intersects the axis-aligned box of a brick.
         public static bool intersectsRay(V3d origin, V3d invDirection, FSharpRef<double> tMin, FSharpRef<double> tMax, AtlasInfo info) {
 
             // Minimum and maximum box bounds.
-            var min = new V3d(info.fm.XYZ);
-            var max = new V3d(info.fn.XYZ);
+            var min = new V3d(info.Min.XYZ);
+            var max = new V3d(info.Max.XYZ);
 
             // Must be initialised before use because shader translation needs the local to be
             // defined.

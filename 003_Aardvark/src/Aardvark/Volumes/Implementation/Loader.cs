@@ -17,7 +17,7 @@ using Image = Aardvark.Rendering.Vulkan.Image;
 namespace Aardvark.Volumes.Implementation
 {
     [Serializable]
-    public class VolumeStoreNode
+    public partial class VolumeStoreNode
     {
         internal int level; // [0,n]   where 2^n is the largest mip
         internal V3i id;   // [0,N/2^level]^3
@@ -154,7 +154,7 @@ namespace Aardvark.Volumes.Implementation
 
     [Serializable]
     [AllowNullLiteral]
-    public class FilteredVolmeStoreNode
+    public partial class FilteredVolmeStoreNode
     {
         internal double quality;
         internal VolumeStoreNode node;
@@ -225,7 +225,7 @@ namespace Aardvark.Volumes.Implementation
     }
 
     [Serializable]
-    public class Loader : IDisposable
+    public partial class Loader : IDisposable
     {
         internal BrickStore store;
         internal VolumeStore data;
@@ -245,7 +245,7 @@ namespace Aardvark.Volumes.Implementation
         public V3d Scale => scale;
         public Box3d BoundingBox => boundingBox;
         public BrickStore BrickStore => store;
-        public PixImage GetZSlice(int index, int z) => store.GetZSlice(index, z);
+        public PixImage GetZSlice(int index, int z) => data.GetZSlice(index, z);
         public int Capacity { get { var s = this.store; return s.textureCount * s.brickCountPerTexture; } }
 
         public void Dispose() // Loader
@@ -263,7 +263,7 @@ namespace Aardvark.Volumes.Implementation
                 job.OnFinished(FuncConvert.FromAction<uint>(idx => this.store.Free((uint)idx)));
             this.resident.Clear();
             this.queue.Dispose();
-            Log.WriteLine($"[Loader] Dispoed loader, remaining: {Interlocked.Decrement(ref Diagnose.loaderCount)}");
+            Log.WriteLine.Invoke($"[Loader] Dispoed loader, remaining: {LoaderSync.DecrementLoaderCount()}");
         }
 
         public Image DummyTexture => store.dummyImage;
@@ -387,7 +387,7 @@ namespace Aardvark.Volumes.Implementation
     }
 
     [Serializable]
-    public class LoadedNode
+    public partial class LoadedNode
     {
         internal uint slot;
         internal VolumeStoreNode node;

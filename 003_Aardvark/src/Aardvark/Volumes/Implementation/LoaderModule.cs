@@ -88,7 +88,7 @@ namespace App.Volumes {
                 // The job carries a completion source, and whoever takes the job from the queue
                 // completes it with the store slot.
                 var tt = new TaskCompletionSource<uint>();
-                var job = new LoadJob(index, tt);
+                var job = new LoadJob { index = index, tcs = tt };
                 Loader.queue.Add(job);
                 return job;
             }
@@ -130,7 +130,7 @@ namespace App.Volumes {
             /// </summary>
             internal LoadJob Invoke(V4i index) {
                 var tt = new TaskCompletionSource<uint>();
-                var job = new LoadJob(index, tt);
+                var job = new LoadJob { index = index, tcs = tt };
                 x.queue.Add(job);
                 return job;
             }

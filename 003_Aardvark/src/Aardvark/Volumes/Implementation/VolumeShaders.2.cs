@@ -19,9 +19,9 @@
                     // For a brick, fp.W holds the texture index and fp.XYZ together with fo.XYZ
                     // form an affine map from global to atlas coordinates: atlas = fo.XYZ * global
                     // + fp.XYZ.
-                    int tex = (int)(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[brick].fp.W);
-                    V3d totalOffset = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[brick].fp.XYZ);
-                    V3d totalScale = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[brick].fo.XYZ);
+                    int tex = (int)(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[brick].OffsetAndTexture.W);
+                    V3d totalOffset = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[brick].OffsetAndTexture.XYZ);
+                    V3d totalScale = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[brick].ScaleAndLevel.XYZ);
                     return VolumeShaders.sampleData(tex, totalScale* globalCoord + totalOffset);
                 }
                 else
@@ -40,13 +40,13 @@
                 {
                     return VolumeShaders.sampleData(texIndex, atlasCoord);
                 }
-                V3d bmin = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].fm.XYZ);
-                V3d bmax = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].fn.XYZ);
+                V3d bmin = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].Min.XYZ);
+                V3d bmax = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].Max.XYZ);
                 if (VolumeShaders.boxContainsPoint(globalCoord, bmin, bmax))
                 {
-                    int tex = (int)(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].fp.W);
-                    V3d totalOffset = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].fp.XYZ);
-                    V3d totalScale = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].fo.XYZ);
+                    int tex = (int)(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].OffsetAndTexture.W);
+                    V3d totalOffset = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].OffsetAndTexture.XYZ);
+                    V3d totalScale = new V3d(UniformExtensions.op_Dynamic<AtlasInfo[]>(UniformExtensions.op_Dynamic<UniformScope>(UniformExtensions.uniform, "StorageBuffer"), "TreeInfos")[lastBrick].ScaleAndLevel.XYZ);
                     return VolumeShaders.sampleData(tex, totalScale* globalCoord + totalOffset);
                 }
                 else
@@ -144,7 +144,7 @@
             {
                 get
                 {
-                    return VolumeStoreHelpers.SamplerResources.TransferSampler;
+                    return SamplerResources.TransferSampler;
                 }
             }
             public static V4d classify1d(double vLast, double vCurrent)
@@ -177,7 +177,7 @@
             {
                 get
                 {
-                    return VolumeStoreHelpers.SamplerResources.RandomSampler;
+                    return SamplerResources.RandomSampler;
                 }
             }
 
@@ -267,28 +267,28 @@
             {
                 get
                 {
-                    return VolumeStoreHelpers.SamplerResources.SolidColorSampler;
+                    return SamplerResources.SolidColorSampler;
                 }
             }
             public static Sampler2d backgroundDepth
             {
                 get
                 {
-                    return VolumeStoreHelpers.SamplerResources.SolidDepthSampler;
+                    return SamplerResources.SolidDepthSampler;
                 }
             }
             public static Sampler2dArray solidColorArr
             {
                 get
                 {
-                    return VolumeStoreHelpers.SamplerResources.SolidColorArraySampler;
+                    return SamplerResources.SolidColorArraySampler;
                 }
             }
             public static Sampler2dArray backgroundDepthArr
             {
                 get
                 {
-                    return VolumeStoreHelpers.SamplerResources.SolidDepthArraySampler;
+                    return SamplerResources.SolidDepthArraySampler;
                 }
             }
             [GLSLIntrinsic("gl_Layer")]
