@@ -106,6 +106,11 @@ namespace VolumeViewer.Tests
                     Assert.Equal(1.0, tmin.contents, 9);
                     Assert.Equal(1.4, tmax.contents, 9);
                     Assert.False(AtlasInfoModule.intersectsRay(origin, invDir, new FSharpRef<double>(0.0), new FSharpRef<double>(0.5), tree.infos[hit]));
+
+                    // Going back collapses the level-0 bricks and gives their atlas slots free again.
+                    view.Value = Trafo3d.Translation(-new V3d(0.5, 0.375, 10.0));
+                    Assert.Equal(6, Nodes(Settle(renderer, near)).Count());
+                    WaitFor(() => renderer.loader.store.free.Count == renderer.loader.Capacity - 6);
                 }
                 finally { renderer.destroy(); }
             }
