@@ -691,7 +691,7 @@ public static partial class Program
             if (data != null && model.shareData.ready)
             {
                 // Volumes without a project key are never synced.
-                FSharpOption<string> projectKey = data.Value.projectKey;
+                FSharpOption<string> projectKey = data.Value.storePath;
                 if (projectKey != null)
                 {
                     // Blocking fetch. It runs on the async's thread, so a slow server only delays
@@ -1378,7 +1378,7 @@ public static partial class Program
 
         public override Aardvark.Volumes.VolumeStoreInfo Invoke(VolumeViewer.VolumeInfo i)
         {
-            return i.info;
+            return i.storeInfo;
         }
 
         internal static readonly Program.VolumeStoreSelector Instance = new Program.VolumeStoreSelector();
@@ -1497,8 +1497,8 @@ public static partial class Program
             if (cursor != null)
             {
                 VolumeViewer.Position c = cursor.Value;
-                // Only xyz of the location is kept, and the fourth component carries the radius.
-                return new V4d(c.loc.XYZ, radius / 50000d);
+                // The position goes into xyz, and the fourth component carries the radius.
+                return new V4d(c.position, radius / 50000d);
             }
             return V4d.Zero;
         }
@@ -1535,10 +1535,10 @@ public static partial class Program
                 return V4d.Zero;
             }
             VolumeViewer.Measurement measurement = m.Value;
-            if (measurement.visible)
+            if (measurement.isMeasured)
             {
-                // lod supplies rgb and alpha is forced to 1.
-                return new V4d(measurement.lod, 1d);
+                // The start point supplies xyz and the fourth component is forced to 1.
+                return new V4d(measurement.start, 1d);
             }
             return V4d.Zero;
         }
@@ -1896,7 +1896,7 @@ public static partial class Program
 
             // Hits come from depth layer 0 and are unprojected with view times the first (right
             // eye) projection. They are ordered as returned, with the first hit first.
-            FSharpList<V3d> hits = Velvilio.Volumes.AppUtilities.pickDepthLayers(depth, 0, view * proj[0], mouse.NormalizedPosition);
+            FSharpList<V3d> hits = Velvilio.Volumes.AppUtilities.ReadbackColorDepthSamples(depth, 0, view * proj[0], mouse.NormalizedPosition);
 
             FSharpOption<V3d> cursor;
             // No hits gives no cursor, which restores the system pointer in ApplyCursor.

@@ -85,7 +85,7 @@ namespace Aardvark.Application
     public sealed partial class EventMouse
     {
         readonly ChangeableValue<PixelPosition> position;
-        readonly FSharpEvent<MouseButtons> down = new FSharpEvent<MouseButtons>(), up = new FSharpEvent<MouseButtons>(), click = new FSharpEvent<MouseButtons>();
+        readonly FSharpEvent<MouseButtons> down = new FSharpEvent<MouseButtons>(), up = new FSharpEvent<MouseButtons>(), click = new FSharpEvent<MouseButtons>(), doubleClick = new FSharpEvent<MouseButtons>();
         readonly FSharpEvent<Tuple<PixelPosition, PixelPosition>> move = new FSharpEvent<Tuple<PixelPosition, PixelPosition>>();
         readonly FSharpEvent<double> scroll = new FSharpEvent<double>();
         readonly Func<V2i> viewportSize;
@@ -100,6 +100,7 @@ namespace Aardvark.Application
         public IEvent<FSharpHandler<MouseButtons>, MouseButtons> Down => down.Publish;
         public IEvent<FSharpHandler<MouseButtons>, MouseButtons> Up => up.Publish;
         public IEvent<FSharpHandler<MouseButtons>, MouseButtons> Click => click.Publish;
+        public IEvent<FSharpHandler<MouseButtons>, MouseButtons> DoubleClick => doubleClick.Publish;
         /// <summary>(previous, current) position.</summary>
         public IEvent<FSharpHandler<Tuple<PixelPosition, PixelPosition>>, Tuple<PixelPosition, PixelPosition>> Move => move.Publish;
         public IEvent<FSharpHandler<double>, double> Scroll => scroll.Publish;
@@ -117,6 +118,8 @@ namespace Aardvark.Application
         public void Release(MouseButtons b) => up.Trigger(b);
         /// <summary>Down, Up, then Click of the button.</summary>
         public void ClickButton(MouseButtons b) { Press(b); Release(b); click.Trigger(b); }
+        /// <summary>Two clicks of the button, then DoubleClick.</summary>
+        public void DoubleClickButton(MouseButtons b) { ClickButton(b); ClickButton(b); doubleClick.Trigger(b); }
 
         public void ScrollBy(double delta) => scroll.Trigger(delta);
     }

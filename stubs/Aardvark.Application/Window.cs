@@ -58,6 +58,7 @@ namespace Aardvark.Application.WinForms
         public void ReleaseKey(Keys k) => Post(() => Keyboard.ReleaseKey(k));
         public void MoveMouse(V2i pixel) => Post(() => Mouse.MoveTo(pixel));
         public void Click(MouseButtons b) => Post(() => Mouse.ClickButton(b));
+        public void DoubleClick(MouseButtons b) => Post(() => Mouse.DoubleClickButton(b));
         public void Scroll(double delta) => Post(() => Mouse.ScrollBy(delta));
 
         public void Close() { closed = true; }
