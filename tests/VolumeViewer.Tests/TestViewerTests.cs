@@ -11,6 +11,7 @@ using Msg = TestViewer.TestViewerApp.Message;
 
 namespace VolumeViewer.Tests
 {
+    [Collection("port 4322")]
     public class TestViewerTests
     {
         [Fact]

@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Aardvark.Application;
+using Aardvark.Application.WinForms;
+using Aardvark.Base;
+using Aardvark.Rendering;
+using Aardvark.Volumes;
+using FSharp.Data.Adaptive;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using Xunit;
+
+namespace VolumeViewer.Tests
+{
+    [Collection("port 4322")]
+    public class ProgramTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "program-" + Guid.NewGuid().ToString("N"));
+
+        public ProgramTests() { Directory.CreateDirectory(dir); }
+        public void Dispose() { try { Directory.Delete(dir, true); } catch (Exception) { } }
+
+        [Fact]
+        public void ParseArgsReadsEveryOptionAndSkipsUnknownOnes()
+        {
+            var a = Program.parseArgs(new Program.Args(null, null, true, null, null, null),
+                ListModule.OfArray(new[] { "vol.store", "-t", "bone.tf2", "--no-stereo", "--server", "http://localhost:1", "--key", "k", "--user", "u", "--what", "last.cti" }));
+            Assert.Equal(new Program.Args(FSharpOption<string>.Some("bone.tf2"), "last.cti", false, FSharpOption<string>.Some("http://localhost:1"),
+                FSharpOption<string>.Some("k"), FSharpOption<string>.Some("u")), a);
+            // a trailing option without its value is an unknown option, not a value
+            Assert.Null(Program.parseArgs(new Program.Args(null, null, true, null, null, null), ListModule.OfArray(new[] { "--server" })).server);
+        }
+
+        [Fact]
+        public void TheViewerStartsWithAStoreServesThePageLoadsTheVolumeAndEnds()
+        {
+            var raw = Path.Combine(dir, "vol.raw");
+            File.WriteAllBytes(raw, new byte[32 * 24 * 20 * 2]);
+            var store = Path.Combine(dir, "vol.store");
+            VolumeStore.Create(store, VolumeInfoModule.tryOfFileWithSize(new V3i(32, 24, 20), new FileInfo(raw)).Value,
+                FSharpOption<bool>.Some(true), null, null, null, null, null, null).Dispose();
+
+            int frames = 0, loaders = 0;
+            string page = null;
+            Action<Window> opened = w => ((IDelegateEvent<FSharpHandler<Unit>>)w.AfterRender).AddHandler(new FSharpHandler<Unit>((s, u) =>
+            {
+                frames++;
+                loaders = Math.Max(loaders, Aardvark.Volumes.Implementation.Diagnose.loaderCount.contents);
+                if (frames == 5) using (var c = new WebClient()) page = c.DownloadString("http://localhost:4322/");
+            }));
+            Window.Opened += opened;
+            Environment.SetEnvironmentVariable("VOLUMEVIEWER_FRAMES", "40");
+            try
+            {
+                Assert.Equal(0, Program.main(new[] { store, "--no-stereo" }));
+            }
+            finally
+            {
+                Window.Opened -= opened;
+                Environment.SetEnvironmentVariable("VOLUMEVIEWER_FRAMES", null);
+            }
+            Assert.Equal(40, frames);
+            Assert.True(loaders > 0);
+            Assert.Contains("Open CT File", page);
+        }
+
+        [Fact]
+        public void CtrlLeftClickAddsAnAnnotationAndOtherClicksDoNot()
+        {
+            var sent = new System.Collections.Generic.List<Message>();
+            using (var win = new Aardvark.Application.WinForms.GLFW.VulkanStereoWindow(false))
+            {
+                var handler = new Program.AddAnnotationOnClick(win, FSharpFunc<Message, Unit>.FromConverter(m => { sent.Add(m); return null; }));
+                ((IDelegateEvent<FSharpHandler<MouseButtons>>)win.win.Mouse.Click).AddHandler(new FSharpHandler<MouseButtons>((s, b) => handler.Invoke(b)));
+                win.win.Click(MouseButtons.Left);
+                win.win.PressKey(Keys.LeftCtrl);
+                win.win.Click(MouseButtons.Right);
+                win.win.Click(MouseButtons.Left);
+            }
+            Assert.Equal(new[] { Message.AddAnnotation }, sent);
+        }
+
+        [Fact]
+        public void APadStickFliesTheCamera()
+        {
+            var pad = GamePads<Program.XBoxPad, XBoxButton>.Connect("pad");
+            var pads = AMapModule.ofList(ListModule.OfArray(new[] { Tuple.Create(pad.Id, (XBoxController)pad) }));
+            var time = new ChangeableValue<DateTime>(new DateTime(2026, 1, 1));
+            var controller = Program.CameraController.allPads(new ChangeableValue<double>(2.0), time, pads);
+            var cam = CameraView.LookAt(V3d.OOO, V3d.IOO, V3d.OOI);
+            pad.SetSticks(new V2d(1.0, 0.0), V2d.Zero);
+            cam = controller.GetValue(AdaptiveToken.Top).Run(AdaptiveToken.Top, cam);
+            TransactionModule.transact(FuncConvert.FromAction(() => time.Value = time.Value.AddSeconds(0.5)));
+            var moved = controller.GetValue(AdaptiveToken.Top).Run(AdaptiveToken.Top, cam);
+            Assert.Equal(1.0, (moved.Location - cam.Location).Length, 9);
+            Assert.Equal(1.0, V3d.Dot(moved.Location - cam.Location, cam.Right), 9);
+        }
+
+        [Fact]
+        public void StereoProjectionsAgreeAtTheConvergenceDistanceOnly()
+        {
+            var trafos = new Program.StereoTrafoFactory(0.0003).Invoke(new V2i(1920, 1080), 0.065, 2.0);
+            Assert.Equal(3, trafos.Length);
+            V3d Ndc(Trafo3d t, V3d p) => Mat.TransformPosProj(t.Forward, p);
+            var atConvergence = new V3d(0.1, 0.0, -2.0);
+            Assert.Equal(Ndc(trafos[0], atConvergence).X, Ndc(trafos[1], atConvergence).X, 9);
+            var nearer = new V3d(0.1, 0.0, -1.0);
+            Assert.True(Ndc(trafos[0], nearer).X > Ndc(trafos[1], nearer).X);
+            Assert.Equal(Ndc(trafos[2], nearer).X, (Ndc(trafos[0], nearer).X + Ndc(trafos[1], nearer).X) / 2.0, 9);
+        }
+    }
+}
