@@ -16,10 +16,11 @@ public static partial class Program
     /// Starts the stereo viewer: window, settings page (localhost:4322), the file and transfer
     /// function of the command line, project sharing, game pads, the browser surface with its
     /// cursor, resizing, the volume with the solid scene, cursor picking, compositing; runs the
-    /// window until it closes and returns 0.
+    /// window until it closes and returns 0. With --testViewer the test viewer runs instead.
     /// </summary>
     public static int runStereoViewer(string[] argv)
     {
+        if (Array.IndexOf(argv, "--testViewer") >= 0) return TestViewerMain.runTestViewer(argv);
         killAardium();
         Args args = parseArgs(new Args(null, null, true, null, null, null), ListModule.OfArray(argv));
         using (var win = new Aardvark.Application.WinForms.GLFW.VulkanStereoWindow(args.stereo))
@@ -168,7 +169,7 @@ public static partial class Program
 
     static string Value(FSharpOption<string> o) => o == null ? null : o.Value;
 
-    static void On<T>(IEvent<FSharpHandler<T>, T> e, FSharpFunc<T, Unit> f) =>
+    internal static void On<T>(IEvent<FSharpHandler<T>, T> e, FSharpFunc<T, Unit> f) =>
         ((IDelegateEvent<FSharpHandler<T>>)e).AddHandler(new FSharpHandler<T>((_, a) => f.Invoke(a)));
 
     /// <summary>

@@ -210,7 +210,7 @@ public static partial class TestViewerMain
     }
 
     [Serializable]
-    internal sealed class ProjTrafosSg : FSharpFunc<ISg, ISg>
+    internal sealed partial class ProjTrafosSg : FSharpFunc<ISg, ISg>
     {
         public IAdaptiveValue<Trafo3d[]> projTrafos;
 
@@ -244,7 +244,7 @@ public static partial class TestViewerMain
     }
 
     [Serializable]
-    internal sealed class TrafoArraySg : FSharpFunc<ISg, ISg>
+    internal sealed partial class TrafoArraySg : FSharpFunc<ISg, ISg>
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public IAdaptiveValue<Trafo3d[]> value;
@@ -275,7 +275,7 @@ public static partial class TestViewerMain
     }
 
     [Serializable]
-    internal sealed class TrafoSg : FSharpFunc<ISg, ISg>
+    internal sealed partial class TrafoSg : FSharpFunc<ISg, ISg>
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public IAdaptiveValue<Trafo3d> Trafo;
@@ -523,7 +523,7 @@ public static partial class TestViewerMain
     }
 
     [Serializable]
-    internal sealed class StereoTextureFunc : FSharpFunc<Shader.Vertex, FSharpExpr<V4d>>
+    internal sealed class StereoTextureFunc : FSharpFunc<Program.Shader.Vertex, FSharpExpr<V4d>>
     {
         [DebuggerNonUserCode]
 
@@ -531,9 +531,9 @@ public static partial class TestViewerMain
         {
         }
 
-        public override FSharpExpr<V4d> Invoke(Shader.Vertex v)
+        public override FSharpExpr<V4d> Invoke(Program.Shader.Vertex v)
         {
-            return Shader.stereoTexture(v);
+            return Program.Shader.stereoTexture(v);
         }
 
         internal static readonly StereoTextureFunc Instance = new StereoTextureFunc();
@@ -578,12 +578,12 @@ public static partial class TestViewerMain
 
         public override FSharpList<Effect> Invoke(Unit unitVar)
         {
-            return ((EffectAPI.EffectBuilder)Builder).Bind<Shader.Vertex, V4d>(StereoTextureFunc.Instance, new ReturnSgEffectThunk(Builder));
+            return ((EffectAPI.EffectBuilder)Builder).Bind<Program.Shader.Vertex, V4d>(StereoTextureFunc.Instance, new ReturnSgEffectThunk(Builder));
         }
     }
 
     [Serializable]
-    internal sealed class DisplayModeSg : FSharpFunc<ISg, ISg>
+    internal sealed partial class DisplayModeSg : FSharpFunc<ISg, ISg>
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public IAdaptiveValue<TestViewer.DisplayMode> value;
@@ -597,7 +597,7 @@ public static partial class TestViewerMain
     }
 
     [Serializable]
-    internal sealed class SceneSg : FSharpFunc<ISg, ISg>
+    internal sealed partial class SceneSg : FSharpFunc<ISg, ISg>
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public IAdaptiveValue<TestViewer.Scene> value;
@@ -611,7 +611,7 @@ public static partial class TestViewerMain
     }
 
     [Serializable]
-    internal sealed class FadeBorderSg : FSharpFunc<ISg, ISg>
+    internal sealed partial class FadeBorderSg : FSharpFunc<ISg, ISg>
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         public IAdaptiveValue<TestViewer.FadeBorder> value;
@@ -625,7 +625,7 @@ public static partial class TestViewerMain
     }
 
     [Serializable]
-    internal sealed class AfterMainPassSg : FSharpFunc<ISg, ISg>
+    internal sealed partial class AfterMainPassSg : FSharpFunc<ISg, ISg>
     {
         public RenderPass afterMain;
 
@@ -638,7 +638,7 @@ public static partial class TestViewerMain
     }
 
     [Serializable]
-    internal sealed class BrowserTextureFunc : FSharpFunc<Shader.Vertex, FSharpExpr<V4d>>
+    internal sealed class BrowserTextureFunc : FSharpFunc<Program.Shader.Vertex, FSharpExpr<V4d>>
     {
         [DebuggerNonUserCode]
 
@@ -646,9 +646,9 @@ public static partial class TestViewerMain
         {
         }
 
-        public override FSharpExpr<V4d> Invoke(Shader.Vertex v)
+        public override FSharpExpr<V4d> Invoke(Program.Shader.Vertex v)
         {
-            return Shader.browserTexture(v);
+            return Program.Shader.browserTexture(v);
         }
 
         internal static readonly BrowserTextureFunc Instance = new BrowserTextureFunc();

@@ -35,7 +35,7 @@ public static partial class TestViewerMain
         /// </summary>
         public override FSharpList<Effect> Invoke(Unit unitVar)
         {
-            return Builder.Bind<Shader.Vertex, V4d>(BrowserTextureFunc.Instance, new ReturnUnitThunk(Builder));
+            return Builder.Bind<Program.Shader.Vertex, V4d>(BrowserTextureFunc.Instance, new ReturnUnitThunk(Builder));
         }
     }
 
@@ -113,9 +113,9 @@ public static partial class TestViewerMain
 
     public static partial class Shader
     {
-        public static Sampler2d Sampler => App.Rendering.rg.bcs;
+        public static Sampler2d Sampler => App.Rendering.DiffuseSamplers.DiffuseSampler;
 
-        public static Sampler2dArray stereo => App.Rendering.rg.bct;
+        public static Sampler2dArray stereo => App.Rendering.DiffuseSamplers.DiffuseSamplerArray;
 
         [GLSLIntrinsic("gl_Layer")]
         public static int layer()

@@ -24,7 +24,7 @@ public static partial class TestViewerMain
       ShaderBuilders.FragmentBuilder fragment = ShaderBuilders.fragment;
       // The byte data refers to the Type array by position. Inserting, removing or swapping an
       // entry makes it resolve to a different type.
-      return FSharpExpr.Cast<Frag>(FSharpExpr.Deserialize40(typeof (App.Rendering.rg), new Type[13]
+      return FSharpExpr.Cast<Frag>(FSharpExpr.Deserialize40(typeof (App.Rendering.DiffuseSamplers), new Type[13]
       {
         typeof (ShaderBuilders.BaseBuilder),
         typeof (Unit),
@@ -74,7 +74,7 @@ public static partial class TestViewerMain
     public static FSharpExpr<MyPick> pickData(Aardvark.Rendering.Effects.Vertex v)
     {
       ShaderBuilders.FragmentBuilder fragment = ShaderBuilders.fragment;
-      return FSharpExpr.Cast<MyPick>(FSharpExpr.Deserialize40(typeof (App.Rendering.rg), new Type[9]
+      return FSharpExpr.Cast<MyPick>(FSharpExpr.Deserialize40(typeof (App.Rendering.DiffuseSamplers), new Type[9]
       {
         typeof (ShaderBuilders.BaseBuilder),
         typeof (Unit),
@@ -109,13 +109,13 @@ public static partial class TestViewerMain
     }
 
     /// <summary>
-    /// Assigning and then reading rg.bcw runs the static initialisation of App.Rendering.rg before
+    /// Assigning and then reading DiffuseSamplers.SamplerSlot runs the static initialisation of App.Rendering.DiffuseSamplers before
     /// either shader quotation is built, since both pass that type to Deserialize40.
     /// </summary>
     static Shader()
     {
-      App.Rendering.rg.bcw = 0;
-      _ = App.Rendering.rg.bcw;
+      App.Rendering.DiffuseSamplers.SamplerSlot = 0;
+      _ = App.Rendering.DiffuseSamplers.SamplerSlot;
     }
 
     /// <summary>

@@ -48,7 +48,8 @@ namespace Aardvark.Base
 
     public static partial class Log
     {
-        public static readonly LogFunc WriteLine = new LogFunc(s => Report.Line("{0}", s));
+        /// <summary>Called as Log.WriteLine(s) and Log.WriteLine.Invoke(s); converts to an F# function (FSharpFunc's conversion from Converter).</summary>
+        public static readonly Converter<string, Unit> WriteLine = s => { Report.Line("{0}", s); return null; };
         public static readonly LogFunc WriteWarn = new LogFunc(s => Report.Warn("{0}", s));
     }
 

@@ -401,6 +401,7 @@ namespace TestViewer
         internal ChangeableValue<CursorStyle> _cursorStyle_;
         internal ChangeableValue<FadeBorder> _fadeBorder_;
         internal ChangeableValue<FSharpOption<V3d>> _cursor_;
+        internal ChangeableValue<IndexList<V3d>> _annotations_;
         internal Model __value;
 
         public AdaptiveModel(Model value)
@@ -417,6 +418,7 @@ namespace TestViewer
             _cursorStyle_ = new ChangeableValue<CursorStyle>(value.cursorStyleField);
             _fadeBorder_ = new ChangeableValue<FadeBorder>(value.fadeBorderField);
             _cursor_ = new ChangeableValue<FSharpOption<V3d>>(value.cursorField);
+            _annotations_ = new ChangeableValue<IndexList<V3d>>(value.annotationsField);
         }
 
         public void Update(Model value)
@@ -434,6 +436,7 @@ namespace TestViewer
             _cursorStyle_.Value = value.cursorStyleField;
             _fadeBorder_.Value = value.fadeBorderField;
             _cursor_.Value = value.cursorField;
+            _annotations_.Value = value.annotationsField;
         }
     }
 }
