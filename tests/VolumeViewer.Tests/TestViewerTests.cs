@@ -1,9 +1,14 @@
+using System;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using Aardvark.Application;
+using Aardvark.Application.WinForms;
 using Aardvark.Base;
+using Aardvark.Rendering;
 using FSharp.Data.Adaptive;
+using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using TestViewer;
 using Xunit;
@@ -11,6 +16,11 @@ using Msg = TestViewer.TestViewerApp.Message;
 
 namespace VolumeViewer.Tests
 {
+    /// <summary>Every test class that serves on the fixed port 4322 is in this collection, so they run one after the other.</summary>
+    [CollectionDefinition("port 4322")]
+    public class Port4322 { }
+
+    [Collection("port 4322")]
     public class TestViewerTests
     {
         [Fact]
@@ -71,6 +81,48 @@ namespace VolumeViewer.Tests
             {
                 served.Item2.Dispose();
             }
+        }
+
+        [Fact]
+        public void ParseArgsSkipsTestViewerAndTurnsStereoOff()
+        {
+            Assert.False(TestViewerMain.parseArgs(new TestViewerMain.Args(true), ListModule.OfArray(new[] { "--testViewer", "--no-stereo" })).stereo);
+            Assert.True(TestViewerMain.parseArgs(new TestViewerMain.Args(true), ListModule.OfArray(new[] { "--testViewer" })).stereo);
+        }
+
+        /// <summary>
+        /// The test viewer started by main: once the pick layers hold a point under the mouse (as
+        /// the renderer would write it), the next frame picks it as the cursor and a right click
+        /// annotates it; closing the window ends main with 0.
+        /// </summary>
+        [Fact]
+        public void TestViewerFromMainPicksTheCursorAndARightClickAnnotatesIt()
+        {
+            var p = new V3d(0.25, 0.5, -0.125);
+            TestViewerMain.CursorPickResource picker = null;
+            int frame = 0;
+            Action<Window> opened = null;
+            opened = w =>
+            {
+                Window.Opened -= opened;
+                Program.On(w.AfterRender, FSharpFunc<Unit, Unit>.FromConverter(_ =>
+                {
+                    if (++frame == 1)
+                    {
+                        picker = ((RenderTask)w.RenderTask).RenderObjects.OfType<RenderObject>().SelectMany(o => o.Uniforms.Values)
+                            .Select(kv => kv.Value).OfType<TestViewerMain.CursorPickResource>().First();
+                        ((Aardvark.Rendering.Vulkan.Image)picker.pickData.GetValue(AdaptiveToken.Top, RenderToken.Empty)).Clear(new V4d(p, 1.0), 0, -1);
+                        w.MoveMouse(new V2i(512, 384));
+                    }
+                    else if (frame == 2) w.Click(MouseButtons.Right);
+                    else w.Close();
+                    return null;
+                }));
+            };
+            Window.Opened += opened;
+            Assert.Equal(0, Program.main(new[] { "--testViewer", "--no-stereo" }));
+            Assert.Equal(new[] { p }, picker.settings.__value.annotations.ToArray());
+            Assert.Equal(p, picker.settings.__value.cursor.Value);
         }
     }
 }
