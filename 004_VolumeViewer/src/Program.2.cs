@@ -69,18 +69,22 @@ public static partial class Program
             var sizeSubscription = win.renderSize.AddCallback(FSharpFunc<V2i, Unit>.FromConverter(_ => new WaitClosure(resizeLock, dirty).Invoke(null)));
             new Thread(() => new ResizeLoopClosure(win, offler, resizeLock, dirty).Invoke(null)) { IsBackground = true }.Start();
 
-            // Stereo projections (right, left, mono) for the render size, eye separation and the
-            // orbit radius as convergence distance.
+            // Stereo projections (right, left, mono) for the window's size (the physical screen,
+            // whatever the resolution setting), eye separation and the orbit radius as
+            // convergence distance; the render targets take the clamped, subsampled size.
             IAdaptiveValue<V2i> renderSize = AValModule.map2(RenderSizeClamp.Instance, win.renderSize, (IAdaptiveValue<double>)settings._subsampling_);
             IAdaptiveValue<double> convergence = AValModule.map(FSharpFunc<CameraView, double>.FromConverter(_ => settings._camera_.__value.radius), settings._camera_.view);
-            IAdaptiveValue<Trafo3d[]> projTrafos = AValModule.map3(new StereoTrafoFactory(0.0003), renderSize, (IAdaptiveValue<double>)settings._eyeSeparation_, convergence);
+            IAdaptiveValue<Trafo3d[]> projTrafos = AValModule.map3(new StereoTrafoFactory(0.0003), win.renderSize, (IAdaptiveValue<double>)settings._eyeSeparation_, convergence);
 
-            // Input: frames advance the orbit camera, Ctrl picks the second surface, a double
+            // Input: frames advance the orbit camera, Shift picks the second surface, a double
             // click centers on the cursor, Ctrl+click adds an annotation.
             On(win.win.AfterRender, FSharpFunc<Unit, Unit>.FromConverter(_ => { FlyWithPads(padCamera, settings, update); return new RenderedMessageSender(update).Invoke(null); }));
             var ctrlDown = new FSharpRef<bool>(false);
-            On(win.win.Keyboard.KeyDown(Keys.LeftCtrl), new SetSecondHitTrue(update));
-            On(win.win.Keyboard.KeyUp(Keys.LeftCtrl), new SetSecondHitFalse(update));
+            foreach (var shift in new[] { Keys.LeftShift, Keys.RightShift })
+            {
+                On(win.win.Keyboard.KeyDown(shift), new SetSecondHitTrue(update));
+                On(win.win.Keyboard.KeyUp(shift), new SetSecondHitFalse(update));
+            }
             On(win.win.Keyboard.KeyDown(Keys.LeftCtrl), new CtrlDownSetter(ctrlDown));
             On(win.win.Keyboard.KeyDown(Keys.RightCtrl), new CtrlDownSetterB(ctrlDown));
             On(win.win.Mouse.DoubleClick, new CenterOnClick(update));
@@ -108,7 +112,7 @@ public static partial class Program
                 FSharpOption<TextureFormat>.Some(TextureFormat.Depth24Stencil8), 1, layers, new[] { "ProjTrafo", "ViewTrafo" });
 
             // The volume, with its settings as uniforms.
-            var config = new Aardvark.Volumes.VolumeLodConfig(1.0, 0.01);
+            var config = LodConfig;
             var hasVolume = AValModule.map(FSharpFunc<FSharpOption<VolumeViewer.VolumeInfo>, bool>.FromConverter(d => d != null), (IAdaptiveValue<FSharpOption<VolumeViewer.VolumeInfo>>)settings._data_);
             var view = settings._camera_.view;
             Aardvark.SceneGraph.ISg scene = SgF.dynamic(AValModule.map(FSharpFunc<bool, Aardvark.SceneGraph.ISg>.FromConverter(show =>
@@ -166,6 +170,12 @@ public static partial class Program
         }
         return 0;
     }
+
+    /// <summary>
+    /// The volume's level of detail: only a brick of zeros (largest value below the smallest
+    /// positive double) stays coarse; a brick with data is refined until a voxel spans 0.01 degrees.
+    /// </summary>
+    internal static readonly Aardvark.Volumes.VolumeLodConfig LodConfig = new Aardvark.Volumes.VolumeLodConfig(double.Epsilon, 0.01);
 
     static string Value(FSharpOption<string> o) => o == null ? null : o.Value;
 

@@ -24,15 +24,20 @@ namespace VolumeViewer.Tests
         public LodTests()
         {
             Directory.CreateDirectory(dir);
-            var size = new V3i(40, 30, 20);
-            var raw = Path.Combine(dir, "vol.raw");
+            file = MakeStore("vol", new V3i(40, 30, 20), i => (ushort)(1000 + 7 * i));
+        }
+
+        string MakeStore(string name, V3i size, Func<int, ushort> value)
+        {
+            var raw = Path.Combine(dir, name + ".raw");
             var bytes = new byte[size.X * size.Y * size.Z * 2];
-            for (int i = 0; i < bytes.Length / 2; i++) BitConverter.GetBytes((ushort)(1000 + 7 * i)).CopyTo(bytes, 2 * i);
+            for (int i = 0; i < bytes.Length / 2; i++) BitConverter.GetBytes(value(i)).CopyTo(bytes, 2 * i);
             File.WriteAllBytes(raw, bytes);
-            file = Path.Combine(dir, "vol.store");
+            var store = Path.Combine(dir, name + ".store");
             var info = VolumeInfoModule.tryOfFileWithSize(size, new FileInfo(raw)).Value;
-            VolumeStore.Create(file, info, FSharpOption<bool>.Some(true), FSharpOption<V3i>.Some(new V3i(16)), FSharpOption<int>.Some(2),
+            VolumeStore.Create(store, info, FSharpOption<bool>.Some(true), FSharpOption<V3i>.Some(new V3i(16)), FSharpOption<int>.Some(2),
                 FSharpOption<bool>.Some(false), FSharpOption<bool>.Some(false), FSharpOption<bool>.Some(true), null).Dispose();
+            return store;
         }
 
         public void Dispose() { try { Directory.Delete(dir, true); } catch (Exception) { } }
@@ -111,6 +116,29 @@ namespace VolumeViewer.Tests
                     view.Value = Trafo3d.Translation(-new V3d(0.5, 0.375, 10.0));
                     Assert.Equal(6, Nodes(Settle(renderer, near)).Count());
                     WaitFor(() => renderer.loader.store.free.Count == renderer.loader.Capacity - 6);
+                }
+                finally { renderer.destroy(); }
+            }
+        }
+
+        /// <summary>
+        /// With the viewer's config, the level-1 bricks (20^3 voxels, more than one brick of 16)
+        /// that hold data (z below 8) refine to level 0 and the empty ones stay coarse.
+        /// </summary>
+        [Fact]
+        public void TheViewersConfigRefinesBricksWithDataAndLeavesEmptyOnesCoarse()
+        {
+            using (var store = VolumeStore.Open(MakeStore("half", new V3i(40), i => (ushort)(i < 40 * 40 * 8 ? 500 : 0))))
+            {
+                var renderer = new VolumeLodRenderer(NewDevice(), store, Program.LodConfig, AValModule.constant(Trafo3d.Identity),
+                    AValModule.constant(Trafo3d.Translation(-new V3d(0.5, 0.5, 3.0))), AValModule.constant(Trafo3d.Identity), false, null, null);
+                try
+                {
+                    var t = Settle(renderer, null);
+                    var level1 = Nodes(t).Where(n => n.node.Level == 1).ToArray();
+                    Assert.Equal(8, level1.Length);
+                    Assert.All(level1, n => Assert.Equal(n.node.Id.Z == 1, n.children.IsEmpty));
+                    Assert.Equal(18, Nodes(t).Count(n => n.node.Level == 0));
                 }
                 finally { renderer.destroy(); }
             }

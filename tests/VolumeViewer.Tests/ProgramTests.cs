@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using Aardvark.Application;
@@ -81,6 +82,45 @@ namespace VolumeViewer.Tests
                 win.win.Click(MouseButtons.Left);
             }
             Assert.Equal(new[] { Message.AddAnnotation }, sent);
+        }
+
+        /// <summary>
+        /// The viewer started by main: Shift, not Ctrl, picks the second surface while it is held,
+        /// and the eye projections take the window's size, not the subsampled render size.
+        /// </summary>
+        [Fact]
+        public void ShiftPicksTheSecondSurfaceAndTheEyesFollowTheWindowSize()
+        {
+            Program.CursorResource cursor = null;
+            Trafo3d[] expected = null;
+            var secondHit = new System.Collections.Generic.List<bool>();
+            int frame = 0;
+            Action<Window> opened = null;
+            opened = w =>
+            {
+                Window.Opened -= opened;
+                Program.On(w.AfterRender, FSharpFunc<Unit, Unit>.FromConverter(_ =>
+                {
+                    if (++frame == 1)
+                    {
+                        cursor = ((RenderTask)w.RenderTask).RenderObjects.OfType<RenderObject>().SelectMany(o => o.Uniforms.Values)
+                            .Select(kv => kv.Value).OfType<Program.CursorResource>().First();
+                        expected = new Program.StereoTrafoFactory(0.0003).Invoke(cursor.win.renderSize.GetValue(AdaptiveToken.Top),
+                            ((IAdaptiveValue<double>)cursor.settings._eyeSeparation_).GetValue(AdaptiveToken.Top), cursor.settings._camera_.__value.radius);
+                        w.PressKey(Keys.LeftCtrl);
+                        return null;
+                    }
+                    secondHit.Add(((IAdaptiveValue<bool>)cursor.settings._secondHit_).GetValue(AdaptiveToken.Top));
+                    if (frame == 2) { w.ReleaseKey(Keys.LeftCtrl); w.PressKey(Keys.LeftShift); }
+                    else if (frame == 3) w.ReleaseKey(Keys.LeftShift);
+                    else w.Close();
+                    return null;
+                }));
+            };
+            Window.Opened += opened;
+            Assert.Equal(0, Program.main(new[] { "--no-stereo" }));
+            Assert.Equal(new[] { false, true, false }, secondHit);
+            Assert.Equal(expected.Select(t => t.Forward), cursor.projTrafos.GetValue(AdaptiveToken.Top).Select(t => t.Forward));
         }
 
         [Fact]

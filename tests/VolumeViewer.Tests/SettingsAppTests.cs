@@ -122,6 +122,12 @@ namespace VolumeViewer.Tests
             Assert.Equal(0, m.annotationList.Count);
             Assert.Equal("4.800mm", m.measurement.Value.message);
             Assert.Equal(new V3d(0.5, 0.25, 0.4), m.measurement.Value.end_.Value);
+            // the second click ends it: cursor moves leave it, a third click starts a new one
+            m = page.Send(Message.NewSetCursor(FSharpOption<V3d>.Some(new V3d(0.5, 0.25, 0.2))));
+            Assert.True(m.measurement.Value.isMeasured);
+            Assert.Equal("4.800mm", m.measurement.Value.message);
+            m = page.Send(Message.AddAnnotation);
+            Assert.Equal(new Measurement(new V3d(8.0, 4.0, 3.2), null, "-", false, new V3d(0.5, 0.25, 0.2)), m.measurement.Value);
             Assert.Null(page.Send(Message.CancelMeasurement).measurement);
         }
 
@@ -194,6 +200,13 @@ namespace VolumeViewer.Tests
                 var html = web.DownloadString(url);
                 foreach (var label in new[] { "Open CT File", "Eye Separation", "Clipping", "Resolution", "Import CT Data", "<select" })
                     Assert.Contains(label, html);
+                // the green mode button is the current mode; clicking it toggles the mode
+                Assert.Equal(VolumeRenderMode.Iso, page.Model.renderMode);
+                Assert.Matches("class=\"ui tiny button green\"[^>]*><span[^>]*>ISO<", html);
+                var iso = Regex.Match(html, "<button id=\"(n\\d+)\"[^>]*><span[^>]*>ISO<").Groups[1].Value;
+                web.UploadValues(url + "event", new NameValueCollection { { "id", iso }, { "name", "onclick" }, { "arg", "" } });
+                Assert.Equal(VolumeRenderMode.Dvr, page.Model.renderMode);
+                Assert.Matches("class=\"ui tiny button green\"[^>]*><span[^>]*>DVR<", web.DownloadString(url));
                 Assert.Contains("createTransfer", web.DownloadString(url + "tfStuff.js"));
 
                 var eye = Regex.Match(html, "<input id=\"(n\\d+)\" max=\"0.05\"").Groups[1].Value;

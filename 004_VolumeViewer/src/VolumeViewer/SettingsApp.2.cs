@@ -111,7 +111,7 @@ public static partial class SettingsApp
     /// <summary>
     /// Keeps the measurement in step with the picked point. With no picked point nothing changes.
     /// With a picked point but no measurement, a new one starts at it; with both, the measurement
-    /// is extended to the point.
+    /// ends at the point (or, once ended, a new one starts there).
     /// </summary>
     internal static Model SyncMeasurement(Model model, Unit unitVar)
     {
@@ -126,7 +126,7 @@ public static partial class SettingsApp
             else
             {  var origin = matchValue_0400.Value;
                 var end = matchValue_043.Value;
-                return AddMeasurement(end, model, FSharpOption<Measurement>.Some(origin), null);
+                return EndMeasurement(model, origin, end, null);
             }
         }
         else

@@ -173,9 +173,9 @@ namespace VolumeViewer;
 
             public override bool Invoke(VolumeRenderMode mode)
             {
-                // Only DVR counts as the first mode, so every other render mode makes the DVR
-                // button green.
-                return mode == VolumeRenderMode.Dvr;
+                // ISO is the first mode: the ISO button is green in ISO mode, the DVR button
+                // otherwise.
+                return mode == VolumeRenderMode.Iso;
             }
         }
 
@@ -284,7 +284,7 @@ namespace VolumeViewer;
                         current = null;
                         return 0;
                     default:
-                        // isFirstMode is true exactly when the mode is DVR. The ISO button turns
+                        // isFirstMode is true exactly when the mode is ISO. The ISO button turns
                         // green while it is true and the DVR button turns green while it is false,
                         // so exactly one button is green at any time.
                         var isFirstMode = AValModule.map<VolumeRenderMode, bool>(IsFirstRenderMode.Instance, Model.mode);

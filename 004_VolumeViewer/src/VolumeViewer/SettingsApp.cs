@@ -114,6 +114,22 @@ namespace VolumeViewer {
         }
 
         /// <summary>
+        /// The click that ends a measurement: its end is fixed at the picked point with its
+        /// distance, and it is marked measured, so cursor moves leave it alone. A click on a
+        /// finished measurement starts a new one at the picked point.
+        /// </summary>
+        internal static Model EndMeasurement(Model model, Measurement measurement, Position position, Unit unitVar) {
+            Measurement next;
+            if (measurement.isMeasured) {
+                next = new Measurement(position.physicalPosition, null, "-", false, position.position);
+            } else {
+                var ended = AddMeasurement(position, model, FSharpOption<Measurement>.Some(measurement), null).measurement.Value;
+                next = new Measurement(ended.firstPoint, ended.end_, ended.message, true, ended.start);
+            }
+            return new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists, model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit, FSharpOption<Measurement>.Some(next), model.annotationList, model.selectedIndex, model.clipState, model.clipOffset, model.interactionState, model.importSource);
+        }
+
+        /// <summary>
         /// Applies a project on top of the model. Threshold, render mode and annotations are always
         /// replaced; the transfer function is replaced only if the project has one.
         /// </summary>
