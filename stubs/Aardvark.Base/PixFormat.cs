@@ -1,6 +1,7 @@
 // Replacement for Aardvark.Base's PixFormat and more of PixImage: element type plus colour format, creating images, their volume and matrix views, conversions, and reading/writing image files through ImageSharp.
 using System;
 using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.Formats.Tiff;
 using SixLabors.ImageSharp.PixelFormats;
 
 namespace Aardvark.Base
@@ -49,6 +50,11 @@ namespace Aardvark.Base
         /// <summary>Reads an image file in the element type and channels it was stored with (8 or 16 bit, gray, RGB or RGBA).</summary>
         public static PixImage Load(string path)
         {
+            // ImageSharp decodes any TIFF to RGBA unless asked for a type: a grey one (8 or 16 bits
+            // a pixel) is decoded to that type.
+            var bits = Image.Identify(path, out var format)?.PixelType.BitsPerPixel;
+            if (format is TiffFormat && bits == 16) using (var i = Image.Load<L16>(path)) return FromImage<L16, ushort>(i, Col.Format.Gray);
+            if (format is TiffFormat && bits == 8) using (var i = Image.Load<L8>(path)) return FromImage<L8, byte>(i, Col.Format.Gray);
             using (var img = Image.Load(path))
             {
                 switch (img)
@@ -102,7 +108,14 @@ namespace Aardvark.Base
             else if (typeof(T) == typeof(ushort) && Format == Col.Format.RGB) img = Image.LoadPixelData<Rgb48>(bytes, Size.X, Size.Y);
             else if (typeof(T) == typeof(ushort) && Format == Col.Format.RGBA) img = Image.LoadPixelData<Rgba64>(bytes, Size.X, Size.Y);
             else throw new NotSupportedException("cannot save " + typeof(T).Name + " " + Format);
-            using (img) img.Save(path);
+            using (img)
+            {
+                // ImageSharp's TIFF encoder writes grey at 8 bits only; for 16-bit grey it would write
+                // 8-bit RGB, which does not read back.
+                var tiff = Configuration.Default.ImageFormatsManager.FindFormatByFileExtension(System.IO.Path.GetExtension(path).TrimStart('.')) is TiffFormat;
+                if (tiff && typeof(T) == typeof(ushort) && Format == Col.Format.Gray) throw new NotSupportedException("cannot save 16-bit grey as TIFF");
+                img.Save(path);
+            }
         }
     }
 }

@@ -72,5 +72,20 @@ namespace VolumeViewer.Tests
             Assert.Equal(3, ranged.project.TransferFunction.Value.Length);
             Assert.Null(ProjectModule.tryOfStore(Path.Combine(dir, "missing.store")));
         }
+
+        [Fact]
+        public void ImportApiTakesTheSlicesOfAFolderThatHoldsOtherFiles()
+        {
+            var slices = Directory.CreateDirectory(Path.Combine(dir, "slices")).FullName;
+            for (int z = 0; z < 3; z++) VolumeDataTests.WriteGrey16Tiff(Path.Combine(slices, "s" + z + ".tif"), 5, 4, (x, y) => (ushort)(1000 * z + x));
+            File.WriteAllText(Path.Combine(slices, "readme.txt"), "three slices");
+            var store = Path.Combine(dir, "slices.store");
+            var result = VolumeImportApi.import(null, VolumeImportApi.VolumeSource.NewSlices(slices),
+                VolumeImportApi.VolumeTarget.NewStoreFile(store), FSharpFunc<double, Unit>.FromConverter(_ => null), new VolumeImportApi.Quota(1.0));
+            Assert.True(result.IsSuccess);
+            using (var opened = VolumeStore.Open(store))
+            using (var vol = (VolumeData<ushort>)opened.GetVolumeData(0))
+                Assert.Equal((ushort)2004, vol.Tensor[4, 1, 2, 0]);
+        }
     }
 }

@@ -85,7 +85,55 @@ namespace VolumeViewer.Tests
                 vol.SaveRawFile(Path.Combine(dir, "copy.raw"));
                 Assert.Equal(File.ReadAllBytes(raw), File.ReadAllBytes(Path.Combine(dir, "copy.raw")));
                 Assert.Equal(1L, vol.GetHistogram()[77]);
+                // values 0..191 once each: resampled to 96 bins, each holds two of the 192
+                var resampled = vol.GetHistogram(96);
+                Assert.Equal(Tuple.Create(0, 191, 256), Tuple.Create(resampled.Item2, resampled.Item3, resampled.Item4));
+                Assert.All(resampled.Item1, p => Assert.Equal(1.0 / 96.0, p, 12));
                 Assert.Equal(new Range1d(0.0, 95.0 / 256.0), vol.GetInterval(0.5));
+            }
+        }
+
+        /// <summary>A 16-bit grey, uncompressed TIFF, as scanners write them (ImageSharp's encoder writes none).</summary>
+        internal static void WriteGrey16Tiff(string path, int w, int h, Func<int, int, ushort> value)
+        {
+            using (var b = new BinaryWriter(File.Create(path)))
+            {
+                // width, height, 16 bits a sample, no compression, black is zero, strip offset, 1 sample, rows a strip, strip bytes
+                var tags = new[] { new[] { 256, 3, w }, new[] { 257, 3, h }, new[] { 258, 3, 16 }, new[] { 259, 3, 1 }, new[] { 262, 3, 1 },
+                    new[] { 273, 4, 8 + 2 + 9 * 12 + 4 }, new[] { 277, 3, 1 }, new[] { 278, 3, h }, new[] { 279, 4, 2 * w * h } };
+                b.Write(new byte[] { 73, 73, 42, 0, 8, 0, 0, 0 });
+                b.Write((ushort)tags.Length);
+                foreach (var t in tags) { b.Write((ushort)t[0]); b.Write((ushort)t[1]); b.Write(1); b.Write(t[2]); }
+                b.Write(0);
+                for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) b.Write(value(x, y));
+            }
+        }
+
+        [Fact]
+        public void GreyTiffSlicesKeepTheirElementType()
+        {
+            var size = new V3i(6, 5, 3);
+            var raw = Path.Combine(dir, "v.raw");
+            File.WriteAllBytes(raw, Enumerable.Range(0, size.X * size.Y * size.Z).Select(i => (byte)(3 * i)).ToArray());
+            var tifs = Directory.CreateDirectory(Path.Combine(dir, "tif8")).FullName;
+            using (var vol = (VolumeData<byte>)VolumeData.Open(VolumeInfoModule.tryOfFileWithSize(size, new FileInfo(raw)).Value))
+            {
+                vol.SaveSlices(tifs, FSharpOption<string>.Some("s{0}"), FSharpOption<string>.Some(".tif"));
+                var info = VolumeInfoModule.tryOfFolder(tifs, ".*").Value;
+                Assert.Equal(PixFormat.ByteGray, info.Format);
+                using (var back = (VolumeData<byte>)VolumeData.Open(info))
+                    Assert.Equal(vol.Tensor[4, 3, 2, 0], back.Tensor[4, 3, 2, 0]);
+            }
+
+            var tifs16 = Directory.CreateDirectory(Path.Combine(dir, "tif16")).FullName;
+            for (int z = 0; z < 2; z++) WriteGrey16Tiff(Path.Combine(tifs16, "s" + z + ".tif"), 4, 3, (x, y) => (ushort)(30000 + 100 * z + 10 * y + x));
+            var info16 = VolumeInfoModule.tryOfFolder(tifs16, ".*").Value;
+            Assert.Equal(PixFormat.UShortGray, info16.Format);
+            using (var vol16 = (VolumeData<ushort>)VolumeData.Open(info16))
+            {
+                Assert.Equal((ushort)30123, vol16.Tensor[3, 2, 1, 0]);
+                // the TIFF encoder writes no 16-bit grey: saving such slices is refused, not done in 8 bits
+                Assert.Throws<NotSupportedException>(() => vol16.SaveSlices(Directory.CreateDirectory(Path.Combine(dir, "out16")).FullName, FSharpOption<string>.Some("s{0}"), FSharpOption<string>.Some(".tif")));
             }
         }
 

@@ -67,15 +67,15 @@ namespace Velvilio.Importer
     public static class CLI
     {
         /// <summary>
-        /// Imports config.input (a folder of slices, or a file that its .vgi/.vgl descriptor
-        /// describes) into the store config.output, with mip levels.
+        /// Imports config.input (a folder of image slices, other files in it left out, or a file
+        /// that its .vgi/.vgl descriptor describes) into the store config.output, with mip levels.
         /// </summary>
         public static ImportResult run(ImportConfig config)
         {
             try
             {
                 var info = Directory.Exists(config.input)
-                    ? VolumeInfoModule.tryOfFolder(config.input, ".*")
+                    ? VolumeInfoModule.tryOfFolder(config.input, @".*\.(tiff|tif|jpg|jpeg|png|tga)$")
                     : VolumeInfoModule.tryOfFileInfo(new FileInfo(config.input));
                 if (info == null) return ImportResult.NewFailure("cannot read " + config.input);
                 VolumeStore.Create(config.output, info.Value, FSharpOption<bool>.Some(true), null, null, null, null, null,

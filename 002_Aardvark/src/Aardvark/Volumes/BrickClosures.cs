@@ -576,8 +576,8 @@ namespace App.TextureAtlas
       }
 
       /// <summary>
-      /// Pins Vector as the source for the duration of the nested call. pDst comes from whoever
-      /// invokes the returned closure.
+      /// Pins Vector as the destination for the duration of the nested call. pSrc comes from
+      /// whoever invokes the returned closure.
       /// </summary>
       public override Unit Invoke(NativeVector<double> pSrc)
       {

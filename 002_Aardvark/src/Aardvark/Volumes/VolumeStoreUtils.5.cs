@@ -92,7 +92,7 @@ namespace Aardvark.Volumes
             public static double[] downSample(int count, double[] arr)
             {
                 var dst = new Vector<double>(count);
-                NativeVector<double>.Using(dst, new App.TextureAtlas.BrickClosures.VectorUsingBlitter(new Vector<double>(arr)));
+                NativeVector<double>.Using(new Vector<double>(arr), new App.TextureAtlas.BrickClosures.VectorUsingBlitter(dst));
                 return dst.Data;
             }
         }
