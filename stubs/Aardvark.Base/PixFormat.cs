@@ -100,6 +100,11 @@ namespace Aardvark.Base
         {
             var bytes = new byte[Data.Length * System.Runtime.InteropServices.Marshal.SizeOf(typeof(T))];
             Buffer.BlockCopy(Data, 0, bytes, 0, bytes.Length);
+            // ImageSharp's TIFF encoder writes grey at 8 bits only; for 16-bit grey it would write
+            // 8-bit RGB, which does not read back.
+            if (typeof(T) == typeof(ushort) && Format == Col.Format.Gray &&
+                Configuration.Default.ImageFormatsManager.FindFormatByFileExtension(System.IO.Path.GetExtension(path).TrimStart('.')) is TiffFormat)
+                throw new NotSupportedException("cannot save 16-bit grey as TIFF");
             Image img;
             if (typeof(T) == typeof(byte) && Format == Col.Format.Gray) img = Image.LoadPixelData<L8>(bytes, Size.X, Size.Y);
             else if (typeof(T) == typeof(ushort) && Format == Col.Format.Gray) img = Image.LoadPixelData<L16>(bytes, Size.X, Size.Y);
@@ -108,14 +113,7 @@ namespace Aardvark.Base
             else if (typeof(T) == typeof(ushort) && Format == Col.Format.RGB) img = Image.LoadPixelData<Rgb48>(bytes, Size.X, Size.Y);
             else if (typeof(T) == typeof(ushort) && Format == Col.Format.RGBA) img = Image.LoadPixelData<Rgba64>(bytes, Size.X, Size.Y);
             else throw new NotSupportedException("cannot save " + typeof(T).Name + " " + Format);
-            using (img)
-            {
-                // ImageSharp's TIFF encoder writes grey at 8 bits only; for 16-bit grey it would write
-                // 8-bit RGB, which does not read back.
-                var tiff = Configuration.Default.ImageFormatsManager.FindFormatByFileExtension(System.IO.Path.GetExtension(path).TrimStart('.')) is TiffFormat;
-                if (tiff && typeof(T) == typeof(ushort) && Format == Col.Format.Gray) throw new NotSupportedException("cannot save 16-bit grey as TIFF");
-                img.Save(path);
-            }
+            using (img) img.Save(path);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace VolumeViewer
                     // in the pattern.
                     return new ImportModel(
                         FSharpOption<VolumeSource>.Some(VolumeSource.NewImageStack(folder.Value)),
-                        VolumeInfoModule.tryOfFolder(folder.Value, @".*\.(tiff|tif|jpg|jpeg|png|tga)$"),
+                        VolumeInfoModule.tryOfFolder(folder.Value, VolumeInfoModule.ImageFilePattern),
                         m.outputFileOption, m.progressOption, m.completedOption, m.customSizeValue, m.importedFlag, m.threadPool);
                 }
 

@@ -75,7 +75,7 @@ namespace Velvilio.Importer
             try
             {
                 var info = Directory.Exists(config.input)
-                    ? VolumeInfoModule.tryOfFolder(config.input, @".*\.(tiff|tif|jpg|jpeg|png|tga)$")
+                    ? VolumeInfoModule.tryOfFolder(config.input, VolumeInfoModule.ImageFilePattern)
                     : VolumeInfoModule.tryOfFileInfo(new FileInfo(config.input));
                 if (info == null) return ImportResult.NewFailure("cannot read " + config.input);
                 VolumeStore.Create(config.output, info.Value, FSharpOption<bool>.Some(true), null, null, null, null, null,

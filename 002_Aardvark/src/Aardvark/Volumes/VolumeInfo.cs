@@ -85,6 +85,9 @@ namespace Aardvark.Volumes
     [CompilationMapping(SourceConstructFlags.Module)]
     public static class VolumeInfoModule
     {
+        /// <summary>The names of image files that a folder of slices is read from.</summary>
+        public const string ImageFilePattern = @".*\.(tiff|tif|jpg|jpeg|png|tga)$";
+
         /// <summary>
         /// The image files of dir whose names match pattern, in name order, as slices; format and
         /// slice size come from the first image. None when no file matches or it cannot be read.
