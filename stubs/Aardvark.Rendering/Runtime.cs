@@ -43,8 +43,8 @@ namespace Aardvark.Rendering
 
     /// <summary>
     /// Runs over render objects and adaptive sets of render objects (read through their GetReader/
-    /// GetChanges/State members): activates new objects and evaluates every adaptive input of the
-    /// active ones. Nothing is drawn.
+    /// GetChanges/State members): activates new objects, evaluates every adaptive input of the
+    /// active ones and disposes the activation of objects that left. Nothing is drawn.
     /// </summary>
     public sealed partial class RenderTask : IRenderTask
     {
@@ -76,6 +76,11 @@ namespace Aardvark.Rendering
                         if (ro.IsActive != null && !ro.IsActive.GetValue(token)) continue;
                         foreach (var input in ro.Inputs) input.GetValueUntyped(token);
                     }
+                }
+                foreach (var gone in activated.Keys.Except(objects).ToList())
+                {
+                    activated[gone]?.Dispose();
+                    activated.Remove(gone);
                 }
                 RenderObjects = objects;
             }

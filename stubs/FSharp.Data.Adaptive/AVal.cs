@@ -79,14 +79,26 @@ namespace FSharp.Data.Adaptive
 
         public static IAdaptiveValue<T> custom<T>(FSharpFunc<AdaptiveToken, T> compute) => new AdaptiveValue<T>(compute.Invoke);
 
-        public static IAdaptiveValue<B> map<A, B>(FSharpFunc<A, B> f, IAdaptiveValue<A> a) =>
-            new AdaptiveValue<B>(t => f.Invoke(a.GetValue(t)));
+        /// <summary>The mapping runs again only when an input changed (shallow equality, as for each map below).</summary>
+        public static IAdaptiveValue<B> map<A, B>(FSharpFunc<A, B> f, IAdaptiveValue<A> a)
+        {
+            var last = new LastResult<A, B>(f.Invoke, ShallowEqualityComparer<A>.ShallowEquals);
+            return new AdaptiveValue<B>(t => last.Get(a.GetValue(t)));
+        }
 
-        public static IAdaptiveValue<C> map2<A, B, C>(FSharpFunc<A, FSharpFunc<B, C>> f, IAdaptiveValue<A> a, IAdaptiveValue<B> b) =>
-            new AdaptiveValue<C>(t => FSharpFunc<A, B>.InvokeFast(f, a.GetValue(t), b.GetValue(t)));
+        public static IAdaptiveValue<C> map2<A, B, C>(FSharpFunc<A, FSharpFunc<B, C>> f, IAdaptiveValue<A> a, IAdaptiveValue<B> b)
+        {
+            var last = new LastResult<Tuple<A, B>, C>(x => FSharpFunc<A, B>.InvokeFast(f, x.Item1, x.Item2),
+                (x, y) => ShallowEqualityComparer<A>.ShallowEquals(x.Item1, y.Item1) && ShallowEqualityComparer<B>.ShallowEquals(x.Item2, y.Item2));
+            return new AdaptiveValue<C>(t => last.Get(Tuple.Create(a.GetValue(t), b.GetValue(t))));
+        }
 
-        public static IAdaptiveValue<D> map3<A, B, C, D>(FSharpFunc<A, FSharpFunc<B, FSharpFunc<C, D>>> f, IAdaptiveValue<A> a, IAdaptiveValue<B> b, IAdaptiveValue<C> c) =>
-            new AdaptiveValue<D>(t => FSharpFunc<A, B>.InvokeFast(f, a.GetValue(t), b.GetValue(t), c.GetValue(t)));
+        public static IAdaptiveValue<D> map3<A, B, C, D>(FSharpFunc<A, FSharpFunc<B, FSharpFunc<C, D>>> f, IAdaptiveValue<A> a, IAdaptiveValue<B> b, IAdaptiveValue<C> c)
+        {
+            var last = new LastResult<Tuple<A, B, C>, D>(x => FSharpFunc<A, B>.InvokeFast(f, x.Item1, x.Item2, x.Item3),
+                (x, y) => ShallowEqualityComparer<A>.ShallowEquals(x.Item1, y.Item1) && ShallowEqualityComparer<B>.ShallowEquals(x.Item2, y.Item2) && ShallowEqualityComparer<C>.ShallowEquals(x.Item3, y.Item3));
+            return new AdaptiveValue<D>(t => last.Get(Tuple.Create(a.GetValue(t), b.GetValue(t), c.GetValue(t))));
+        }
 
         /// <summary>The inner value is rebuilt only when the outer input changed (by Equals).</summary>
         public static IAdaptiveValue<B> bind<A, B>(FSharpFunc<A, IAdaptiveValue<B>> f, IAdaptiveValue<A> a)
@@ -96,19 +108,20 @@ namespace FSharp.Data.Adaptive
         }
     }
 
-    /// <summary>Caches a function's result for the last input (compared with Equals).</summary>
+    /// <summary>Caches a function's result for the last input (compared with Equals, or the given equality).</summary>
     internal sealed class LastResult<A, B>
     {
         readonly Func<A, B> f;
+        readonly Func<A, A, bool> equal;
         bool has;
         A input;
         B output;
 
-        internal LastResult(Func<A, B> f) { this.f = f; }
+        internal LastResult(Func<A, B> f, Func<A, A, bool> equal = null) { this.f = f; this.equal = equal ?? EqualityComparer<A>.Default.Equals; }
 
         internal B Get(A a)
         {
-            if (!has || !EqualityComparer<A>.Default.Equals(a, input))
+            if (!has || !equal(a, input))
             {
                 input = a;
                 output = f(a);

@@ -15,6 +15,7 @@ using Xunit;
 
 namespace VolumeViewer.Tests
 {
+    [Collection("port 4322")]
     public class LodTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "lod-" + Guid.NewGuid().ToString("N"));

@@ -38,12 +38,7 @@ namespace VolumeViewer.Tests
         [Fact]
         public void TheViewerStartsWithAStoreServesThePageLoadsTheVolumeAndEnds()
         {
-            var raw = Path.Combine(dir, "vol.raw");
-            File.WriteAllBytes(raw, new byte[32 * 24 * 20 * 2]);
-            var store = Path.Combine(dir, "vol.store");
-            VolumeStore.Create(store, VolumeInfoModule.tryOfFileWithSize(new V3i(32, 24, 20), new FileInfo(raw)).Value,
-                FSharpOption<bool>.Some(true), null, null, null, null, null, null).Dispose();
-
+            var store = MakeStore("vol");
             int frames = 0, loaders = 0;
             string page = null;
             Action<Window> opened = w => ((IDelegateEvent<FSharpHandler<Unit>>)w.AfterRender).AddHandler(new FSharpHandler<Unit>((s, u) =>
@@ -66,6 +61,53 @@ namespace VolumeViewer.Tests
             Assert.Equal(40, frames);
             Assert.True(loaders > 0);
             Assert.Contains("Open CT File", page);
+        }
+
+        string MakeStore(string name)
+        {
+            var raw = Path.Combine(dir, name + ".raw");
+            File.WriteAllBytes(raw, new byte[32 * 24 * 20 * 2]);
+            var store = Path.Combine(dir, name + ".store");
+            VolumeStore.Create(store, VolumeInfoModule.tryOfFileWithSize(new V3i(32, 24, 20), new FileInfo(raw)).Value,
+                FSharpOption<bool>.Some(true), null, null, null, null, null, null).Dispose();
+            return store;
+        }
+
+        /// <summary>
+        /// Settings changes keep the open volume's one loader; opening another store disposes it
+        /// (its log line) and leaves the new store's loader alone.
+        /// </summary>
+        [Fact]
+        public void SettingsChangesKeepTheLoaderAndAnotherStoreReplacesIt()
+        {
+            var first = MakeStore("first");
+            var second = MakeStore("second");
+            var counts = new System.Collections.Generic.List<int>();
+            var log = new StringWriter();
+            var console = Console.Out;
+            int frame = 0;
+            Action<Window> opened = null;
+            opened = w =>
+            {
+                Window.Opened -= opened;
+                Program.On(w.AfterRender, FSharpFunc<Unit, Unit>.FromConverter(_ =>
+                {
+                    var update = ((RenderTask)w.RenderTask).RenderObjects.OfType<RenderObject>().SelectMany(o => o.Uniforms.Values)
+                        .Select(kv => kv.Value).OfType<Program.CursorResource>().First().update;
+                    counts.Add(Aardvark.Volumes.Implementation.Diagnose.loaderCount.contents);
+                    if (++frame == 2) update.Invoke(Message.ToggleMode);
+                    else if (frame == 3) update.Invoke(Message.NewSetThreshold(0.25, false));
+                    else if (frame == 4) update.Invoke(Message.NewOpenFile(second));
+                    else if (frame == 6) w.Close();
+                    return null;
+                }));
+            };
+            Window.Opened += opened;
+            Console.SetOut(TextWriter.Synchronized(log));
+            try { Assert.Equal(0, Program.main(new[] { first, "--no-stereo" })); }
+            finally { Console.SetOut(console); }
+            Assert.Equal(new[] { 1, 1, 1, 1, 1, 1 }, counts);
+            Assert.Single(log.ToString().Split('\n'), l => l.Contains("[Loader] Dispoed loader, remaining: 1"));
         }
 
         [Fact]

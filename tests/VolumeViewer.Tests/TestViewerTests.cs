@@ -16,7 +16,7 @@ using Msg = TestViewer.TestViewerApp.Message;
 
 namespace VolumeViewer.Tests
 {
-    /// <summary>Every test class that serves on the fixed port 4322 is in this collection, so they run one after the other.</summary>
+    /// <summary>Every test class that serves on the fixed port 4322 or counts the loaders alive is in this collection, so they run one after the other.</summary>
     [CollectionDefinition("port 4322")]
     public class Port4322 { }
 
