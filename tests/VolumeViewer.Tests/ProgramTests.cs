@@ -73,6 +73,11 @@ namespace VolumeViewer.Tests
             return store;
         }
 
+        /// <summary>The cursor texture of the viewer's window: it holds the app's settings and update.</summary>
+        static Program.CursorResource CursorOf(Window w) =>
+            ((RenderTask)w.RenderTask).RenderObjects.OfType<RenderObject>().SelectMany(o => o.Uniforms.Values)
+                .Select(kv => kv.Value).OfType<Program.CursorResource>().First();
+
         /// <summary>
         /// Settings changes keep the open volume's one loader; opening another store disposes it
         /// (its log line) and leaves the new store's loader alone.
@@ -92,9 +97,8 @@ namespace VolumeViewer.Tests
                 Window.Opened -= opened;
                 Program.On(w.AfterRender, FSharpFunc<Unit, Unit>.FromConverter(_ =>
                 {
-                    var update = ((RenderTask)w.RenderTask).RenderObjects.OfType<RenderObject>().SelectMany(o => o.Uniforms.Values)
-                        .Select(kv => kv.Value).OfType<Program.CursorResource>().First().update;
                     counts.Add(Aardvark.Volumes.Implementation.Diagnose.loaderCount.contents);
+                    var update = CursorOf(w).update;
                     if (++frame == 2) update.Invoke(Message.ToggleMode);
                     else if (frame == 3) update.Invoke(Message.NewSetThreshold(0.25, false));
                     else if (frame == 4) update.Invoke(Message.NewOpenFile(second));
@@ -145,8 +149,7 @@ namespace VolumeViewer.Tests
                 {
                     if (++frame == 1)
                     {
-                        cursor = ((RenderTask)w.RenderTask).RenderObjects.OfType<RenderObject>().SelectMany(o => o.Uniforms.Values)
-                            .Select(kv => kv.Value).OfType<Program.CursorResource>().First();
+                        cursor = CursorOf(w);
                         expected = new Program.StereoTrafoFactory(0.0003).Invoke(cursor.win.renderSize.GetValue(AdaptiveToken.Top),
                             ((IAdaptiveValue<double>)cursor.settings._eyeSeparation_).GetValue(AdaptiveToken.Top), cursor.settings._camera_.__value.radius);
                         w.PressKey(Keys.LeftCtrl);
