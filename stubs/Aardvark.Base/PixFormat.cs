@@ -1,5 +1,6 @@
-// Replacement for Aardvark.Base's PixFormat and more of PixImage: element type plus colour format, creating images, their volume and matrix views, conversions, and reading/writing image files through ImageSharp.
+// Replacement for Aardvark.Base's PixFormat and more of PixImage: element type plus colour format, creating images, their volume and matrix views, conversions, and reading/writing image files through ImageSharp (16-bit grey TIFF written through LibTiff.NET).
 using System;
+using BitMiracle.LibTiff.Classic;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats.Tiff;
 using SixLabors.ImageSharp.PixelFormats;
@@ -100,11 +101,28 @@ namespace Aardvark.Base
         {
             var bytes = new byte[Data.Length * System.Runtime.InteropServices.Marshal.SizeOf(typeof(T))];
             Buffer.BlockCopy(Data, 0, bytes, 0, bytes.Length);
-            // ImageSharp's TIFF encoder writes grey at 8 bits only; for 16-bit grey it would write
-            // 8-bit RGB, which does not read back.
+            // ImageSharp's TIFF encoder writes grey at 8 bits only (16-bit grey would become 8-bit
+            // RGB): LibTiff.NET writes 16-bit grey TIFF.
             if (typeof(T) == typeof(ushort) && Format == Col.Format.Gray &&
                 Configuration.Default.ImageFormatsManager.FindFormatByFileExtension(System.IO.Path.GetExtension(path).TrimStart('.')) is TiffFormat)
-                throw new NotSupportedException("cannot save 16-bit grey as TIFF");
+            {
+                using (var tif = Tiff.Open(path, "w"))
+                {
+                    tif.SetField(TiffTag.IMAGEWIDTH, Size.X);
+                    tif.SetField(TiffTag.IMAGELENGTH, Size.Y);
+                    tif.SetField(TiffTag.BITSPERSAMPLE, 16);
+                    tif.SetField(TiffTag.SAMPLESPERPIXEL, 1);
+                    tif.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
+                    tif.SetField(TiffTag.ROWSPERSTRIP, Size.Y);
+                    var row = new byte[2 * Size.X];
+                    for (int y = 0; y < Size.Y; y++)
+                    {
+                        Buffer.BlockCopy(bytes, y * row.Length, row, 0, row.Length);
+                        tif.WriteScanline(row, y);
+                    }
+                }
+                return;
+            }
             Image img;
             if (typeof(T) == typeof(byte) && Format == Col.Format.Gray) img = Image.LoadPixelData<L8>(bytes, Size.X, Size.Y);
             else if (typeof(T) == typeof(ushort) && Format == Col.Format.Gray) img = Image.LoadPixelData<L16>(bytes, Size.X, Size.Y);

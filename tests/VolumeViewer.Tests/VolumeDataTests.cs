@@ -93,21 +93,9 @@ namespace VolumeViewer.Tests
             }
         }
 
-        /// <summary>A 16-bit grey, uncompressed TIFF, as scanners write them (ImageSharp's encoder writes none).</summary>
-        internal static void WriteGrey16Tiff(string path, int w, int h, Func<int, int, ushort> value)
-        {
-            using (var b = new BinaryWriter(File.Create(path)))
-            {
-                // width, height, 16 bits a sample, no compression, black is zero, strip offset, 1 sample, rows a strip, strip bytes
-                var tags = new[] { new[] { 256, 3, w }, new[] { 257, 3, h }, new[] { 258, 3, 16 }, new[] { 259, 3, 1 }, new[] { 262, 3, 1 },
-                    new[] { 273, 4, 8 + 2 + 9 * 12 + 4 }, new[] { 277, 3, 1 }, new[] { 278, 3, h }, new[] { 279, 4, 2 * w * h } };
-                b.Write(new byte[] { 73, 73, 42, 0, 8, 0, 0, 0 });
-                b.Write((ushort)tags.Length);
-                foreach (var t in tags) { b.Write((ushort)t[0]); b.Write((ushort)t[1]); b.Write(1); b.Write(t[2]); }
-                b.Write(0);
-                for (int y = 0; y < h; y++) for (int x = 0; x < w; x++) b.Write(value(x, y));
-            }
-        }
+        /// <summary>A 16-bit grey TIFF slice.</summary>
+        internal static void WriteGrey16Tiff(string path, int w, int h, Func<int, int, ushort> value) =>
+            new PixImage<ushort>(Col.Format.Gray, new V2i(w, h), Enumerable.Range(0, w * h).Select(i => value(i % w, i / w)).ToArray()).SaveAsImage(path);
 
         [Fact]
         public void GreyTiffSlicesKeepTheirElementType()
@@ -125,15 +113,19 @@ namespace VolumeViewer.Tests
                     Assert.Equal(vol.Tensor[4, 3, 2, 0], back.Tensor[4, 3, 2, 0]);
             }
 
+            var size16 = new V3i(40, 30, 20);
+            var raw16 = Path.Combine(dir, "v16.raw");
+            File.WriteAllBytes(raw16, Enumerable.Range(0, size16.X * size16.Y * size16.Z).SelectMany(i => BitConverter.GetBytes((ushort)(2731 * i))).ToArray());
             var tifs16 = Directory.CreateDirectory(Path.Combine(dir, "tif16")).FullName;
-            for (int z = 0; z < 2; z++) WriteGrey16Tiff(Path.Combine(tifs16, "s" + z + ".tif"), 4, 3, (x, y) => (ushort)(30000 + 100 * z + 10 * y + x));
-            var info16 = VolumeInfoModule.tryOfFolder(tifs16, ".*").Value;
-            Assert.Equal(PixFormat.UShortGray, info16.Format);
-            using (var vol16 = (VolumeData<ushort>)VolumeData.Open(info16))
+            using (var vol16 = (VolumeData<ushort>)VolumeData.Open(VolumeInfoModule.tryOfFileWithSize(size16, new FileInfo(raw16)).Value))
             {
-                Assert.Equal((ushort)30123, vol16.Tensor[3, 2, 1, 0]);
-                // the TIFF encoder writes no 16-bit grey: saving such slices is refused, not done in 8 bits
-                Assert.Throws<NotSupportedException>(() => vol16.SaveSlices(Directory.CreateDirectory(Path.Combine(dir, "out16")).FullName, FSharpOption<string>.Some("s{0}"), FSharpOption<string>.Some(".tif")));
+                vol16.SaveSlices(tifs16, FSharpOption<string>.Some("t{0}"), FSharpOption<string>.Some(".tif"));
+                Assert.Equal(20, Directory.GetFiles(tifs16).Length);
+                var info16 = VolumeInfoModule.tryOfFolder(tifs16, ".*").Value;
+                Assert.Equal(PixFormat.UShortGray, info16.Format);
+                using (var back = (VolumeData<ushort>)VolumeData.Open(info16))
+                    for (int z = 0; z < size16.Z; z++) for (int y = 0; y < size16.Y; y++) for (int x = 0; x < size16.X; x++)
+                        Assert.Equal(vol16.Tensor[x, y, z, 0], back.Tensor[x, y, z, 0]);
             }
         }
 
