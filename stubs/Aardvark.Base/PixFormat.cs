@@ -114,12 +114,7 @@ namespace Aardvark.Base
                     tif.SetField(TiffTag.SAMPLESPERPIXEL, 1);
                     tif.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);
                     tif.SetField(TiffTag.ROWSPERSTRIP, Size.Y);
-                    var row = new byte[2 * Size.X];
-                    for (int y = 0; y < Size.Y; y++)
-                    {
-                        Buffer.BlockCopy(bytes, y * row.Length, row, 0, row.Length);
-                        tif.WriteScanline(row, y);
-                    }
+                    for (int y = 0; y < Size.Y; y++) tif.WriteScanline(bytes, 2 * Size.X * y, y, 0);
                 }
                 return;
             }
