@@ -111,13 +111,13 @@ namespace Comparison
     }
 
     /// <summary>
-    /// A nonzero n from an earlier comparison is passed through only when positive; a negative n
+    /// A nonzero n from an earlier comparison is passed through; only a zero n
     /// falls through to the field comparisons.
     /// </summary>
     [DebuggerNonUserCode]
     internal static int CompareAnimations<a>(Animation<a> @this, Animation<a> obj, int n, Unit unitVar)
     {
-      if (n > 0)
+      if (n != 0)
         return n;
       // Order of keys: the two times first, then the two values, so animations with earlier timing
       // sort first whatever their values.
