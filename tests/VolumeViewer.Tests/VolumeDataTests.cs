@@ -85,10 +85,10 @@ namespace VolumeViewer.Tests
                 vol.SaveRawFile(Path.Combine(dir, "copy.raw"));
                 Assert.Equal(File.ReadAllBytes(raw), File.ReadAllBytes(Path.Combine(dir, "copy.raw")));
                 Assert.Equal(1L, vol.GetHistogram()[77]);
-                // values 0..191 once each: resampled to 96 bins, each holds two of the 192
+                // values 0..191 once each: resampled to 96 bins, each interpolates two of the 192
                 var resampled = vol.GetHistogram(96);
                 Assert.Equal(Tuple.Create(0, 191, 256), Tuple.Create(resampled.Item2, resampled.Item3, resampled.Item4));
-                Assert.All(resampled.Item1, p => Assert.Equal(1.0 / 96.0, p, 12));
+                Assert.All(resampled.Item1, p => Assert.Equal(1.0 / 192.0, p, 12));
                 Assert.Equal(new Range1d(0.0, 95.0 / 256.0), vol.GetInterval(0.5));
             }
         }

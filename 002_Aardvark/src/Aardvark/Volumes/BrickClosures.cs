@@ -528,12 +528,12 @@ namespace App.TextureAtlas
       }
 
       /// <summary>
-      /// This is twice the linear interpolation from a to b. For example, t = 0.5, a = 1, b = 3
-      /// gives 2 × 2 = 4.
+      /// This is the linear interpolation from a to b. For example, t = 0.5, a = 1, b = 3
+      /// gives 2.
       /// </summary>
       public override double Invoke(double t, double a, double b)
       {
-        return 2 * (a + t * (b - a));
+        return a + t * (b - a);
       }
 
       internal static readonly DoubleLerp Instance;

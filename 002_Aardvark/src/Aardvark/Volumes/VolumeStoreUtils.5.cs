@@ -86,8 +86,8 @@ namespace Aardvark.Volumes
         public static class Array
         {
             /// <summary>
-            /// Resamples a histogram to count bins: each new bin takes twice the linear interpolation
-            /// of the old bins around its centre, so halving sums neighbour pairs.
+            /// Resamples a histogram to count bins: each new bin takes the linear interpolation of
+            /// the old bins around its centre.
             /// </summary>
             public static double[] downSample(int count, double[] arr)
             {
