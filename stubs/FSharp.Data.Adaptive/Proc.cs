@@ -89,13 +89,19 @@ namespace FSharp.Data.Adaptive
             return p.ContinueWith(s, k);
         });
 
-        /// <summary>On a fault the handler's proc runs and the whole job ends there with the default answer (unit).</summary>
+        /// <summary>
+        /// On a fault the handler's proc runs and the whole job ends there with the default answer
+        /// (unit); a handler that raises faults the job with its exception.
+        /// </summary>
         public Proc<a, r> TryWith<a, r>(Proc<a, r> m, FSharpFunc<Exception, Proc<Unit, Unit>> handler) => new Proc<a, r>((s, k) =>
             m.ContinueWith(s, FSharpFunc<ProcResult<a>, r>.FromConverter(res =>
             {
                 if (res is ProcResult<a>.Faulted ft)
                 {
-                    handler.Invoke(ft.Item).ContinueWith(s, FSharpFunc<ProcResult<Unit>, Unit>.FromConverter(_ => null));
+                    Proc<Unit, Unit> onFault;
+                    try { onFault = handler.Invoke(ft.Item); }
+                    catch (Exception e) { return k.Invoke(ProcResult<a>.NewFaulted(e)); }
+                    onFault.ContinueWith(s, FSharpFunc<ProcResult<Unit>, Unit>.FromConverter(_ => null));
                     return default(r);
                 }
                 return k.Invoke(res);

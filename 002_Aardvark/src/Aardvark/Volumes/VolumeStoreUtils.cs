@@ -338,6 +338,7 @@ namespace Aardvark.Volumes
       
       public override global::FSharp.Data.Adaptive.Proc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit> Invoke(global::System.Exception _arg2) {
         this.OnFinally.Invoke((global::Microsoft.FSharp.Core.Unit)null);
+        global::System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(_arg2).Throw();
         return global::FSharp.Data.Adaptive.Proc.Create<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit>((global::Microsoft.FSharp.Core.Unit)null);
       }
     }
@@ -358,8 +359,8 @@ namespace Aardvark.Volumes
       }
       
       public override global::FSharp.Data.Adaptive.Proc<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
-        // A fault raised while producing the next element runs the finally action and then ends
-        // the list with unit instead of passing the fault on.
+        // A fault raised while producing the next element runs the finally action and then passes
+        // the fault on to the caller.
         return global::FSharp.Data.Adaptive.__nb3c88648ba52ba8b78710250.proc.TryWith<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(global::FSharp.Data.Adaptive.__nb3c88648ba52ba8b78710250.proc.Delay<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(new global::Aardvark.Volumes.VolumeStoreUtils.ListRunThunk<b, r>(this.Builder, this.Source, this.OnFinally)), new global::Aardvark.Volumes.VolumeStoreUtils.FinallyOnFault(this.OnFinally));
       }
     }
