@@ -279,26 +279,29 @@ namespace Aardvark.Volumes.Implementation
             if (this.disposed) throw new ObjectDisposedException("Loader");
 
             // acquire existing or schedule creation and return job
-            var job = this.resident.GetOrCreate(new V4i(level, id), _ =>
+            lock (this.resident)
             {
-                var job = new LoadJob()
+                var job = this.resident.GetOrCreate(new V4i(level, id), _ =>
                 {
-                    index = new V4i(level, id),
-                    tcs = new TaskCompletionSource<uint>(),
-                    refCount = 0
-                };
+                    var job = new LoadJob()
+                    {
+                        index = new V4i(level, id),
+                        tcs = new TaskCompletionSource<uint>(),
+                        refCount = 0
+                    };
 
-                // schedule a job, load brick to brick store and notify caller with result
-                this.queue.Add(job);
+                    // schedule a job, load brick to brick store and notify caller with result
+                    this.queue.Add(job);
 
-                return job;
-            });
+                    return job;
+                });
 
-            // The count is raised after GetOrCreate returns, so a concurrent Free can briefly see
-            // a freshly created job at zero; every caller of Alloc must pair it with exactly one
-            // Free.
-            var refs = Interlocked.Increment(ref job.refCount);
-            return job.tcs.Task;
+                // The count is raised under the same lock that Free takes, so a concurrent Free
+                // cannot see a freshly created job at zero; every caller of Alloc must pair it with
+                // exactly one Free.
+                var refs = Interlocked.Increment(ref job.refCount);
+                return job.tcs.Task;
+            }
         }
 
         // internal
@@ -310,6 +313,7 @@ namespace Aardvark.Volumes.Implementation
             // normal alloc / free
             var key = new V4i(level, id);
             LoadJob job = null;
+            lock (this.resident)
             if (this.resident.TryGetValue(key, out job))
             {
                 // Only the caller whose decrement reaches zero removes the job and releases the
