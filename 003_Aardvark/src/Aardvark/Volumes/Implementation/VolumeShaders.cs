@@ -436,7 +436,7 @@ namespace Aardvark.Volumes.Implementation
             var left = Math.Abs(value) % align;
 
             if (left < 1E-9) return value;
-            else if (value < 0.0) return value + left;
+            else if (value < 0.0) return value - align + left;
             else return value + align - left;
         }
 
