@@ -107,15 +107,15 @@ namespace Velvilio.Volumes
 			{
 				if (Aardvark.Base.Vec.AllSmaller(pixelCoord, layers.Size.XY))
 				{
-					Aardvark.Base.PixImage image = runtime.Download(layers, 0, layer, Aardvark.Base.Box2i.FromMinAndSize(pixelCoord, Aardvark.Base.V2i.II));
+					Aardvark.Base.PixImage image = DownloadOrRelease(unboxedLayers, () => runtime.Download(layers, 0, layer, Aardvark.Base.Box2i.FromMinAndSize(pixelCoord, Aardvark.Base.V2i.II)));
 
-					// The reference is released only on this path. The early returns leave the
-					// reference taken above in place.
+					// The reference taken above is released here and before the empty return below.
 					unboxedLayers.Dispose();
 					var value = new V4d(image.ToPixImage<float>().GetMatrix<C4f>()[Aardvark.Base.V2i.Zero]);
 					return FSharpList<V3d>.Cons(value.XYZ, FSharpList<V3d>.Empty);
 				}
 			}
+			unboxedLayers.Dispose();
 			return FSharpList<V3d>.Empty;
 		}
 		/// <summary>
@@ -133,7 +133,7 @@ namespace Velvilio.Volumes
 			{
 				if (Aardvark.Base.Vec.AllSmaller(pixelCoord, layers.Size.XY))
 				{
-					var matrixImage = runtime.DownloadDepth(layers, 0, layer, Aardvark.Base.Box2i.FromMinAndSize(pixelCoord, Aardvark.Base.V2i.II));
+					var matrixImage = DownloadOrRelease(unboxedLayers, () => runtime.DownloadDepth(layers, 0, layer, Aardvark.Base.Box2i.FromMinAndSize(pixelCoord, Aardvark.Base.V2i.II)));
 					unboxedLayers.Dispose();
 					var depthfinally = matrixImage[Aardvark.Base.V2i.Zero];
 					Microsoft.FSharp.Collections.FSharpList<float> depthList = Microsoft.FSharp.Collections.FSharpList<float>.Cons(depthfinally, FSharpList<float>.Empty);
@@ -162,6 +162,7 @@ namespace Velvilio.Volumes
 
 				}
 			}
+			unboxedLayers.Dispose();
 			return FSharpList<V3d>.Empty;
 		}
 		/// <summary>
@@ -180,7 +181,15 @@ namespace Velvilio.Volumes
 				if (Aardvark.Base.Vec.AllSmaller(pixelCoord, layers.Size.XY))
 				{
 					Aardvark.Base.PixImage<float> image = new Aardvark.Base.PixImage<float>(Aardvark.Base.Col.Format.RGBA, Aardvark.Base.V2i.II);
-					runtime.Download(layers, (Aardvark.Base.PixImage)image, 0, layer, pixelCoord, ((Aardvark.Base.PixImage)image).Size);
+					try
+					{
+						runtime.Download(layers, (Aardvark.Base.PixImage)image, 0, layer, pixelCoord, ((Aardvark.Base.PixImage)image).Size);
+					}
+					catch
+					{
+						unboxedLayers.Dispose();
+						throw;
+					}
 					unboxedLayers.Dispose();
 					var value = new V4d(image.GetMatrix<C4f>()[Aardvark.Base.V2i.Zero]);
 
@@ -209,7 +218,21 @@ namespace Velvilio.Volumes
 
 				}
 			}
+			unboxedLayers.Dispose();
 			return FSharpList<V3d>.Empty;
+		}
+
+		private static T DownloadOrRelease<T>(Aardvark.Rendering.Vulkan.Image image, Func<T> download)
+		{
+			try
+			{
+				return download();
+			}
+			catch
+			{
+				image.Dispose();
+				throw;
+			}
 		}
 
 		/// <summary>
