@@ -254,9 +254,9 @@ public static partial class FileOpenModal {
         /// </summary>
         public override IAdaptiveHashMap<string, AttributeValue<Message>> Invoke(BellaRel v) {
             if (v.bellaRelMode) {
-                return AMapModule.single<string, AttributeValue<Message>>("class", AttributeValue<Message>.NewString("ui disabled green button"));
+                return AMapModule.single<string, AttributeValue<Message>>("class", AttributeValue<Message>.NewString("ui green button"));
             }
-            return AMapModule.single<string, AttributeValue<Message>>("class", AttributeValue<Message>.NewString("ui disabled red button"));
+            return AMapModule.single<string, AttributeValue<Message>>("class", AttributeValue<Message>.NewString("ui red button"));
         }
     }
 
