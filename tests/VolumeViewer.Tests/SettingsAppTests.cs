@@ -90,10 +90,11 @@ namespace VolumeViewer.Tests
             Assert.Equal(1, m.clipState.Tag);
             Assert.Equal(m.transferLists[1], m.transferCoords);
 
-            // the reset gives the editor a peak at the threshold
+            // the reset renders a peak at the threshold; the preset coordinates stay
             m = page.Send(Message.ResetTransferFunction);
-            Assert.Equal(new[] { 0.0, 0.5, 0.0 }, m.transferCoords.Select(c => c.opacity));
-            Assert.Equal(0.3, m.transferCoords[1].density);
+            Assert.Equal(new[] { 0.0, 0.5, 0.0 }, m.currentTransferCoords.Select(c => c.opacity));
+            Assert.Equal(0.3, m.currentTransferCoords[1].density);
+            Assert.Equal(m.transferLists[1], m.transferCoords);
         }
 
         [Fact]
@@ -155,6 +156,8 @@ namespace VolumeViewer.Tests
             Assert.Equal(moved, m.dataInfo.Value.project.StorePath);
             Assert.Equal(cti, m.dataInfo.Value.storePath.Value);
             Assert.Equal(1, m.annotationList.Count);
+            // a project file that is gone leaves the model as it is
+            Assert.Same(m, page.Send(Message.NewOpenFile(Path.Combine(dir, "gone.cti"))));
 
             // Save writes the project file, not the store
             page.Send(Message.NewSetCursor(FSharpOption<V3d>.Some(new V3d(0.1, 0.1, 0.1))), Message.AddAnnotation, Message.SaveCti);

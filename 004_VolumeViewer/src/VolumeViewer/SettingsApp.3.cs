@@ -40,7 +40,7 @@ namespace VolumeViewer
             // SetTransferFunction also writes. The preset transfer coordinates stay as they are.
             // The result goes through applyProjectAndSync so that the reset reaches the project
             // and share state.
-            return applyProjectAndSync(new Model(_model.shareData, _model.orbitState, _model.volumeInfos, _model.datasetLabels, _model.activeDataIndex, _model.dataInfo, _model.fileOpenInfo, _model.transferLists, _model.transferLabels, _model.transferSelection, transferFunction, _model.transferCoords, _model.rangesRef, _model.thresholdValue, _model.renderMode, _model.previousRenderMode, _model.eyeGap, _model.cameraStep, _model.sampleRate, _model.cameraKind, _model.cursorPosition, _model.hasSecondHit, _model.measurement, _model.annotationList, _model.selectedIndex, _model.clipState, _model.clipOffset, _model.interactionState, _model.importSource));
+            return applyProjectAndSync(new Model(_model.shareData, _model.orbitState, _model.volumeInfos, _model.datasetLabels, _model.activeDataIndex, _model.dataInfo, _model.fileOpenInfo, _model.transferLists, _model.transferLabels, _model.transferSelection, _model.transferCoords, transferFunction, _model.rangesRef, _model.thresholdValue, _model.renderMode, _model.previousRenderMode, _model.eyeGap, _model.cameraStep, _model.sampleRate, _model.cameraKind, _model.cursorPosition, _model.hasSecondHit, _model.measurement, _model.annotationList, _model.selectedIndex, _model.clipState, _model.clipOffset, _model.interactionState, _model.importSource));
         }
 
         /// <summary>
@@ -195,10 +195,18 @@ namespace VolumeViewer
                         }
                         return LoadStoreProject(model, prevFilePath, store, null);
                     }
-                    // ReadAllText is not guarded. A missing or unreadable path throws out of
-                    // update rather than reaching the message box below, which is shown only when
-                    // the JSON does not parse into a project.
-                    string json = System.IO.File.ReadAllText(prevFilePath);
+                    // A missing or unreadable path shows the message box, as does JSON that does
+                    // not parse into a project.
+                    string json;
+                    try
+                    {
+                        json = System.IO.File.ReadAllText(prevFilePath);
+                    }
+                    catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
+                    {
+                        Helpers.MessageBox.show($"could not open file: {prevFilePath}");
+                        return model;
+                    }
                     FSharpOption<Project> project = ProjectModule.tryDeserialize(json);
                     if (project != null)
                     {
