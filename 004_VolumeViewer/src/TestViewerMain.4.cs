@@ -96,7 +96,7 @@ public static partial class TestViewerMain
         /// </summary>
         public override ISg Invoke(ISg sg)
         {
-            return Aardvark.SceneGraph.SgFSharp.Sg.__nb9da03144a529e699a888d53(Trafo, sg);
+            return Aardvark.SceneGraph.SgFSharp.Sg.transform(Trafo, sg);
         }
     }
 

@@ -126,8 +126,6 @@ namespace Aardvark.SceneGraph
             /// <summary>Model trafo (applied before the trafos above it).</summary>
             public static ISg trafo(IAdaptiveValue<Trafo3d> m, ISg sg) => Apply(SgAttributes.ModelTrafo, m, sg);
             public static ISg transform(Trafo3d m, ISg sg) => trafo(AValModule.constant(m), sg);
-            /// <summary>Model trafo by a constant (the F# overload of trafo).</summary>
-            public static ISg __nb9da03144a529e699a888d53(Trafo3d m, ISg sg) => transform(m, sg);
             public static ISg translation(IAdaptiveValue<V3d> v, ISg sg) => trafo(AValModule.map(FuncConvert.FromFunc<V3d, Trafo3d>(Trafo3d.Translation), v), sg);
             public static ISg translate(double x, double y, double z, ISg sg) => transform(Trafo3d.Translation(x, y, z), sg);
             public static ISg scale(double s, ISg sg) => transform(Trafo3d.Scale(s), sg);

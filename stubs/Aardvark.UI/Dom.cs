@@ -213,8 +213,8 @@ namespace Aardvark.UI
 
     public static partial class ChannelThings
     {
-        /// <summary>The channel of an adaptive value (the compiled name of its channel conversion).</summary>
-        public static Channel __n7d56bddd312b8b86ec3e8495<T>(IAdaptiveValue<T> value) => new ValueChannel<T>(value);
+        /// <summary>The channel of an adaptive value.</summary>
+        public static Channel channel<T>(IAdaptiveValue<T> value) => new ValueChannel<T>(value);
     }
 
     /// <summary>A DOM element whose attributes, children and text are adaptive.</summary>
@@ -309,8 +309,8 @@ namespace Aardvark.UI
         /// <summary>Runs <paramref name="boot"/> on the page once the node exists; '__ID__' stands for its id.</summary>
         public static DomNode<msg> onBoot<msg>(string boot, DomNode<msg> node) => node.WithBoot(boot, FSharpList<Tuple<string, Channel>>.Empty);
 
-        /// <summary>onBoot' (its compiled name): boot code that also gets the named channels.</summary>
-        public static DomNode<msg> __n759279fbf13d8c89074685df<msg>(FSharpList<Tuple<string, Channel>> channels, string boot, DomNode<msg> node) =>
+        /// <summary>onBoot' of F#: boot code that also gets the named channels.</summary>
+        public static DomNode<msg> onBootChannels<msg>(FSharpList<Tuple<string, Channel>> channels, string boot, DomNode<msg> node) =>
             node.WithBoot(boot, channels);
     }
 

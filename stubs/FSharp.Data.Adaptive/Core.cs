@@ -136,9 +136,6 @@ namespace FSharp.Data.Adaptive
     {
         /// <summary>Runs <paramref name="f"/> in a transaction; its changes propagate when it returns.</summary>
         public static T transact<T>(FSharpFunc<Unit, T> f) => Transaction.Run(() => f.Invoke(null));
-
-        /// <summary>Marks an adaptive object out of date within the running transaction (transaction.mark).</summary>
-        public static void __n2b6c13ff636130203004546a(IAdaptiveObject o) => Transaction.Mark(o);
     }
 
     /// <summary>

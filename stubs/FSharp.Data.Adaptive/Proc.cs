@@ -114,12 +114,6 @@ namespace FSharp.Data.Adaptive
         public static readonly ProcBuilder proc = new ProcBuilder();
     }
 
-    /// <summary>Compiler-named module holding the proc builder.</summary>
-    public static partial class __nb3c88648ba52ba8b78710250
-    {
-        public static ProcBuilder proc => ProcBuilderModule.proc;
-    }
-
     /// <summary>One step of a message list: the end, or a message and the rest.</summary>
     public abstract partial class ProcListValue<a, r>
     {
@@ -174,8 +168,9 @@ namespace FSharp.Data.Adaptive
 
     public partial class ProcListBuilder { }
 
-    /// <summary>Compiler-named module holding the proc-list builder.</summary>
-    public static partial class __n2e024f5884c23caebdb63fd6
+    /// <summary>The module holding the proc-list builder.</summary>
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static partial class ProcListBuilderModule
     {
         public static readonly ProcListBuilder proclist = new ProcListBuilder();
     }

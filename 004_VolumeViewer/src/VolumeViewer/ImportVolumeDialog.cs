@@ -160,7 +160,7 @@ namespace VolumeViewer
                 // The continuation runs only after the store has been created, so Finished is
                 // emitted after all progress reports and marks the dialog as imported.
                 return VolumeStoreUtils.UsingList<VolumeStore, ImportMessage, Unit>(
-                    FSharp.Data.Adaptive.__n2e024f5884c23caebdb63fd6.proclist,
+                    FSharp.Data.Adaptive.ProcListBuilderModule.proclist,
                     store,
                     FuncConvert.FromFunc<VolumeStore, ProcList<ImportMessage, Unit>>(_ => ProcListModule.single<ImportMessage, Unit>(ImportMessage.Finished)));
             }
@@ -188,7 +188,7 @@ namespace VolumeViewer
 
             var channels = ListModule.OfArray(new[]
             {
-                Tuple.Create("value", Aardvark.UI.ChannelThings.__n7d56bddd312b8b86ec3e8495<FSharpOption<double>>(value))
+                Tuple.Create("value", Aardvark.UI.ChannelThings.channel<FSharpOption<double>>(value))
             });
 
             var bar = Element("div", Attributes(StringAttribute<nodeMsg>("class", "bar")));
@@ -198,7 +198,7 @@ namespace VolumeViewer
                     StringAttribute<nodeMsg>("style", "user-select: none; cursor: default; color: rgba(0, 0, 0, 0.9); font-weight: normal")),
                 new TextNode<nodeMsg>("span", null, Attributes<nodeMsg>(), name));
 
-            return Aardvark.UI.HigherOrderTags.__n759279fbf13d8c89074685df<nodeMsg>(channels, boot, Element("div", attributes, bar, label));
+            return Aardvark.UI.HigherOrderTags.onBootChannels<nodeMsg>(channels, boot, Element("div", attributes, bar, label));
         }
 
         internal static IAdaptiveIndexList<DomNode<Message>> RawVolumeRows(V3i size, PixFormat format, string file)

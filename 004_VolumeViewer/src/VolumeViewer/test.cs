@@ -69,7 +69,7 @@ namespace VolumeViewer
                 // anything reading Current sees the new model rather than the one before this
                 // update. The cells below then raise their own change events for what actually
                 // changed.
-                global::FSharp.Data.Adaptive.TransactionModule.__n2b6c13ff636130203004546a(((global::FSharp.Data.Adaptive.IAdaptiveObject)(this.__adaptive)));
+                global::FSharp.Data.Adaptive.Transaction.Mark(((global::FSharp.Data.Adaptive.IAdaptiveObject)(this.__adaptive)));
                 this._source_.Value = value.sourceOption;
                 this._volumeInfo_.Value = value.volumeInfoOption;
                 this._outputFile_.Value = value.outputFileOption;
@@ -240,7 +240,7 @@ namespace VolumeViewer
                 // that depends on Current is re-evaluated along with the individual fields.
                 // Nothing downstream should read Current partway through an update and expect a
                 // mix of old and new field values.
-                global::FSharp.Data.Adaptive.TransactionModule.__n2b6c13ff636130203004546a(((global::FSharp.Data.Adaptive.IAdaptiveObject)(this.__adaptive)));
+                global::FSharp.Data.Adaptive.Transaction.Mark(((global::FSharp.Data.Adaptive.IAdaptiveObject)(this.__adaptive)));
                 this._bellaRel_.Value = value.shareData;
                 // The camera is an adaptive object in its own right, so it gets Update instead of
                 // a value assignment. Its own fields then change one by one, and only the parts of

@@ -44,13 +44,13 @@ namespace Aardvark.Volumes
     [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] {1, 2})]
     public static global::FSharp.Data.Adaptive.ProcList<b, r> FinallyList<b, r>(global::FSharp.Data.Adaptive.ProcListBuilder x, global::FSharp.Data.Adaptive.ProcList<b, r> m, global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Microsoft.FSharp.Core.Unit> fin) {
       // Delay makes wrapping lazy, so nothing in the list runs until it is consumed.
-      return new global::FSharp.Data.Adaptive.ProcList<b, r>(global::FSharp.Data.Adaptive.__nb3c88648ba52ba8b78710250.proc.Delay<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(new global::Aardvark.Volumes.VolumeStoreUtils.ListTryWithBody<b, r>(x, m, fin)));
+      return new global::FSharp.Data.Adaptive.ProcList<b, r>(global::FSharp.Data.Adaptive.ProcBuilderModule.proc.Delay<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(new global::Aardvark.Volumes.VolumeStoreUtils.ListTryWithBody<b, r>(x, m, fin)));
     }
     
     [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] {1, 2})]
     public static global::FSharp.Data.Adaptive.ProcList<b, r> WithFaultHandlerList<b, r>(global::FSharp.Data.Adaptive.ProcListBuilder x, global::FSharp.Data.Adaptive.ProcList<b, r> m, global::Microsoft.FSharp.Core.FSharpFunc<global::System.Exception, global::FSharp.Data.Adaptive.ProcList<b, r>> onError) {
       // Delay keeps the source from running before the wrapped list is consumed.
-      return new global::FSharp.Data.Adaptive.ProcList<b, r>(global::FSharp.Data.Adaptive.__nb3c88648ba52ba8b78710250.proc.Delay<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(new global::Aardvark.Volumes.VolumeStoreUtils.DelayedProcFunc<b, r>(x, m, onError)));
+      return new global::FSharp.Data.Adaptive.ProcList<b, r>(global::FSharp.Data.Adaptive.ProcBuilderModule.proc.Delay<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(new global::Aardvark.Volumes.VolumeStoreUtils.DelayedProcFunc<b, r>(x, m, onError)));
     }
 
     [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] {1, 0})]
@@ -361,7 +361,7 @@ namespace Aardvark.Volumes
       public override global::FSharp.Data.Adaptive.Proc<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r> Invoke(global::Microsoft.FSharp.Core.Unit unitVar) {
         // A fault raised while producing the next element runs the finally action and then passes
         // the fault on to the caller.
-        return global::FSharp.Data.Adaptive.__nb3c88648ba52ba8b78710250.proc.TryWith<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(global::FSharp.Data.Adaptive.__nb3c88648ba52ba8b78710250.proc.Delay<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(new global::Aardvark.Volumes.VolumeStoreUtils.ListRunThunk<b, r>(this.Builder, this.Source, this.OnFinally)), new global::Aardvark.Volumes.VolumeStoreUtils.FinallyOnFault(this.OnFinally));
+        return global::FSharp.Data.Adaptive.ProcBuilderModule.proc.TryWith<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(global::FSharp.Data.Adaptive.ProcBuilderModule.proc.Delay<global::FSharp.Data.Adaptive.ProcListValue<b, r>, r>(new global::Aardvark.Volumes.VolumeStoreUtils.ListRunThunk<b, r>(this.Builder, this.Source, this.OnFinally)), new global::Aardvark.Volumes.VolumeStoreUtils.FinallyOnFault(this.OnFinally));
       }
     }
     

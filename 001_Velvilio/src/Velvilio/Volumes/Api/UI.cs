@@ -39,7 +39,7 @@ namespace Velvilio.Volumes.Api
         {
             // The F# member onBoot' can only be reached by its compiled name through reflection.
             // If the method is not found, the null result throws when it is used.
-            var method = typeof(HigherOrderTags).GetMethod("__n759279fbf13d8c89074685df", BindingFlags.Public | BindingFlags.Static);
+            var method = typeof(HigherOrderTags).GetMethod("onBootChannels", BindingFlags.Public | BindingFlags.Static);
             return (DomNode<msg>)method.MakeGenericMethod(typeof(msg)).Invoke(null, new object[] { channels, boot, node });
         }
 
