@@ -256,8 +256,8 @@ namespace VolumeBrowser {
                 if (version == 1)
                     annotations = FSharpList<VolumeBrowser.Annotation>.Empty;
                 else if (version >= 2) {
-                    var une = j.GetProperty("annotations");
-                    var len = une.GetArrayLength();
+                    var annotationsJson = j.GetProperty("annotations");
+                    var len = annotationsJson.GetArrayLength();
                     // The lazy iterator is consumed at once by ToList, so any annotation that
                     // fails to parse fails the whole project.
                     annotations = SeqModule.ToList(Fs());
@@ -266,7 +266,7 @@ namespace VolumeBrowser {
                         for (int x = 0; x <= len - 1; x++)
                             {
                                 int i = x;
-                                yield return fs.Annotation.deserialize(une[i]);
+                                yield return fs.Annotation.deserialize(annotationsJson[i]);
                             }
                     }
                 }

@@ -312,11 +312,11 @@ public static partial class FileOpenModal {
             // The footer has three cases: no file at all, a file without a store path, and a file
             // with a store path.
             if (f == null) {
-                actions = awt(null);
+                actions = NoFileActions(null);
             } else if (f.Value.storePath == null) {
-                actions = aws(null);
+                actions = StoreMissingActions(null);
             } else {
-                actions = awr(null);
+                actions = LoadActions(null);
             }
             return AListModule.append<DomNode<Message>>(closeIcon, AListModule.append<DomNode<Message>>(header, AListModule.append<DomNode<Message>>(content, actions)));
         }

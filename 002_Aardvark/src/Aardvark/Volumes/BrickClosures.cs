@@ -26,7 +26,7 @@ namespace Aardvark.Volumes
       [DebuggerNonUserCode]
       get
       {
-        return App.TextureAtlas.VolumeDataCounters.abb;
+        return App.TextureAtlas.VolumeDataCounters.volumeDataInstances;
       }
     }
 
@@ -36,7 +36,7 @@ namespace Aardvark.Volumes
       [DebuggerNonUserCode]
       get
       {
-        return App.TextureAtlas.VolumeDataCounters.abc;
+        return App.TextureAtlas.VolumeDataCounters.bytesAllocated;
       }
     }
 

@@ -23,7 +23,7 @@ namespace Aardvark.Volumes
     /// <summary>
     /// Sample i of a table of size entries: the points' colour and opacity at density i / size.
     /// </summary>
-    internal static V4d wy(int size, TransferFunction.TransferPoint[] pts, int i)
+    internal static V4d tableSample(int size, TransferFunction.TransferPoint[] pts, int i)
     {
       return TransferFunction.transferNumeric(pts, (double) i / (double) size);
     }

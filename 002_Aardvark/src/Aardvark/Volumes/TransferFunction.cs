@@ -199,7 +199,7 @@ namespace Aardvark.Volumes
       int index1 = 0;
       while (index1 < array.Length)
       {
-        array[index1] = TransferFunction.wy(size, pts, index1);
+        array[index1] = TransferFunction.tableSample(size, pts, index1);
         ++index1;
       }
       V4d[] v4dArray1 = array;
@@ -354,15 +354,15 @@ namespace Aardvark.Volumes
 
       public override Coord Invoke(Coord c)
       {
-        double wp = c.density;
-        C3f wq = c.color;
+        double density = c.density;
+        C3f color = c.color;
         // Opacity o maps to 1.2 * o - 0.1, clamped to [0, 1]. For example, 0.5 stays 0.5, 0.9
         // becomes 0.98, and 0.05 becomes 0.
         double num1 = 1.2 * (double) c.opacity - 0.1;
         double num2 = 0.0;
         double a = Math.Max(num2, num1);
         double num4 = Math.Min(1.0, a);
-        return new Coord(wp, wq, num4);
+        return new Coord(density, color, num4);
       }
 
       internal static readonly TransferFunction.OpacityAdjuster OpacityAdjusterInstance = new TransferFunction.OpacityAdjuster();
@@ -614,10 +614,10 @@ namespace Aardvark.Volumes
 
       public override Coord Invoke(Coord c)
       {
-        double wp = c.density;
-        C3f wq = c.color;
+        double density = c.density;
+        C3f color = c.color;
         double a = c.opacity * 0.5;
-        return new Coord(wp, wq, a);
+        return new Coord(density, color, a);
       }
 
       internal static readonly TransferFunction.HalfWidthScaler HalfWidthScalerInstance = new TransferFunction.HalfWidthScaler();
@@ -641,7 +641,7 @@ namespace Aardvark.Volumes
     public static class TransferUtil
     {
       /// <summary>
-      /// arr must be sorted by wp. Unlike transferNumeric, a density before the first point gives 0
+      /// arr must be sorted by density. Unlike transferNumeric, a density before the first point gives 0
       /// rather than the first opacity. Past the last point, the last opacity is held.
       /// </summary>
       internal static double interpolateOpacity(Coord[] arr, Double v)
@@ -677,7 +677,7 @@ namespace Aardvark.Volumes
       }
 
       /// <summary>
-      /// Always returns 100 points, whatever the length of ps. ps must be sorted by wp for the
+      /// Always returns 100 points, whatever the length of ps. ps must be sorted by density for the
       /// opacity lookup.
       /// </summary>
       public static FSharpList<Coord> resample(FSharpFunc<double, C3f> f, FSharpList<Coord> ps)

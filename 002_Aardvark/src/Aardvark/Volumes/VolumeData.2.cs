@@ -36,12 +36,12 @@ public partial class VolumeData<a>
         free = FSharpFunc<Unit, Unit>.FromConverter(_ =>
         {
             Marshal.FreeHGlobal(ptr);
-            VolumeDataCounters.abb.contents--;
-            VolumeDataCounters.abc.contents -= bytes;
+            VolumeDataCounters.volumeDataInstances.contents--;
+            VolumeDataCounters.bytesAllocated.contents -= bytes;
             return null;
         });
-        VolumeDataCounters.abb.contents++;
-        VolumeDataCounters.abc.contents += sizeInBytes;
+        VolumeDataCounters.volumeDataInstances.contents++;
+        VolumeDataCounters.bytesAllocated.contents += sizeInBytes;
     }
 
     /// <summary>Writes the voxels as they lie in memory: x fastest, channels interleaved.</summary>

@@ -58,7 +58,7 @@ namespace Aardvark.Volumes
         /// <summary>
         /// Calls f with every element of the tensor and its coordinate (x, y, z, channel).
         /// </summary>
-        public static void adg<a>(NativeTensor4<a> t, FSharpFunc<a, FSharpFunc<V4i, Unit>> f)
+        public static void iteri<a>(NativeTensor4<a> t, FSharpFunc<a, FSharpFunc<V4i, Unit>> f)
         {
             var s = t.Size;
             for (int w = 0; w < s.W; w++)

@@ -45,7 +45,7 @@ namespace App.TextureAtlas
         internal static int Counter;
 
         /// <summary>
-        /// Combines the slot's fields into one hash, from vr down to vh. Each step shifts and mixes
+        /// Combines the slot's fields into one hash, from content down to bounds. Each step shifts and mixes
         /// the previous value, so the result depends on field order, and swapping two lines changes
         /// every hash. Every field compared in EqualSlots is hashed here, which keeps equal slots
         /// hashing equal; a field added to one method must be added to the other.
@@ -53,7 +53,7 @@ namespace App.TextureAtlas
         [DebuggerNonUserCode]
         internal static int HashSlot(global::System.Collections.IEqualityComparer comp, global::Aardvark.Volumes.TextureAtlasSlot @this, global::Microsoft.FSharp.Core.Unit unitVar)
         {
-            // The seed is zero, so the first step reduces to the constant plus the hash of vr.
+            // The seed is zero, so the first step reduces to the constant plus the hash of content.
             int h = 0;
             // All arithmetic is unchecked int, so overflow wraps instead of throwing. The shifts
             // are arithmetic, so a negative h stays negative under h >> 2.
@@ -64,7 +64,7 @@ namespace App.TextureAtlas
             h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<double>(comp, @this.min) + ((h << 6) + (h >> 2));
             h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.size) + ((h << 6) + (h >> 2));
             h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.V3i>(comp, @this.id) + ((h << 6) + (h >> 2));
-            // vj is an int and goes in as its own value, with no call through the comparer.
+            // index is an int and goes in as its own value, with no call through the comparer.
             h = -1640531527 + (@this.index + ((h << 6) + (h >> 2)));
             h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.textureBounds) + ((h << 6) + (h >> 2));
             h = -1640531527 + global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.bounds) + ((h << 6) + (h >> 2));
@@ -72,7 +72,7 @@ namespace App.TextureAtlas
         }
 
         /// <summary>
-        /// Structural equality through the supplied comparer. It tests vi first and vr last, the
+        /// Structural equality through the supplied comparer. It tests textureBounds first and content last, the
         /// reverse of the hash order, and returns false at the first field that differs. The double
         /// fields use ==, so two NaN values are unequal here, while AreSlotsEquivalent treats them
         /// as equal. Under this method a slot holding NaN is not equal even to itself.
@@ -99,8 +99,8 @@ namespace App.TextureAtlas
                                     {
                                         if (@this.stdDev == that.stdDev)
                                         {
-                                            // Reached only when vi, vj, vk, vl, vm, vn, vp and vq
-                                            // all match. The result then rests on vr alone.
+                                            // Reached only when textureBounds, index, id, size, min, max, average and stdDev
+                                            // all match. The result then rests on content alone.
                                             return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.content, that.content);
                                         }
                                         else
@@ -144,8 +144,8 @@ namespace App.TextureAtlas
             }
         }
         /// <summary>
-        /// Equality in the sense where NaN equals NaN. It checks only vm, vn, vp, vq and vr; vi,
-        /// vj, vk and vl are ignored. Two slots that differ only in those four fields count as
+        /// Equality in the sense where NaN equals NaN. It checks only min, max, average, stdDev and content; textureBounds,
+        /// index, id and size are ignored. Two slots that differ only in those four fields count as
         /// equal here but not in EqualSlots. Code that keys on this method must not assume it
         /// agrees with HashSlot, which hashes all fields.
         /// </summary>
@@ -153,76 +153,76 @@ namespace App.TextureAtlas
         internal static bool AreSlotsEquivalent(global::Aardvark.Volumes.TextureAtlasSlot @this, global::Aardvark.Volumes.TextureAtlasSlot obj, global::Microsoft.FSharp.Core.Unit unitVar)
         {
             double x = @this.min;
-            double tv = obj.min;
-            bool gec;
+            double y = obj.min;
+            bool equal;
             // Equal values, including 0.0 against -0.0, count as a match.
-            if (x == tv)
+            if (x == y)
             {
-                gec = true;
+                equal = true;
             }
             else if (x != x)
             {
-                gec = tv != tv;
+                equal = y != y;
             }
             else
             {
                 // Both values are non-NaN and differ, so the pair does not match.
-                gec = false;
+                equal = false;
             }
-            // The same three-way test repeats for vn, vp and vq. Any mismatch ends the method with
-            // false before vr is compared.
-            if (gec)
+            // The same three-way test repeats for max, average and stdDev. Any mismatch ends the method with
+            // false before content is compared.
+            if (equal)
             {
                 x = @this.max;
-                tv = obj.max;
-                bool gec1;
-                if (x == tv)
+                y = obj.max;
+                bool equal1;
+                if (x == y)
                 {
-                    gec1 = true;
+                    equal1 = true;
                 }
                 else if (x != x)
                 {
-                    gec1 = tv != tv;
+                    equal1 = y != y;
                 }
                 else
                 {
-                    gec1 = false;
+                    equal1 = false;
                 }
-                if (gec1)
+                if (equal1)
                 {
                     x = @this.average;
-                    tv = obj.average;
-                    bool gec2;
-                    if (x == tv)
+                    y = obj.average;
+                    bool equal2;
+                    if (x == y)
                     {
-                        gec2 = true;
+                        equal2 = true;
                     }
                     else if (x != x)
                     {
-                        gec2 = tv != tv;
+                        equal2 = y != y;
                     }
                     else
                     {
-                        gec2 = false;
+                        equal2 = false;
                     }
-                    if (gec2)
+                    if (equal2)
                     {
                         x = @this.stdDev;
-                        tv = obj.stdDev;
-                        bool gec3;
-                        if (x == tv)
+                        y = obj.stdDev;
+                        bool equal3;
+                        if (x == y)
                         {
-                            gec3 = true;
+                            equal3 = true;
                         }
                         else if (x != x)
                         {
-                            gec3 = tv != tv;
+                            equal3 = y != y;
                         }
                         else
                         {
-                            gec3 = false;
+                            equal3 = false;
                         }
-                        if (gec3)
+                        if (equal3)
                         {
                             // The Box3d field uses the same NaN-equals-NaN equality as the double
                             // fields above, not the comparer-based form used in EqualSlots.

@@ -252,11 +252,11 @@ namespace App.TextureAtlas
                 this.srcEnd = srcEnd;
             }
 
-            public override global::System.Tuple<global::Aardvark.Base.V3i, global::Aardvark.Base.V3i, global::Aardvark.Base.V3i, global::Aardvark.Base.V3i> Invoke(global::Aardvark.Base.V3i bbi)
+            public override global::System.Tuple<global::Aardvark.Base.V3i, global::Aardvark.Base.V3i, global::Aardvark.Base.V3i, global::Aardvark.Base.V3i> Invoke(global::Aardvark.Base.V3i brickIndex)
             {
-                // bbi is relative, so adding BrickOrigin gives the brick's absolute index. That
+                // brickIndex is relative, so adding BrickOrigin gives the brick's absolute index. That
                 // absolute index is also the first item returned.
-                global::Aardvark.Base.V3i @base = this.BrickOrigin + bbi;
+                global::Aardvark.Base.V3i @base = this.BrickOrigin + brickIndex;
                 // This is where the requested region starts, measured from this brick's first
                 // voxel. It is negative when the region began in an earlier brick.
                 global::Aardvark.Base.V3i v3i = this.srcOffset - @base * this.Store.realBrickSize;

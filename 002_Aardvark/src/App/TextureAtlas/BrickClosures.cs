@@ -510,7 +510,7 @@ namespace App.TextureAtlas
                 FSharpRef<double> vsumSq = new FSharpRef<double>(0.0);
                 FSharpRef<int> vcnt = new FSharpRef<int>(0);
                 FSharpFunc<a, double> toFloat = VolumeStoreUtils.Histo<a>.ToFloat;
-                VolumeStoreUtils.adg(pDst, new StatsAccumulator<a>(vmin, vmax, vsum, vsumSq, vcnt, toFloat));
+                VolumeStoreUtils.iteri(pDst, new StatsAccumulator<a>(vmin, vmax, vsum, vsumSq, vcnt, toFloat));
                 // With no voxels visited, vcnt is 0 and this 0.0 / 0 gives NaN, so the mean and
                 // standard deviation come out NaN while vmin and vmax stay at +infinity and
                 // -infinity.
@@ -524,7 +524,7 @@ namespace App.TextureAtlas
                 // whose value is above the cutoff used in BoxAccumulator.
                 FSharpRef<Box3i> box = new FSharpRef<Box3i>(Box3i.Invalid);
                 FSharpFunc<a, double> toFloat2 = VolumeStoreUtils.Histo<a>.ToFloat;
-                VolumeStoreUtils.adg(pDst, new BoxAccumulator<a>(box, toFloat2));
+                VolumeStoreUtils.iteri(pDst, new BoxAccumulator<a>(box, toFloat2));
                 // If no voxel passed the cutoff, an empty box is returned with Min (-1,-1,-1)
                 // above Max (-2,-2,-2). Callers can tell it apart because it has no extent.
                 if (box.contents.IsInvalid)

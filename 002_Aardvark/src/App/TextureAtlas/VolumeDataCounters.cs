@@ -14,10 +14,10 @@ namespace App.TextureAtlas
     internal static class VolumeDataCounters
     {
         /// <summary>Number of volumes whose native memory is allocated.</summary>
-        internal static readonly FSharpRef<int> abb = new FSharpRef<int>(0);
+        internal static readonly FSharpRef<int> volumeDataInstances = new FSharpRef<int>(0);
 
         /// <summary>Bytes of native memory held by volumes.</summary>
-        internal static readonly FSharpRef<long> abc = new FSharpRef<long>(0L);
+        internal static readonly FSharpRef<long> bytesAllocated = new FSharpRef<long>(0L);
 
         [Serializable]
         internal sealed class LerpFactory<a> : FSharpFunc<Unit, FSharpFunc<double, FSharpFunc<a, FSharpFunc<a, a>>>>

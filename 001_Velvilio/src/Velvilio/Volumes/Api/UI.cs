@@ -59,9 +59,9 @@ namespace Velvilio.Volumes.Api
             )
         {
 
-            IAdaptiveValue<string> mtf;
+            IAdaptiveValue<string> tfText;
             var i = new StrongBox<int>(0);
-            mtf = AValModule.map<FSharpOption<FSharpList<Coord>>, string>(
+            tfText = AValModule.map<FSharpOption<FSharpList<Coord>>, string>(
                         FSharpFunc<FSharpOption<FSharpList<Coord>>, string>.FromConverter(tfOpt => { 
                             // Every time the curve changes, the first point gets a new "dummy"
                             // counter. This keeps the JSON text different even when the points are
@@ -127,10 +127,10 @@ namespace Velvilio.Volumes.Api
                 {
                     var h = mhisto.GetValue(t);
                     // The curve string is read with AdaptiveToken.Top, so info does not depend on
-                    // mtf. A curve edit alone does not resend the full info message, which would
+                    // tfText. A curve edit alone does not resend the full info message, which would
                     // make the page call createTransfer again. Curve updates go through the
                     // separate tfstr channel.
-                    var tfStr = mtf.GetValue(AdaptiveToken.Top);
+                    var tfStr = tfText.GetValue(AdaptiveToken.Top);
                     var isoStr = miso.GetValue(t);
                     // This version counter makes each info message distinct, so the page runs
                     // onmessage and rebuilds the control each time info recomputes.
@@ -206,7 +206,7 @@ namespace Velvilio.Volumes.Api
                 FSharpList<Tuple<string, Channel>>.Cons(
                     new Tuple<string, Channel>("tfData", ToChannel(info)),
                     FSharpList<Tuple<string, Channel>>.Cons(
-                        new Tuple<string, Channel>("tfstr", ToChannel(mtf)),
+                        new Tuple<string, Channel>("tfstr", ToChannel(tfText)),
                         FSharpList<Tuple<string, Channel>>.Empty));
             var node = new InnerNode<msg>("div", FSharpOption<string>.None, AttributeMap.ofSeq<msg>(atts), AListModule.ofList<DomNode<msg>>(FSharpList<DomNode<msg>>.Empty));
             // Loads the transfer script library so createTransfer exists when the boot code runs.
