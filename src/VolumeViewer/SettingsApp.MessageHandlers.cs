@@ -28,16 +28,15 @@ public static partial class SettingsApp
         FSharpOption<VolumeInfo> matchValue, 
         Unit unitVar)
     {
-        var matchValue_0400 = matchValue;
-        var value = matchValue_0400.Value;
-        var matchValue_041 = value.storePath;
+        var value = matchValue.Value;
+        var pathOption = value.storePath;
 
-        if (matchValue_041 == null)
+        if (pathOption == null)
         {
             return model;
         }
 
-        var path = matchValue_041.Value;
+        var path = pathOption.Value;
         var creation = value.project.Creation;
         var dataInfo = value.project.DataInfo;
         var isoThreshold = value.project.IsoThreshold;
@@ -87,8 +86,7 @@ public static partial class SettingsApp
         FSharpOption<VolumeInfo> matchValue,
         Unit unitVar)
     {
-        var matchValue_0400 = matchValue;
-        var value = matchValue_0400.Value;
+        var value = matchValue.Value;
         var project = new Project(value.project.Version, value.project.Creation, value.project.StorePath, value.project.Name, value.project.DataInfo, value.project.IsoThreshold,
             value.project.RenderMode, value.project.Skipping, value.project.Lighting, value.project.WorldBox, value.project.Slices, value.project.OrbitCenter, value.project.OrbitRadius,
             value.project.OrbitPhi, value.project.OrbitTheta, model.annotationList.AsList, value.project.SelectedAnnotation, value.project.TransferFunction);
@@ -115,32 +113,32 @@ public static partial class SettingsApp
     /// </summary>
     internal static Model SyncMeasurement(Model model, Unit unitVar)
     {
-        var matchValue_0400 = model.measurement;
-        var matchValue_043 = model.cursorPosition;
+        var measurement = model.measurement;
+        var cursor = model.cursorPosition;
 
-        if (matchValue_0400 != null)
+        if (measurement != null)
         {
-            if (matchValue_043 == null)
+            if (cursor == null)
             {
             }
             else
-            {  var origin = matchValue_0400.Value;
-                var end = matchValue_043.Value;
+            {  var origin = measurement.Value;
+                var end = cursor.Value;
                 return EndMeasurement(model, origin, end, null);
             }
         }
         else
         {
-            if (matchValue_043 == null)
+            if (cursor == null)
             {
             }
             else
             {
-                var value_009 = matchValue_043.Value;
-                var font = new Measurement(value_009.physicalPosition, null, "-", false, value_009.position);
+                var position = cursor.Value;
+                var newMeasurement = new Measurement(position.physicalPosition, null, "-", false, position.position);
                 var model_1 = new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists,
                     model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate,
-                    model.cameraKind, model.cursorPosition, model.hasSecondHit, FSharpOption<Measurement>.Some(font), model.annotationList, model.selectedIndex, model.clipState,
+                    model.cameraKind, model.cursorPosition, model.hasSecondHit, FSharpOption<Measurement>.Some(newMeasurement), model.annotationList, model.selectedIndex, model.clipState,
                     model.clipOffset, model.interactionState, model.importSource);
                 return model_1;
             }
@@ -160,18 +158,17 @@ public static partial class SettingsApp
         FSharpOption<VolumeInfo> matchValue,
         Unit unitVar)
     {
-        var matchValue_0400 = matchValue;
-        var value_0010 = matchValue_0400.Value;
-        var tuple_0400 = Velvilio.Volumes.Api.Logics.computeTarget(value_0010.storeInfo, ann, V3d.III);
-        var matchValue_044 = tuple_0400.Item1;
+        var info = matchValue.Value;
+        var target = Velvilio.Volumes.Api.Logics.computeTarget(info.storeInfo, ann, V3d.III);
+        var orbitTarget = target.Item1;
         var newVal = new Annotation(ann.kind, ann.camera, ann.message, true, ann.showSphere, ann.id);
-        var values_105 = model.annotationList.Set(o,
+        var annotations = model.annotationList.Set(o,
                  newVal);
         var selectedAnnotation = FSharpOption<FSharp.Data.Adaptive.Index>.Some(o);
-        var model_1 = new Model(model.shareData, OrbitStateModule.withView(OrbitController.update(model.orbitState, Velvilio.Volumes.Api.OrbitMessage.NewSetTarget(matchValue_044.Item1, matchValue_044.Item2, matchValue_044.Item3, matchValue_044.Item4))),
+        var model_1 = new Model(model.shareData, OrbitStateModule.withView(OrbitController.update(model.orbitState, Velvilio.Volumes.Api.OrbitMessage.NewSetTarget(orbitTarget.Item1, orbitTarget.Item2, orbitTarget.Item3, orbitTarget.Item4))),
             model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo, model.transferLists,
             model.transferLabels, model.transferSelection, model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate,
-            model.cameraKind, model.cursorPosition, model.hasSecondHit, model.measurement, values_105, selectedAnnotation, model.clipState,
+            model.cameraKind, model.cursorPosition, model.hasSecondHit, model.measurement, annotations, selectedAnnotation, model.clipState,
             model.clipOffset, model.interactionState, model.importSource);
 
         return applyProjectAndSync(model_1);
@@ -197,11 +194,11 @@ public static partial class SettingsApp
                 FSharpOption<FSharp.Data.Adaptive.Index>.None, model.clipState, model.clipOffset, model.interactionState, model.importSource)
             : model;
         var model_3 = idx != null
-            ? model_2.annotationList.TryGet(idx.Value) is { } matchValue_004
-                ? model_2.dataInfo is { } matchValue_17
+            ? model_2.annotationList.TryGet(idx.Value) is { } annotation
+                ? model_2.dataInfo is { } data
                     ? FocusAnnotation(model_2, idx.Value,
-                        matchValue_004.Value,
-                        matchValue_17, null)
+                        annotation.Value,
+                        data, null)
                     : model_2
                 : model_2
             : model_2;
@@ -321,8 +318,8 @@ public static partial class SettingsApp
         // Wraps the requested index, so the caller may pass any non-negative count, e.g. index 5
         // with 3 volumes loads volume 2. A negative index stays negative here and the lookup
         // fails; an empty list divides by zero.
-        var index_0400 = index % model.volumeInfos.Length;
-        var volInfo = model.volumeInfos[index_0400];
+        var dataIndex = index % model.volumeInfos.Length;
+        var volInfo = model.volumeInfos[dataIndex];
         var volSize = new V3d(volInfo.storeInfo.Size);
         // The same unit-longest-axis box as in PlacePosition, so NormMax of its size is always 1
         // and both orbit radii below come out as 4.
@@ -354,13 +351,13 @@ public static partial class SettingsApp
 
         // Rebuilds the annotation list from the project, so annotations from the previous volume
         // are dropped while the selected index is kept as is.
-        var values_2 = volInfo.project.Annotations.Aggregate(IndexList<Annotation>.Empty, (current, value_017) =>
-            current.Add(value_017));
+        var values_2 = volInfo.project.Annotations.Aggregate(IndexList<Annotation>.Empty, (current, annotation) =>
+            current.Add(annotation));
         var newRenderMode = volInfo.project.RenderMode;
         // Loading a volume also recomputes the histogram ranges, clears the measurement, turns
         // clipping off and resets the clip offset to 1.
         var model_5 = new Model(model.shareData, orbitState,
-            model.volumeInfos, model.datasetLabels, index_0400, newVol, model.fileOpenInfo, model.transferLists, model.transferLabels, newTransIdx,
+            model.volumeInfos, model.datasetLabels, dataIndex, newVol, model.fileOpenInfo, model.transferLists, model.transferLabels, newTransIdx,
             newTransfer, newTransfers, new RefEqual<DataRanges>(Histogram.computeHistogramAndRanges(volInfo.storeInfo)),
             newIso, newRenderMode, model.previousRenderMode, model.eyeGap, model.cameraStep, model.sampleRate, model.cameraKind, model.cursorPosition, model.hasSecondHit,
             newMeasure, values_2,
@@ -379,8 +376,8 @@ public static partial class SettingsApp
         var model_1 = new Model(model.shareData, model.orbitState, model.volumeInfos, model.datasetLabels, model.activeDataIndex, model.dataInfo, model.fileOpenInfo,
             model.transferLists, model.transferLabels,
             FSharpOption<int>.None,
-            model.dataInfo is { } matchValue_003 && matchValue_003.Value.project.TransferFunction != null
-                ? matchValue_003.Value.project.TransferFunction.Value
+            model.dataInfo is { } data && data.Value.project.TransferFunction != null
+                ? data.Value.project.TransferFunction.Value
                 : model.transferLists.Length > 0
                     ? model.transferLists[0]
                     : model.transferCoords, model.currentTransferCoords, model.rangesRef, model.thresholdValue, model.renderMode, model.previousRenderMode, model.eyeGap, model.cameraStep,
