@@ -324,8 +324,8 @@ public static partial class SettingsApp
         // The same unit-longest-axis box as in PlacePosition, so NormMax of its size is always 1
         // and both orbit radii below come out as 4.
         var meterLayout = new Box3d(V3d.Zero, volSize / volSize.NormMax);
-        var matchValue__5 = meterLayout.Size;
-        var maxLen = matchValue__5.NormMax;
+        var layoutSize = meterLayout.Size;
+        var maxLen = layoutSize.NormMax;
         // Recentres the orbit on the new volume, with radius and target radius four times its
         // longest side, and resets the near/far range; angles and animation state carry over.
         var orbitState = OrbitStateModule.withView(new OrbitState(model.orbitState.sky,
