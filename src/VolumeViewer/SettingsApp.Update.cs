@@ -197,17 +197,14 @@ namespace VolumeViewer
                     }
                     // A missing or unreadable path shows the message box, as does JSON that does
                     // not parse into a project.
-                    string json;
+                    FSharpOption<Project> project = null;
                     try
                     {
-                        json = System.IO.File.ReadAllText(prevFilePath);
+                        project = ProjectModule.tryDeserialize(System.IO.File.ReadAllText(prevFilePath));
                     }
                     catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
                     {
-                        Helpers.MessageBox.show($"could not open file: {prevFilePath}");
-                        return model;
                     }
-                    FSharpOption<Project> project = ProjectModule.tryDeserialize(json);
                     if (project != null)
                     {
                         return LoadProject(model, prevFilePath, project, null);

@@ -181,15 +181,7 @@ namespace Velvilio.Volumes
 				if (Aardvark.Base.Vec.AllSmaller(pixelCoord, layers.Size.XY))
 				{
 					Aardvark.Base.PixImage<float> image = new Aardvark.Base.PixImage<float>(Aardvark.Base.Col.Format.RGBA, Aardvark.Base.V2i.II);
-					try
-					{
-						runtime.Download(layers, (Aardvark.Base.PixImage)image, 0, layer, pixelCoord, ((Aardvark.Base.PixImage)image).Size);
-					}
-					catch
-					{
-						unboxedLayers.Dispose();
-						throw;
-					}
+					DownloadOrRelease(unboxedLayers, () => { runtime.Download(layers, (Aardvark.Base.PixImage)image, 0, layer, pixelCoord, ((Aardvark.Base.PixImage)image).Size); return image; });
 					unboxedLayers.Dispose();
 					var value = new V4d(image.GetMatrix<C4f>()[Aardvark.Base.V2i.Zero]);
 
