@@ -31,6 +31,10 @@ namespace VolumeViewer.Tests
             Assert.Equal(50.0, Sample(AnimationKind.Tanh, 5.0), 9);
             Assert.Equal(100.0 * (1.0 + Math.Exp(-3.0)), Sample(AnimationKind.NewSpring(1.0), 5.0), 9);
             Assert.Equal(12.5, Sample(AnimationKind.NewPow(3.0), 5.0), 9);
+            // a zero-length animation sampled at its start gives its last value
+            var instant = new Animation<double>(AnimationKind.Linear, MicroTime.FromSeconds(5.0), MicroTime.FromSeconds(5.0), 0.0, 100.0);
+            Assert.Equal(100.0, Animation.SampleAt(Lerp, 0, MicroTime.FromSeconds(5.0), instant));
+            Assert.Equal(100.0, Animation.SampleClamped(Lerp, MicroTime.FromSeconds(5.0), instant));
         }
 
         [Fact]

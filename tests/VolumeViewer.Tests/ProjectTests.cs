@@ -55,9 +55,11 @@ namespace VolumeViewer.Tests
         public void ImportApiWritesAStoreAndItsDefaultProjectUsesTheOtsuThreshold()
         {
             var store = Path.Combine(dir, "vol.store");
+            var progress = new System.Collections.Generic.List<double>();
             var result = VolumeImportApi.import(null, VolumeImportApi.VolumeSource.NewRawFile(WriteRawWithDescriptor()),
-                VolumeImportApi.VolumeTarget.NewStoreFile(store), FSharpFunc<double, Unit>.FromConverter(_ => null), new VolumeImportApi.Quota(1.0));
+                VolumeImportApi.VolumeTarget.NewStoreFile(store), FSharpFunc<double, Unit>.FromConverter(p => { progress.Add(p); return null; }), new VolumeImportApi.Quota(1.0));
             Assert.True(result.IsSuccess);
+            Assert.Equal(1.0, progress.Last(), 9);
 
             var ranged = ProjectModule.tryOfStore(store).Value;
             var info = VolumeStoreInfo.TryOfFile(store).Value;

@@ -68,6 +68,10 @@ namespace VolumeViewer.Tests
                     var block = new[] { 0, 1 }.SelectMany(z => new[] { 0, 1 }.SelectMany(y => new[] { 0, 1 }.Select(x => (2 + x) + 8 * ((2 + y) + 6 * z)))).Average();
                     Assert.InRange(half.Tensor[1, 1, 0, 0], Math.Floor(block) - 1, Math.Floor(block));
                 }
+                // slots that differ in their bounds alone are not structurally equal
+                var slot = vol.GetTextureAtlasSlots(new V3i(4, 3, 2))[0];
+                var moved = new TextureAtlasSlot(Box3d.Unit, slot.TextureBounds, slot.Index, slot.Id, slot.Size, slot.Min, slot.Max, slot.Average, slot.StdDev, slot.Content);
+                Assert.False(((System.Collections.IStructuralEquatable)slot).Equals(moved, LanguagePrimitives.GenericEqualityComparer));
                 using (var crop = (VolumeData<byte>)vol.Crop(new V3i(2, 1, 1), new V3i(3, 3, 3)))
                     Assert.Equal(vol.Tensor[4, 3, 3, 0], crop.Tensor[2, 2, 2, 0]);
                 Assert.ThrowsAny<Exception>(() => vol.Crop(new V3i(6, 0, 0), new V3i(3, 1, 1)));

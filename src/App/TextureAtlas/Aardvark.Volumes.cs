@@ -72,7 +72,7 @@ namespace App.TextureAtlas
         }
 
         /// <summary>
-        /// Structural equality through the supplied comparer. It tests textureBounds first and content last, the
+        /// Structural equality through the supplied comparer. It tests bounds first and content last, the
         /// reverse of the hash order, and returns false at the first field that differs. The double
         /// fields use ==, so two NaN values are unequal here, while AreSlotsEquivalent treats them
         /// as equal. Under this method a slot holding NaN is not equal even to itself.
@@ -82,7 +82,7 @@ namespace App.TextureAtlas
         {
             // Box3d fields go through the comparer, so the comparer decides how their components
             // match.
-            if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.textureBounds, that.textureBounds))
+            if (global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.bounds, that.bounds) && global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.textureBounds, that.textureBounds))
             {
                 if (@this.index == that.index)
                 {
@@ -99,7 +99,7 @@ namespace App.TextureAtlas
                                     {
                                         if (@this.stdDev == that.stdDev)
                                         {
-                                            // Reached only when textureBounds, index, id, size, min, max, average and stdDev
+                                            // Reached only when bounds, textureBounds, index, id, size, min, max, average and stdDev
                                             // all match. The result then rests on content alone.
                                             return global::Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<global::Aardvark.Base.Box3d>(comp, @this.content, that.content);
                                         }

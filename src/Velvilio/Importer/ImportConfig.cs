@@ -68,9 +68,10 @@ namespace Velvilio.Importer
     {
         /// <summary>
         /// Imports config.input (a folder of image slices, other files in it left out, or a file
-        /// that its .vgi/.vgl descriptor describes) into the store config.output, with mip levels.
+        /// that its .vgi/.vgl descriptor describes) into the store config.output, with mip levels,
+        /// reporting its progress (0 to 1) to progress.
         /// </summary>
-        public static ImportResult run(ImportConfig config)
+        public static ImportResult run(ImportConfig config, FSharpFunc<double, Unit> progress)
         {
             try
             {
@@ -79,7 +80,7 @@ namespace Velvilio.Importer
                     : VolumeInfoModule.tryOfFileInfo(new FileInfo(config.input));
                 if (info == null) return ImportResult.NewFailure("cannot read " + config.input);
                 VolumeStore.Create(config.output, info.Value, FSharpOption<bool>.Some(true), null, null, null, null, null,
-                    FSharpOption<FSharpFunc<double, Unit>>.Some(FSharpFunc<double, Unit>.FromConverter(p => { Report.Line("[import] {0:0.0}%", 100.0 * p); return null; })))
+                    FSharpOption<FSharpFunc<double, Unit>>.Some(progress))
                     .Dispose();
                 return ImportResult.NewSuccess(config.output);
             }

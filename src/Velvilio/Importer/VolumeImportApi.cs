@@ -17,22 +17,22 @@ namespace Velvilio.Importer
             var outputFile = target.@file;
 
             ImportConfig c;
-            // Only the input path depends on the source case; every other ImportConfig field is
-            // copied unchanged from the defaults, and the output path always comes from the
-            // target.
+            // Only the input path depends on the source case; the output path always comes from
+            // the target, the quota from the caller, and every other ImportConfig field is copied
+            // unchanged from the defaults.
             if (source is VolumeSource.RawFile rawFile)
             {
-                c = new ImportConfig(defaults.proposePlaceholder, defaults.tileSource, defaults.generateMipMaps, rawFile.@file, outputFile, defaults.storeCache, defaults.nameOverload, defaults.quota);
+                c = new ImportConfig(defaults.proposePlaceholder, defaults.tileSource, defaults.generateMipMaps, rawFile.@file, outputFile, defaults.storeCache, defaults.nameOverload, quota);
             }
             else
             {
                 // Any source that is not RawFile is taken to be Slices; this holds because the
                 // internal VolumeSource constructor keeps the cases to these two.
                 var slices = (VolumeSource.Slices)source;
-                c = new ImportConfig(defaults.proposePlaceholder, defaults.tileSource, defaults.generateMipMaps, slices.folderPath, outputFile, defaults.storeCache, defaults.nameOverload, defaults.quota);
+                c = new ImportConfig(defaults.proposePlaceholder, defaults.tileSource, defaults.generateMipMaps, slices.folderPath, outputFile, defaults.storeCache, defaults.nameOverload, quota);
             }
 
-            return CLI.run(c);
+            return CLI.run(c, progress);
         }
 
         private static int CombineHash(int seed, int valueHash)

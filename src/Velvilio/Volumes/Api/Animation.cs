@@ -58,12 +58,12 @@ namespace Velvilio.Volumes.Api
     public static TValue SampleAt<T, TValue>(FSharpFunc<TValue, FSharpFunc<TValue, FSharpFunc<double, TValue>>> lerp, T dummy, MicroTime now, Animation<TValue> x)
     {
       MicroTime microTime = now - x.startTimeField;
-      // A zero-length span divides by zero here; the resulting infinity or NaN then goes through
-      // the range checks below.
+      // A zero-length span divides by zero here; the resulting infinity goes through the range
+      // checks below, and the NaN of sampling at its start gives the last value.
       double num1 = microTime / (x.stopTimeField - x.startTimeField);
       if (num1 < 0.0)
         return x.startValueField;
-      if (num1 > 1.0)
+      if (!(num1 <= 1.0))
         return x.stopValueField;
       double num2 = getParameter(x.kindField, num1);
       return FSharpFunc<TValue, TValue>.InvokeFast<double, TValue>(lerp, x.startValueField, x.stopValueField, num2);
@@ -78,7 +78,7 @@ namespace Velvilio.Volumes.Api
       double num1 = (t - b.startTimeField) / (b.stopTimeField - b.startTimeField);
       if (num1 < 0.0)
         return b.startValueField;
-      if (num1 > 1.0)
+      if (!(num1 <= 1.0))
         return b.stopValueField;
       double num2 = getParameter(b.kindField, num1);
       return FSharpFunc<TValue, TValue>.InvokeFast<double, TValue>(lerp, b.startValueField, b.stopValueField, num2);
